@@ -1,0 +1,120 @@
+using System;
+using Game.Time;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Game.Hud
+{
+	public class ModalDialog : MonoBehaviour
+	{
+		public GameController GameController;
+		public TimeController TimeController;
+		public TextMeshProUGUI TitleText;
+		public TextMeshProUGUI ContentText;
+		public Button SkipButton;
+		public TextMeshProUGUI SkipButtonText;
+		public TextMeshProUGUI ContinueButtonText;
+		public Action ContinueAction;
+		public Action SkipAction;
+
+		private void Awake()
+		{
+			// Starts hidden; Awake runs only once the object is first active.
+			Disable();
+		}
+
+		public void Enable(string title, string txt)
+		{
+			gameObject.SetActive(true);
+			TitleText.text = title;
+			ContentText.text = txt;
+		}
+
+		public void Disable()
+		{
+			gameObject.SetActive(false);
+		}
+
+		public bool IsEnabled()
+		{
+			return gameObject.activeSelf;
+		}
+
+		public void ShowModalDialog(string title, string text, Action continueAction)
+		{
+			ContinueButtonText.text = "Continue";
+			ContinueAction = continueAction;
+			SkipButton.gameObject.SetActive(false);
+			// This overload always hides the detail panel and has no skip button.
+			ShowModalDialog(title, text, true);
+		}
+
+		public void ShowModalDialog(string title, string text,
+			string continueText, Action continueAction,
+			string skipText, Action skipAction,
+			bool hideModal)
+		{
+			ContinueButtonText.text = continueText;
+			ContinueAction = continueAction;
+			// An empty or null skipText hides Skip and keeps the old SkipAction.
+			var skipButtonActive = !string.IsNullOrEmpty(skipText);
+			SkipButton.gameObject.SetActive(skipButtonActive);
+			if (skipButtonActive)
+			{
+				SkipButtonText.text = skipText;
+				SkipAction = skipAction;
+			}
+
+			ShowModalDialog(title, text, hideModal);
+		}
+
+		private void ShowModalDialog(string title, string text, bool hideModal)
+		{
+			if (hideModal)
+			{
+				GameController.HideDetailPanel();
+			}
+
+			// Game time stops for every dialog and resumes when Continue or Skip is clicked.
+			TimeController.StopTime();
+			Enable(title, text);
+		}
+
+		public void ShowModalDialog(string title, string text)
+		{
+			ShowModalDialog(title, text, null);
+		}
+
+		public void ContinueClicked()
+		{
+			Debug.Log("Modal Continue clicked");
+			// Disabled before the action runs, so the action can open another dialog; time still
+			// resumes afterwards.
+			Disable();
+
+			if (ContinueAction != null)
+			{
+				ContinueAction.Invoke();
+				// Cleared after the call, so an action that sets a new ContinueAction loses it.
+				ContinueAction = null;
+			}
+
+			TimeController.ResumeTime();
+		}
+
+		public void SkipClicked()
+		{
+			Debug.Log("Modal Skip clicked");
+			Disable();
+
+			if (SkipAction != null)
+			{
+				SkipAction.Invoke();
+				SkipAction = null;
+			}
+
+			TimeController.ResumeTime();
+		}
+	}
+}

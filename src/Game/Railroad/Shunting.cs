@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Game.Board;
+using Game.Train;
+using UnityEngine;
+
+namespace Game.Railroad;
+
+public class Shunting
+{
+	public enum StopMode
+	{
+		NONE,
+		BRAKING,
+		COLISION
+	}
+
+	/// <summary>
+	/// Snapshot of one train's extent on the shunting track, in track coordinates measured from the
+	/// west end, so trains facing either way can be compared.
+	/// </summary>
+	private class TrainSpan
+	{
+		public readonly Game.Train.Train Train;
+
+		public readonly float WestEnd;
+
+		public readonly float EastEnd;
+
+		public readonly float VelocityToEast;
+
+		public TrainSpan(Shunting shunting, Game.Train.Train train)
+		{
+			Train = train;
+			// Walks back from the head over the train's length, so the list runs head first and
+			// tail last.
+			List<Node.Segment> source = Train.Head.SegmentsAhead(Train.Head.Length - Train.HeadPosition, Train.Length, Train.Direction.Opposite());
+			if (source.All((Node.Segment segment) => segment.Node != shunting.Track))
+			{
+				throw new ArgumentException("Whole train outside shunting track");
+			}
+			float headEnd;
+			float tailEnd;
+			// If the head is off this track, the train enters from the far end and is clipped at
+			// the track length; a tail off the track clips to 0.
+			if (source.First().Node == shunting.Track)
+			{
+				headEnd = Train.HeadPosition;
+				tailEnd = ((source.Last().Node == shunting.Track) ? (headEnd - Train.Length) : 0f);
+			}
+			else
+			{
+				headEnd = shunting.Track.Length;
+				tailEnd = ((source.Last().Node == shunting.Track) ? (shunting.Track.Length - source.Last().Length) : 0f);
+			}
+			if (Train.Direction == RailroadDirection.East)
+			{
+				EastEnd = headEnd;
+				WestEnd = tailEnd;
+				VelocityToEast = train.CurrentVelocity;
+			}
+			else
+			{
+				// Westbound positions are measured from the east, so they are mirrored: on a 100
+				// track, head 30 and tail 10 give WestEnd 70 and EastEnd 90.
+				EastEnd = shunting.Track.Length - tailEnd;
+				WestEnd = shunting.Track.Length - headEnd;
+				VelocityToEast = 0f - train.CurrentVelocity;
+			}
+		}
+	}
+
+	public static readonly float MaxSpeed = 8.33f;
+
+	public Track Track;
+
+	public HashSet<Game.Train.Train> Trains => Track.Trains;
+
+	public Shunting(Track track)
+	{
+		Track = track;
+	}
+
+	public StopMode ShallStopBesideTrain(Game.Train.Train runningTrain)
+	{
+		if (!Trains.Contains(runningTrain))
+		{
+			throw new NotImplementedException("runningTrain outside managed Track is not supported yet");
+		}
+		// Sorted west to east so that neighbours in the list are neighbours on the track.
+		List<TrainSpan> trackAllocation = (from span in Trains.ToList().Select((Game.Train.Train train) => new TrainSpan(this, train))
+			orderby span.WestEnd
+			select span).ToList();
+		float? num = DistanceToNextTrain(runningTrain, trackAllocation);
+		if (!num.HasValue)
+		{
+			return StopMode.NONE;
+		}
+		// Closer than the safety margin counts as a collision; otherwise braking is needed only
+		// when the lookahead exceeds the gap.
+		if (num < TrainMetrics.SafetyMargin)
+		{
+			return StopMode.COLISION;
+		}
+		if (num.HasValue && runningTrain.NecessaryLookahead > num)
+		{
+			return StopMode.BRAKING;
+		}
+		return StopMode.NONE;
+	}
+
+	public Game.Train.Train[] TrainsToMerge()
+	{
+		List<TrainSpan> trackAllocation = (from span in Trains.ToList().Select((Game.Train.Train train) => new TrainSpan(this, train))
+			orderby span.WestEnd
+			select span).ToList();
+		List<Game.Train.Train[]> empty = new List<Game.Train.Train[]>();
+		// Pairs each span with its western neighbour; only the first pair that qualifies is
+		// returned, or null when none does.
+		return trackAllocation.Skip(1).SelectMany(delegate(TrainSpan t2, int idx)
+		{
+			TrainSpan trainSpan = trackAllocation[idx];
+			// Merges when the gap is within the margin and the pair are closing, and neither sits
+			// clipped against the west end of the track.
+			return (!(t2.WestEnd - trainSpan.EastEnd <= TrainMetrics.SafetyMargin)) ? empty : ((!(t2.VelocityToEast - trainSpan.VelocityToEast < 0f)) ? empty : ((trainSpan.WestEnd == 0f || t2.EastEnd == 0f) ? empty : new List<Game.Train.Train[]>
+			{
+				new Game.Train.Train[2] { trainSpan.Train, t2.Train }
+			}));
+		}).FirstOrDefault();
+	}
+
+	private static float? DistanceToNextTrain(Game.Train.Train runningTrain, List<TrainSpan> trackAllocation)
+	{
+		List<Game.Train.Train> list = trackAllocation.Select((TrainSpan trainSpan) => trainSpan.Train).ToList();
+		int num = list.IndexOf(runningTrain);
+		TrainSpan trainSpan;
+		TrainSpan trainSpan2;
+		if (runningTrain.Direction == RailroadDirection.East)
+		{
+			// East looks at the next span eastward, West at the previous one; a train at the end
+			// of the list has nothing ahead.
+			trainSpan = ((num == -1) ? trackAllocation[0] : ((num == trackAllocation.Count - 1) ? null : trackAllocation[num + 1]));
+			if (trainSpan == null)
+			{
+				return null;
+			}
+			trainSpan2 = trackAllocation[num];
+			return trainSpan.WestEnd - trainSpan2.EastEnd;
+		}
+		trainSpan = ((num == -1) ? trackAllocation[trackAllocation.Count - 1] : ((num == 0) ? null : trackAllocation[num - 1]));
+		if (trainSpan == null)
+		{
+			return null;
+		}
+		trainSpan2 = trackAllocation[num];
+		return trainSpan2.WestEnd - trainSpan.EastEnd;
+	}
+
+	public void StopAll()
+	{
+		foreach (Game.Train.Train train in Trains)
+		{
+			train.StopReasons.Add(StopReason.Shunting);
+		}
+	}
+
+	public float FreeSpace(RailroadDirection end)
+	{
+		List<TrainSpan> list = (from span in Trains.ToList().Select((Game.Train.Train train) => new TrainSpan(this, train))
+			orderby span.WestEnd
+			select span).ToList();
+		if (end == RailroadDirection.West)
+		{
+			// Throws on an empty track, since First and Last need at least one train.
+			return list.First().WestEnd;
+		}
+		return Track.Length - list.Last().EastEnd;
+	}
+
+	/// <summary>
+	/// Follows the route from head and returns the first other shunting track; stops at a semaphore
+	/// facing this way that is not allocated, or after two allocated ones.
+	/// </summary>
+	public static Shunting ShuntingAhead(Node head, RailroadDirection direction)
+	{
+		Node node = null;
+		Node node2 = head;
+		int num = 0;
+		do
+		{
+			if (node2 is Track track && track.Shunting != null && track != head)
+			{
+				return track.Shunting;
+			}
+			if (node2 is Semaphore semaphore && semaphore.IsActingFrom(node))
+			{
+				if (semaphore.AllocationState != Node.State.Allocated)
+				{
+					return null;
+				}
+				num++;
+			}
+			// The first step has no previous node, so it goes by direction; later steps follow the
+			// set path.
+			Node nextInPath = ((node == null) ? node2.GetNext(direction) : node2.GetNextInPath(node));
+			node = node2;
+			node2 = nextInPath;
+		}
+		while (num < 2 && node2 != null);
+		return null;
+	}
+}

@@ -1,0 +1,205 @@
+using System;
+using Game.Core;
+using Game.Hud;
+using Game.Schedule;
+using Game.Train;
+using UnityEngine;
+
+namespace Game.Score
+{
+    /// <summary>
+    /// Score that only decreases, through time played, delays, wrong platforms and missed stops; it
+    /// reaches game over at zero.
+    /// </summary>
+    public class DecreasingScore : MonoBehaviour
+    {
+        //Interval of time between penalizations
+        private const int SecondsForPoint = 30;
+
+        public ScoreInfo ScoreInfo;
+
+        // Penalización por tiempo transcurrido
+        private int penalizationFromTime;
+
+        //To calculate penalization from Time
+        private int lastTimeInSeconds;
+        
+        private bool scoringEnabled;
+
+        public String Resume =>
+            "Score overview:\n" + ScoreInfo.Resume + $"\nTime: -{penalizationFromTime}\n";
+
+        public int Score { get; private set; }
+
+        public void InitScore(int score, int initialTime)
+        {
+            Score = score;
+            ScoreInfo.ClearMessages();
+            lastTimeInSeconds = initialTime;
+            UpdateText();
+        }
+
+        public void Enable()
+        {
+            scoringEnabled = true;
+            ScoreInfo.Enable();
+            EventManager.StartListening("trainStopped", TrainStopped);
+            EventManager.StartListening("trainDisposed", TrainDisposed);
+        }
+
+        public void Disable()
+        {
+            scoringEnabled = false;
+            ScoreInfo.Disable();
+            EventManager.StopListening("trainStopped", TrainStopped);
+            EventManager.StopListening("trainDisposed", TrainDisposed);
+        }
+
+        /// <summary>
+        /// Unlike the wallet, this applies to trains without a contract too; only prototypes are
+        /// excluded.
+        /// </summary>
+        private void TrainDisposed(object[] args)
+        {
+            Train.Train train = (Train.Train) args[0];
+            if (!scoringEnabled)
+            {
+                return;
+            }
+
+            if (train.Schedule.IsPrototype)
+            {
+                return;
+            }
+
+            //Did not stop in last station
+            if (train.NextStation() != null)
+            {
+                // A missed final stop costs a fixed 30 points, the value of SecondsForPoint.
+                var penalization = SecondsForPoint;
+                NewMessage(train, $"{train.Schedule.ReportingNumber}: -{penalization} for missing {train.NextStation().Station.Name}");
+                Minus(penalization);
+            }
+            //All right!
+        }
+
+        private void UpdateText()
+        {
+            ScoreInfo.Text = $"Score: {Score}";
+        }
+
+        public void TrainStopped(object[] args)
+        {
+            Train.Train train = (Train.Train) args[0];
+            if (!scoringEnabled)
+            {
+                return;
+            }
+
+
+            if (train.Schedule.IsPrototype)
+            {
+                return;
+            }
+
+            var scheduledStop = train.LastStationBySchedule();
+            if (scheduledStop == null)
+            {
+                return;
+            }
+
+            UpdateScore(train, train.LastStation, scheduledStop);
+        }
+
+        private void UpdateScore(Train.Train train, StationVisit actualStop, StationVisit scheduledStop)
+        {
+            var delayPenalty = ComputeDelayPenalty(train, actualStop, scheduledStop);
+            if (delayPenalty > 0)
+            {
+                NewMessage(train, $"{train.Schedule.ReportingNumber}: -{delayPenalty} for delay in {actualStop.Station.Name}");
+            }
+
+            var badPlatformPenalty = ComputeBadPlatformPenalty(train, actualStop, scheduledStop);
+            if (badPlatformPenalty > 0)
+            {
+                NewMessage(train, $"{train.Schedule.ReportingNumber}: -{badPlatformPenalty} for bad platform in {actualStop.Station.Name}");
+            }
+
+            var subtrahend = delayPenalty + badPlatformPenalty;
+            if (subtrahend > 0)
+            {
+                Minus(subtrahend);
+                UpdateText();
+            }
+        }
+
+        private void NewMessage(Train.Train train,string message)
+        {
+            ScoreInfo.DisplayAndAddMessage(train, message);                    
+        }
+
+        private void Minus(int subtrahend)
+        {
+            // The score is clamped at zero, which IsGameOver then reports as the end.
+            Score = Math.Max(0, Score - subtrahend);
+        }
+
+        private static int ComputeBadPlatformPenalty(Train.Train train, StationVisit actualStop, StationVisit scheduledStop)
+        {
+            if (actualStop.Track.Equals(scheduledStop.Track)
+                || scheduledStop.NonStop || scheduledStop.Terminus)
+            {
+                return 0;
+            }
+
+            Debug.Log("Bad platform for train " + train.Schedule.ReportingNumber);
+            // A wrong platform always costs exactly one point, whatever the contract.
+            return 1;
+        }
+
+        private static int ComputeDelayPenalty(Train.Train train, StationVisit actualStop, StationVisit scheduledStop)
+        {
+            var secondsInMinute = 60;
+            var minutes = (int)actualStop.From.Subtract(scheduledStop.From).TotalSeconds / secondsInMinute;
+            Debug.Log("Difference in minutes for train " +
+                      train.Schedule.ReportingNumber + " [" + actualStop.Station.Name + "]:" + minutes);
+
+            // One point per full minute late, for example 150 seconds late costs 2.
+            var points = minutes <= 0 ? 0 : minutes;
+            return points;
+        }
+
+        /// <summary>
+        /// Called with the current game time; every full 30 seconds since the last charge costs one
+        /// point.
+        /// </summary>
+        public void UpdateRealTime(int timeInSeconds)
+        {
+            if (!scoringEnabled)
+            {
+                return;
+            }
+            var secondsElapsed = timeInSeconds - lastTimeInSeconds;
+            // The remainder is kept, because lastTimeInSeconds moves only when a point is charged,
+            // for example 75 seconds charges 2.
+            var penalization = secondsElapsed / SecondsForPoint;
+            if (penalization > 0)
+            {
+                penalizationFromTime += penalization;
+                Minus(penalization);
+                UpdateText();
+                // Updated only on a charge; otherwise partial intervals would be lost.
+                lastTimeInSeconds = timeInSeconds;    
+                ScoreInfo.DisplayMessage(null, $"-{penalization} for time played");
+            }
+        }
+
+        /// <summary>
+        /// Never true while scoring is disabled, even at zero.
+        /// </summary>
+        public bool IsGameOver()
+        {
+            return scoringEnabled && Score <= 0;
+        }
+    }
+}
