@@ -109,7 +109,7 @@ namespace Game {
 
         private void LevelCompleted(object[] args) {
             var customEventData = new Dictionary<string, object>();
-            if (currentLevelScoringModel == ScoringModel.DECREASING) {
+            if (currentLevelScoringModel == ScoringModel.DECREASING_SCORE) {
                 customEventData.Add("score", DecreasingScore.Score);
             }
 

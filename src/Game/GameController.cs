@@ -87,7 +87,7 @@ namespace Game {
         /// shows the next-level dialog.
         /// </summary>
         private void Update() {
-            if (LevelController.CurrentLevel != null && LevelController.CurrentLevel.ScoringModel == ScoringModel.BASED_ON_TIME) {
+            if (LevelController.CurrentLevel != null && LevelController.CurrentLevel.ScoringModel == Level.ScoringModel.DECREASING_SCORE) {
                 // The score is fed whole seconds of fixed time, truncated; for example, 12.9 s
                 // becomes 12.
                 DecreasingScore.UpdateRealTime((int) UnityEngine.Time.fixedTime);
@@ -456,7 +456,7 @@ namespace Game {
             // track that has a shunting semaphore on both its east and west ends. The locomotive
             // is spawned facing the opposite direction.
             var node = inDirection == RailroadDirection.East ? nextTo.East : nextTo.West;
-            var track = Interlocking.GetPossibleDestinations(node, allocationState: false).OfType<Track>().FirstOrDefault(t => {
+            var track = Interlocking.GetPossibleDestinations(node, shunting: false).OfType<Track>().FirstOrDefault(t => {
                 var east = t.East as Semaphore;
                 if (east == null || !east.IsShunting) return false;
                 var west = t.West as Semaphore;

@@ -328,7 +328,7 @@ namespace Game
         public void SpawnDebugTrain(Track trackToPut)
         {
             ScheduledTrain newTrain = new ScheduledTrainBuilder("xxxx", TimeController.CurrentTime, RailroadDirection.East)
-                .HavingMaxSpeed(200f)
+                .HavingMaxSpeed(200)
                 .HavingLocomotive()
                 .HavingPassengerCars(3)
                 .WithStop(GameController.StationRepository.GetFirst(), 1, TimeSpan.FromMinutes(1))

@@ -62,6 +62,30 @@ namespace Game.Board
         {
         }
 
+        public void PossibleToBuy()
+        {
+            State = VisualState.PossibleToBuy;
+            Refresh();
+        }
+
+        public void PossibleToRoute()
+        {
+            State = VisualState.PossibleRouteDestination;
+            Refresh();
+        }
+
+        public void HighlightForRoute()
+        {
+            State = VisualState.HighlightedForRouteDestination;
+            Refresh();
+        }
+
+        public void HighlightForBuild()
+        {
+            State = VisualState.HighlightedForBuy;
+            Refresh();
+        }
+
 
         /// <summary>
         /// Draws the switch as one polyline built from stubs on the two connected tracks. Draws

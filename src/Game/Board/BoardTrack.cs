@@ -229,6 +229,12 @@ namespace Game.Board
             Refresh();
         }
 
+        public void Select()
+        {
+            State = VisualState.Selected;
+            Refresh();
+        }
+
         private void OnMouseEnter()
         {
             if (Track.Active && State == VisualState.PossibleRouteDestination)

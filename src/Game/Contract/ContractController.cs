@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Game.Directions;
 using Game.Board;
-using Game.Logistics;
 using Game.Railroad;
 using Game.Schedule;
 using Game.Time;
 using Game.Topology;
 using Game.Train;
-using Game.Util;
 using UnityEngine;
 using UnityEngine.Assertions;
 using Debug = UnityEngine.Debug;
@@ -18,7 +15,6 @@ using Station = Game.Railroad.Station;
 using Track = Game.Railroad.Track;
 using Game.Hud;
 using UnityEngine.Events;
-using Game.Role;
 
 namespace Game.Contract
 {

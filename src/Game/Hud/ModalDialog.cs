@@ -52,8 +52,8 @@ namespace Game.Hud
 
 		public void ShowModalDialog(string title, string text,
 			string continueText, Action continueAction,
-			string skipText, Action skipAction,
-			bool hideModal)
+			string skipText = null, Action skipAction = null,
+			bool hideModal = true)
 		{
 			ContinueButtonText.text = continueText;
 			ContinueAction = continueAction;

@@ -43,7 +43,7 @@ namespace Game.Hud
 					GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal,
 						ScoreMessage.textBounds.extents.x * 2 + 20);
 
-					animationStarted = Time.realtimeSinceStartup;
+					animationStarted = UnityEngine.Time.realtimeSinceStartup;
 				}
 				else
 				{
@@ -59,7 +59,7 @@ namespace Game.Hud
 		void Fade()
 		{
 			const float animationDuration = 5f;
-			var elapsedTime = Time.realtimeSinceStartup - animationStarted;
+			var elapsedTime = UnityEngine.Time.realtimeSinceStartup - animationStarted;
 
 			// After 5 seconds the message is dropped; alpha goes slightly below 0 for this last
 			// frame.

@@ -56,7 +56,7 @@ namespace Game.Level
         public void Start()
         {
             gameController.GameBoard.ActivateAll();
-            var nextComponent = nodeRepository.GetNodeByName("Node:Track:241");
+            var nextComponent = nodeRepository.GetNodeByName("Node:Track:2:30,2-37,2");
             gameController.DisplayBoardDialog(nextComponent.GetBoardNode().GetPosition(),
                 "Create path for this train to its next station. Be aware of the correct platform.");
             EventManager.StartListening("trainStopped", TrainStopped);
@@ -136,7 +136,7 @@ namespace Game.Level
                 step++;
                 EventManager.StopListening("trainDirectionChanged", TrainRightClicked);
             }
-            else if (step == 9 && train.Schedule.ReportingNumber == "Lo000")
+            else if (step == 9 && train.Schedule.ReportingNumber == "Lo0")
             {
                 timeController.TimeNormal();
                 gameController.DisplayBoardDialog(detachedTrainTrack.GetBoardNode().GetPosition(),
@@ -149,7 +149,7 @@ namespace Game.Level
 
         private void TrainDetached(object[] args)
         {
-            var node = nodeRepository.GetNodeByName("Node:Track:70");
+            var node = nodeRepository.GetNodeByName("Node:Track:2:0,2-4,2");
             timeController.TimeNormal();
             gameController.DisplayBoardDialog(node.GetBoardNode().GetPosition(),
                 "This track segment is enclosed by shunting semaphores (you can skip them when building normal paths). Send locomotive to the shunting segment.");
@@ -163,15 +163,15 @@ namespace Game.Level
             var train = (Game.Train.Train)args[0];
             // The first stop of the locomotive on track 70 only moves to step 8; the listener
             // stays on for the stop at track 184.
-            if (step == 7 && train.Head.Name == "Node:Track:70")
+            if (step == 7 && train.Head.Name == "Node:Track:2:0,2-4,2")
             {
-                var node = nodeRepository.GetNodeByName("Node:Track:184");
+                var node = nodeRepository.GetNodeByName("Node:Track:2:19,2-23,2");
                 timeController.TimeNormal();
                 gameController.DisplayBoardDialog(node.GetBoardNode().GetPosition(),
                     "Now send the locomotive to opposite shunting segemnt. Don't forget the locomotive is facing the opposite direction so you need to reverse it by the right click.");
                 step++;
             }
-            else if (step == 8 && train.Head.Name == "Node:Track:184")
+            else if (step == 8 && train.Head.Name == "Node:Track:2:19,2-23,2")
             {
                 timeController.TimeNormal();
                 gameController.DisplayBoardDialog(train.Head.GetBoardNode().GetPosition(),

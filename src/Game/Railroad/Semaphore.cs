@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RS = Game.Sys.RouteStack;
 using Game.Board;
 
 namespace Game.Railroad

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Game.Core;
 using Game.Hud;
 using Game.Schedule;
 using Game.Train;

@@ -1,5 +1,4 @@
 using System;
-using Game.Core;
 using Game.Hud;
 using Game.Schedule;
 using Game.Train;

@@ -288,9 +288,9 @@ namespace Game.Train {
 				break;
 			}
 
-			// The rear vehicle depends on the travel direction: with A it is the last vehicle in
-			// the list.
-			Vehicle lastVehicle = Direction == RailroadDirection.A ? Vehicles.Last() : Vehicles.First();
+			// The leading vehicle depends on the travel direction: going West it is the last vehicle
+			// in the list.
+			Vehicle lastVehicle = Direction == RailroadDirection.West ? Vehicles.Last() : Vehicles.First();
 			if (!Vehicles.OfType<Locomotive>().Any()) {
 				TargetVelocity = 0;
 			}

@@ -373,17 +373,17 @@ namespace Game.Board.Build
 
         /// <summary>
         /// Building is refused while the cell's semaphore or track has any allocation state other
-        /// than None.
+        /// than Free.
         /// </summary>
         private bool IsSelectedBuildable(GridCell gridCell)
         {
             var boardSemaphore = gridCell.GetBoardSemaphore();
-            if (boardSemaphore != null && boardSemaphore.Semaphore.AllocationState != AllocationState.None)
+            if (boardSemaphore != null && boardSemaphore.Semaphore.AllocationState != Node.State.Free)
             {
                 return false;
             }
             var boardTrack = gridCell.GetBoardTrack();
-            return boardTrack == null || boardTrack.Track.AllocationState == AllocationState.None;
+            return boardTrack == null || boardTrack.Track.AllocationState == Node.State.Free;
         }
 
         private bool IsSelectedSemaphoreBuildable(GridCell gridCell)
@@ -391,7 +391,7 @@ namespace Game.Board.Build
             var boardSemaphore = gridCell.GetBoardSemaphore();
             // && binds tighter than ||: the cell either has no semaphore, or has one that is
             // unallocated and unlocked.
-            return boardSemaphore == null || boardSemaphore.Semaphore.AllocationState == AllocationState.None && !boardSemaphore.Semaphore.Locked;
+            return boardSemaphore == null || boardSemaphore.Semaphore.AllocationState == Node.State.Free && !boardSemaphore.Semaphore.Locked;
         }
 
         private bool CanBulldozeFrom(GridCell gridCell)

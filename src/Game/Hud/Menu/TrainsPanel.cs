@@ -149,7 +149,7 @@ namespace Game.Hud.Menu
 				}
 
 				// Uses real time so the detector still works while game time is stopped.
-				if (lastClick + DOUBLE_CLICK_INTERVAL >= Time.realtimeSinceStartup)
+				if (lastClick + DOUBLE_CLICK_INTERVAL >= UnityEngine.Time.realtimeSinceStartup)
 				{
 					return;
 				}
@@ -163,13 +163,13 @@ namespace Game.Hud.Menu
 				if (lastTrain == null)
 				{
 					lastTrain = train;
-					lastClick = Time.realtimeSinceStartup;
+					lastClick = UnityEngine.Time.realtimeSinceStartup;
 				}
 				else if (lastTrain != train)
 				{
 					trainsPanel.TrainClicked(lastTrain);
 					lastTrain = train;
-					lastClick = Time.realtimeSinceStartup;
+					lastClick = UnityEngine.Time.realtimeSinceStartup;
 				}
 				else
 				{

@@ -1,0 +1,7 @@
+namespace Game.Train {
+
+	public class Locomotive : Vehicle {
+
+		public override bool HasControlPost => true;
+	}
+}

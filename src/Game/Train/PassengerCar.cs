@@ -1,0 +1,7 @@
+namespace Game.Train {
+
+	public class PassengerCar : Vehicle {
+
+		public override bool HasControlPost => false;
+	}
+}
