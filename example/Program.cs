@@ -130,15 +130,13 @@ void PressButton(string path)
     }
 }
 
-// Like GameObject.Find, but the path may also start below the roots.
+// An active object whose path is PATH or ends with /PATH; "PATH#2" is the second such object.
 GameObject FindObject(string path)
 {
-    var found = GameObject.Find(path);
-    if (found) return found;
-    var parts = path.Split('/', 2);
-    return ActiveObjects().Where(go => go.name == parts[0])
-        .Select(go => parts.Length == 1 ? go.transform : go.transform.Find(parts[1]))
-        .FirstOrDefault(t => t && t.gameObject.activeInHierarchy)?.gameObject;
+    var hash = path.LastIndexOf('#');
+    var index = hash > 0 && int.TryParse(path[(hash + 1)..], out var number) ? number - 1 : 0;
+    if (hash > 0 && index >= 0) path = path[..hash];
+    return ActiveObjects().Where(go => PathOf(go) == path || PathOf(go).EndsWith("/" + path)).Skip(index).FirstOrDefault();
 }
 
 IEnumerable<GameObject> ActiveObjects()

@@ -110,8 +110,6 @@ namespace Scenes
             var trackRoot = Child(prefabs, "BoardTrack");
             Kinematic(trackRoot);
             var trackMeshObject = Child(trackRoot, "TrackMesh");
-            trackMeshObject.AddComponent<MeshFilter>();
-            trackMeshObject.AddComponent<MeshRenderer>();
             Kinematic(trackMeshObject);
             trackMeshObject.AddComponent<TrackMesh>();
             WorldText(trackRoot, "PlatformNumber");
@@ -119,7 +117,6 @@ namespace Scenes
 
             var semaphoreRoot = Child(prefabs, "BoardSemaphore");
             semaphoreRoot.layer = boardLayer;
-            semaphoreRoot.AddComponent<SpriteRenderer>();
             // The sprite sits 24 units beside the grid point; the collider covers the point itself.
             Box(semaphoreRoot, new Vector3(24, 0, 0), new Vector3(48, 1, 48));
             var semaphorePrefab = semaphoreRoot.AddComponent<BoardSemaphore>();
@@ -138,8 +135,6 @@ namespace Scenes
             Kinematic(autoBlockRoot);
             var autoBlockMeshObject = Child(autoBlockRoot, "AutoBlockMesh");
             autoBlockMeshObject.layer = boardLayer;
-            autoBlockMeshObject.AddComponent<MeshFilter>();
-            autoBlockMeshObject.AddComponent<MeshRenderer>();
             Box(autoBlockMeshObject, Vector3.zero, Vector3.zero);
             var autoBlockMesh = autoBlockMeshObject.AddComponent<AutoBlockMesh>();
             var arrow1 = Child(autoBlockRoot, "DirectionArrow1").AddComponent<SpriteRenderer>();
@@ -169,8 +164,6 @@ namespace Scenes
             var trainRoot = Child(prefabs, "BoardTrain");
             var trainMeshObject = Child(trainRoot, "TrainMesh");
             trainMeshObject.layer = boardLayer;
-            trainMeshObject.AddComponent<MeshFilter>();
-            trainMeshObject.AddComponent<MeshRenderer>();
             Kinematic(trainMeshObject);
             trainMeshObject.AddComponent<TrainMesh>();
             WorldText(trainRoot, "ReportingNumber");
@@ -352,7 +345,9 @@ namespace Scenes
             contractDetails.PenalizationsText = NewText(contractDetailsRoot, "Penalizations", "");
             contractDetails.StatusText = NewText(contractDetailsRoot, "Status", "");
             contractDetails.Destinations = UiChild(contractDetailsRoot, "Destinations");
+            // Shown by ContractDetails while a NEW contract is on display.
             contractDetails.RunTrainPanel = UiChild(contractDetailsRoot, "RunTrain");
+            contractDetails.RunTrainPanel.SetActive(false);
             contractDetails.Reject = NewButton(contractDetailsRoot, "Reject", "Reject", contractDetails.RejectContract);
             var trackButtons = new Button[8];
             for (var i = 0; i < trackButtons.Length; i++)

@@ -122,7 +122,7 @@ namespace Game.Level
         }
 
         /// <summary>
-        /// Handles two reversals: Os1000 at step 2, and the detached locomotive "Lo000" at step 9.
+        /// Handles two reversals: Os1000 at step 2, and the detached locomotive "Lo0" at step 9.
         /// The listener is removed after each one and subscribed again for the second.
         /// </summary>
         private void TrainRightClicked(object[] args)
@@ -161,8 +161,8 @@ namespace Game.Level
         private void TrainStoppedAtSemaphore(object[] args)
         {
             var train = (Game.Train.Train)args[0];
-            // The first stop of the locomotive on track 70 only moves to step 8; the listener
-            // stays on for the stop at track 184.
+            // The first stop of the locomotive on track 0,2-4,2 only moves to step 8; the listener
+            // stays on for the stop at track 19,2-23,2.
             if (step == 7 && train.Head.Name == "Node:Track:2:0,2-4,2")
             {
                 var node = nodeRepository.GetNodeByName("Node:Track:2:19,2-23,2");

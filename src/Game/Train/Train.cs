@@ -288,9 +288,9 @@ namespace Game.Train {
 				break;
 			}
 
-			// The leading vehicle depends on the travel direction: going West it is the last vehicle
+			// The leading vehicle depends on the travel direction: going East it is the last vehicle
 			// in the list.
-			Vehicle lastVehicle = Direction == RailroadDirection.West ? Vehicles.Last() : Vehicles.First();
+			Vehicle lastVehicle = Direction == RailroadDirection.East ? Vehicles.Last() : Vehicles.First();
 			if (!Vehicles.OfType<Locomotive>().Any()) {
 				TargetVelocity = 0;
 			}
