@@ -418,7 +418,7 @@ namespace Game.Board.Build
         }
 
         /// <summary>
-        /// A horizontal track gets a new signal, always facing west first. On an existing signal,
+        /// A horizontal track gets a new signal, always facing east first. On an existing signal,
         /// the same kind of tool flips its direction, while the other kind converts it and keeps
         /// the direction. Refresh is called only when the kind changes.
         /// </summary>
@@ -433,7 +433,7 @@ namespace Game.Board.Build
                     throw new InvalidOperationException("No track clicked when placing semaphore.");
                 }
                 GameBoard.SplitTrackWithSemaphore(gridCell.GetPoint(), boardTrack, typeToBuild == TypeToBuild.ShuntingSemaphore);
-                gridCell.SetContent(typeToBuild == TypeToBuild.Semaphore ? GridCell.ContentType.SemaphoreWest : GridCell.ContentType.ShuntingSemaphoreWest);
+                gridCell.SetContent(typeToBuild == TypeToBuild.Semaphore ? GridCell.ContentType.SemaphoreEast : GridCell.ContentType.ShuntingSemaphoreEast);
                 return;
             }
             // Change the semaphore/shunting semaphore
@@ -518,12 +518,12 @@ namespace Game.Board.Build
                 throw new InvalidOperationException("No semaphore clicked when removing a semaphore.");
             }
             var endpoint = GameBoard.RemoveSemaphore(boardSemaphore);
-            // The cell's end-of-track side is East when the remaining track has no West link,
-            // otherwise West.
+            // The cell's end-of-track side is West when the remaining track has no West link,
+            // otherwise East.
             if (endpoint != null && endpoint.EndOfTrack != null)
             {
                 // Set this cell as end of track
-                gridCell.EndOfTrack = endpoint.EndOfTrack.West == null ? RailroadDirection.East : RailroadDirection.West;
+                gridCell.EndOfTrack = endpoint.EndOfTrack.West == null ? RailroadDirection.West : RailroadDirection.East;
             }
             // An emptied cell stays empty; anything else falls back to horizontal track.
             if (gridCell.Content != GridCell.ContentType.Null)
@@ -1408,7 +1408,7 @@ namespace Game.Board.Build
                     if (newOtherGridCell.IsTrack())
                     {
                         var direction = deltacolumn.SequenceEqual(GridCell.E) || deltacolumn.SequenceEqual(GridCell.Ne) ||
-                                        deltacolumn.SequenceEqual(GridCell.Se) ? RailroadDirection.East : RailroadDirection.West;
+                                        deltacolumn.SequenceEqual(GridCell.Se) ? RailroadDirection.West : RailroadDirection.East;
                         CreateEndOfTrack(newOtherGridCell.GetPoint(), track, direction);
                         if (isEastToSwitch)
                         {
