@@ -226,10 +226,12 @@ namespace Game.Board.Build
 
         public void Hide()
         {
+            gameObject.SetActive(false);
         }
 
         public void Show()
         {
+            gameObject.SetActive(true);
         }
 
         public void Clear()
@@ -626,7 +628,7 @@ namespace Game.Board.Build
             // starting on the whole track, side doesn't matter
             if (currentlyBuiltTrack.Direction == RailroadDirection.East && currentlyBuiltTrack.Origin.IsTrack() ||
                 // starting on the start of track, the track is reversed
-                continueTrackIn == RailroadDirection.West && currentlyBuiltTrack.Origin.IsTrack() && currentlyBuiltTrack.Origin.EndOfTrack != null)
+                continueTrackIn == RailroadDirection.East && currentlyBuiltTrack.Origin.IsTrack() && currentlyBuiltTrack.Origin.EndOfTrack != null)
             {
                 currentlyBuiltTrack.Origin.SetContent(newTrackDirection);
             }
