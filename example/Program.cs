@@ -84,19 +84,19 @@ while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
 }
 return 0;
 
-// The pointer moves to the collider's screen point for a frame (mouse enter), then the button goes
-// down for one frame and up the next.
+// The pointer moves to the collider's screen point (an object without one: its position) for a
+// frame (mouse enter), then the button goes down for one frame and up the next.
 void Click(string path, int button)
 {
     var go = FindObject(path);
     var collider = go ? go.GetComponentInChildren<Collider>() : null;
     var camera = Camera.main;
-    if (!collider || !camera)
+    if (!go || !camera)
     {
-        Console.WriteLine(!go ? $"No active object '{path}'." : !collider ? $"'{path}' has no collider." : "No main camera.");
+        Console.WriteLine(!go ? $"No active object '{path}'." : "No main camera.");
         return;
     }
-    Input.SetMousePosition(camera.WorldToScreenPoint(collider.bounds.center));
+    Input.SetMousePosition(camera.WorldToScreenPoint(collider ? collider.bounds.center : go.transform.position));
     Engine.Frame();
     Input.PressMouseButton(button);
     Engine.Frame();

@@ -198,7 +198,7 @@ namespace InputControl
                 }
                 else if (Input.GetMouseButtonDown(1))
                 {
-                    GameController.ClearSelection();
+                    GameController.ClearSelection(notify: true);
                     this.GameController.HideDetailPanel();
                     EventManager.TriggerEvent("nothingRightClicked", null);
                 }
