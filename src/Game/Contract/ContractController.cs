@@ -194,10 +194,10 @@ namespace Game.Contract
             // ends below; otherwise one locomotive goes at the front or rear depending on West or
             // East.
             RailroadDirection? majorDirection = TrainTypeConfig.Bidirectional(contract.TrainType) ? (RailroadDirection?)null : contract.RoutingResult.MajorDirection;
-            // On a sink track the train starts heading toward the sink, not in the routed initial
-            // direction.
+            // On a sink track the train enters from the sink, so it heads away from it, not in the
+            // routed initial direction.
             RailroadDirection direction = startTrack.IsSinkTrack
-                ? startTrack.West is Sink ? RailroadDirection.West : RailroadDirection.East : contract.RoutingResult.InitialDirection;
+                ? startTrack.West is Sink ? RailroadDirection.East : RailroadDirection.West : contract.RoutingResult.InitialDirection;
             ScheduledTrainBuilder scheduledTrainBuilder = new ScheduledTrainBuilder(reportingNumber, TimeController.CurrentTime, direction)
                 .PrototypeForContract(contract).HavingMaxSpeed(contract.MaxSpeed);
             scheduledTrainBuilder.WithContractedStationVisit(contract.Origin, originTrack);
