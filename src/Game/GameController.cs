@@ -337,6 +337,8 @@ namespace Game {
             private readonly ScheduledTrainRepository.SavedScheduledTrainRepository savedSchedulerTrainRepository;
             private readonly BoardCamera.SavedBoardCamera savedBoardCamera;
             private readonly AnalyticsController.SavedAnalyticsController savedAnalyticsController;
+            private readonly DecreasingScore.SavedDecreasingScore savedDecreasingScore;
+            private readonly CryptoCurrencyWallet.SavedCryptoCurrencyWallet savedWallet;
 
             public SavedGame(GameController gameController) {
                 savedInterlocking = new Interlocking.SavedInterlocking(gameController.Interlocking);
@@ -350,6 +352,8 @@ namespace Game {
                 savedSchedulerTrainRepository = new ScheduledTrainRepository.SavedScheduledTrainRepository(ScheduledTrainRepository);
                 savedBoardCamera = new BoardCamera.SavedBoardCamera();
                 savedAnalyticsController = new AnalyticsController.SavedAnalyticsController(gameController.AnalyticsController);
+                savedDecreasingScore = new DecreasingScore.SavedDecreasingScore(gameController.DecreasingScore);
+                savedWallet = new CryptoCurrencyWallet.SavedCryptoCurrencyWallet(gameController.LevelController.Wallet);
             }
 
             /// <summary>
@@ -370,6 +374,8 @@ namespace Game {
                 savedBuyController.Load(gameController.BuyController);
                 savedBoardCamera.Load();
                 savedAnalyticsController.Load(gameController.AnalyticsController);
+                savedDecreasingScore.Load(gameController.DecreasingScore);
+                savedWallet.Load(gameController.LevelController.Wallet);
             }
         }
 

@@ -625,12 +625,14 @@ namespace Game
             private readonly List<SavedTrainFull> trains;
             private readonly List<ScheduledTrain.SavedScheduledTrainReference> waitingForTrack;
             private readonly int locomotiveNumber;
+            private readonly List<ScheduledTrain.SavedScheduledTrainReference> history;
 
             public SavedTrainController(TrainController trainController)
             {
                 trains = trainController.Trains.Select(train => new SavedTrainFull(train)).ToList();
                 waitingForTrack = trainController.waitingForTrack.Select(train => new ScheduledTrain.SavedScheduledTrainReference(train)).ToList();
                 locomotiveNumber = trainController.locomotiveNumber;
+                history = trainController.TrainHistory.Keys.Select(train => new ScheduledTrain.SavedScheduledTrainReference(train)).ToList();
             }
 
 
@@ -638,8 +640,7 @@ namespace Game
             {
                 trainController.Clear();
                 // Clear runs first, so old board trains are removed and the counter is reset
-                // before the saved values are applied. Only loaded trains get their history
-                // entries overwritten.
+                // before the saved values are applied.
                 trainController.Trains = trains.Select(savedTrain =>
                 {
                     BoardTrain boardTrain = Instantiate(trainController.TrainPrefab);
@@ -652,6 +653,19 @@ namespace Game
 
                 trainController.waitingForTrack = waitingForTrack.Select(train => train.Load()).ToList();
 
+                // The history is keyed by the restored schedules. A disposed schedule gets a
+                // disposed stand-in train, so it does not count as still to dispatch.
+                trainController.TrainHistory.Clear();
+                history.Select(reference => reference.Load()).ForEach(schedule =>
+                {
+                    Train.Train disposed = schedule.Disposed ? ScriptableObject.CreateInstance<Train.Train>() : null;
+                    if (disposed != null)
+                    {
+                        disposed.Schedule = schedule;
+                        disposed.Disposed = true;
+                    }
+                    trainController.TrainHistory[schedule] = disposed;
+                });
                 trainController.Trains.ForEach(train => trainController.TrainHistory[train.Schedule] = train);
                 trainController.locomotiveNumber = locomotiveNumber;
             }

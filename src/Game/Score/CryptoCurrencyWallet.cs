@@ -22,6 +22,31 @@ namespace Game.Score
 
         private bool economyEnabled;
 
+        [Serializable]
+        public class SavedCryptoCurrencyWallet
+        {
+            private readonly int moneyAmount;
+            private readonly int experiencePoints;
+
+            public SavedCryptoCurrencyWallet(CryptoCurrencyWallet wallet)
+            {
+                moneyAmount = wallet.MoneyAmount;
+                experiencePoints = wallet.experiencePoints;
+            }
+
+            public void Load(CryptoCurrencyWallet wallet)
+            {
+                wallet.MoneyAmount = moneyAmount;
+                wallet.experiencePoints = experiencePoints;
+                // The score text is shared with DecreasingScore, so it is written only while the
+                // economy is on.
+                if (wallet.economyEnabled)
+                {
+                    wallet.UpdateText();
+                }
+            }
+        }
+
         public void InitWallet(int initialAmount)
         {
             MoneyAmount = initialAmount;

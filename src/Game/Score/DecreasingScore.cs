@@ -30,6 +30,36 @@ namespace Game.Score
 
         public int Score { get; private set; }
 
+        [Serializable]
+        public class SavedDecreasingScore
+        {
+            private readonly int score;
+            private readonly int penalizationFromTime;
+            private readonly int secondsSinceLastPoint;
+
+            public SavedDecreasingScore(DecreasingScore decreasingScore)
+            {
+                score = decreasingScore.Score;
+                penalizationFromTime = decreasingScore.penalizationFromTime;
+                secondsSinceLastPoint = (int) UnityEngine.Time.fixedTime - decreasingScore.lastTimeInSeconds;
+            }
+
+            /// <summary>
+            /// The time charge counts fixed time since the program started, so the last charge is
+            /// put back relative to the current fixed time.
+            /// </summary>
+            public void Load(DecreasingScore decreasingScore)
+            {
+                decreasingScore.Score = score;
+                decreasingScore.penalizationFromTime = penalizationFromTime;
+                decreasingScore.lastTimeInSeconds = (int) UnityEngine.Time.fixedTime - secondsSinceLastPoint;
+                if (decreasingScore.scoringEnabled)
+                {
+                    decreasingScore.UpdateText();
+                }
+            }
+        }
+
         public void InitScore(int score, int initialTime)
         {
             Score = score;
