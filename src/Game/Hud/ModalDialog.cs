@@ -77,7 +77,10 @@ namespace Game.Hud
 			}
 
 			// Game time stops for every dialog and resumes when Continue or Skip is clicked.
-			TimeController.StopTime();
+			if (!IsEnabled())
+			{
+				TimeController.StopTime();
+			}
 			Enable(title, text);
 		}
 
@@ -89,9 +92,10 @@ namespace Game.Hud
 		public void ContinueClicked()
 		{
 			Debug.Log("Modal Continue clicked");
-			// Disabled before the action runs, so the action can open another dialog; time still
-			// resumes afterwards.
+			// Disabled and time resumed before the action runs, so the action can open another
+			// dialog that stops time again, and a level it loads starts at normal speed.
 			Disable();
+			TimeController.ResumeTime();
 
 			if (ContinueAction != null)
 			{
@@ -99,22 +103,19 @@ namespace Game.Hud
 				// Cleared after the call, so an action that sets a new ContinueAction loses it.
 				ContinueAction = null;
 			}
-
-			TimeController.ResumeTime();
 		}
 
 		public void SkipClicked()
 		{
 			Debug.Log("Modal Skip clicked");
 			Disable();
+			TimeController.ResumeTime();
 
 			if (SkipAction != null)
 			{
 				SkipAction.Invoke();
 				SkipAction = null;
 			}
-
-			TimeController.ResumeTime();
 		}
 	}
 }

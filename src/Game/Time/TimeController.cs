@@ -36,6 +36,7 @@ using System;
          /// Zero means running; while paused it holds the speed to restore on resume.
          /// </summary>
          private int pausedMultiplier = 0;
+         private int stopCount;
          public TimeSpan CurrentTime { get; private set; }
 
          private void Update()
@@ -93,17 +94,25 @@ using System;
          }
 
          /// <summary>
-         /// Calling this twice in a row stores 0 as the paused speed, and ResumeTime then leaves
-         /// time stopped.
+         /// Stops nest: only the first saves the running speed, and time runs again once every
+         /// StopTime has had its ResumeTime.
          /// </summary>
          public void StopTime()
          {
+             if (stopCount++ > 0)
+             {
+                 return;
+             }
              pausedMultiplier = timeMultiplier;
              timeMultiplier = 0;
          }
 
          public void ResumeTime()
          {
+             if (stopCount == 0 || --stopCount > 0)
+             {
+                 return;
+             }
              timeMultiplier = pausedMultiplier;
              pausedMultiplier = 0;
          }
