@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// String-keyed event bus; every static call goes through the lazily found scene instance, so one
@@ -12,6 +13,8 @@ public class EventManager : MonoBehaviour
     public class MyUnityEvent : UnityEvent<object[]> { }
 
     private Dictionary<string, MyUnityEvent> eventDictionary;
+    // Every listener with its event name, so that StopListening(target) finds an object's listeners.
+    private readonly List<KeyValuePair<string, UnityAction<object[]>>> listeners = new List<KeyValuePair<string, UnityAction<object[]>>>();
 
     // ApplicationEvents
     public const string NodeClicked = "nodeClicked";
@@ -88,6 +91,7 @@ public class EventManager : MonoBehaviour
             thisEvent.AddListener(listener);
             instance.eventDictionary.Add(eventName, thisEvent);
         }
+        instance.listeners.Add(new KeyValuePair<string, UnityAction<object[]>>(eventName, listener));
     }
 
     public static void StopListening(string eventName, UnityAction<object[]> listener)
@@ -95,10 +99,23 @@ public class EventManager : MonoBehaviour
         // Skips the lookup if no instance was ever found, so tearing down doesn't search the scene
         // for a manager.
         if (eventManager == null) return;
+        instance.listeners.Remove(new KeyValuePair<string, UnityAction<object[]>>(eventName, listener));
         MyUnityEvent thisEvent = null;
         if (instance.eventDictionary.TryGetValue(eventName, out thisEvent))
         {
             thisEvent.RemoveListener(listener);
+        }
+    }
+
+    /// <summary>
+    /// Stops every listener that is a method of the target, such as a level that is replaced.
+    /// </summary>
+    public static void StopListening(object target)
+    {
+        if (eventManager == null) return;
+        foreach (var listener in instance.listeners.Where(listener => listener.Value.Target == target).ToList())
+        {
+            StopListening(listener.Key, listener.Value);
         }
     }
 

@@ -68,26 +68,7 @@ namespace Game
             // no timetable or scoring is set up.
             if (CurrentLevel != null)
             {
-                switch (CurrentLevel.ScoringModel)
-                {
-                    case ScoringModel.DECREASING_SCORE:
-                        Wallet.Disable();
-                        DecreasingScore.Enable();
-                        // Game time is cut to whole seconds for the score start.
-                        DecreasingScore.InitScore(CurrentLevel.InitialScore, (int) UnityEngine.Time.fixedTime);
-                       
-                        break;
-                    case ScoringModel.ECONOMY:
-                        DecreasingScore.Disable();
-                        Wallet.Enable();
-                        Wallet.InitWallet(CurrentLevel.InitialScore);
-                        
-                        break;
-                    default:
-                        DecreasingScore.Disable();
-                        DecreasingScore.Disable();
-                        break;
-                }
+                EnableScoring();
 
                 var trains = CurrentLevel.CreateTimetable(levelInstance.Stations);
                 Timetable.SetTrains(trains);
@@ -102,6 +83,37 @@ namespace Game
             EventManager.TriggerEvent("LevelStarted", CurrentLevel);
 
             return levelInstance;
+        }
+
+        /// <summary>
+        /// Turns on the level's scoring model with its initial score; a Load then puts back the
+        /// saved score.
+        /// </summary>
+        private void EnableScoring()
+        {
+            // Both are switched off first, so a level loaded again doesn't listen twice.
+            DecreasingScore.Disable();
+            Wallet.Disable();
+            switch (CurrentLevel.ScoringModel)
+            {
+                case ScoringModel.DECREASING_SCORE:
+                    Wallet.Disable();
+                    DecreasingScore.Enable();
+                    // Game time is cut to whole seconds for the score start.
+                    DecreasingScore.InitScore(CurrentLevel.InitialScore, (int) UnityEngine.Time.fixedTime);
+                   
+                    break;
+                case ScoringModel.ECONOMY:
+                    DecreasingScore.Disable();
+                    Wallet.Enable();
+                    Wallet.InitWallet(CurrentLevel.InitialScore);
+                    
+                    break;
+                default:
+                    DecreasingScore.Disable();
+                    Wallet.Disable();
+                    break;
+            }
         }
 
         private LevelInstance LoadLevelCore(string levelName)
@@ -133,12 +145,18 @@ namespace Game
                     oldLevelData.StationsTopology,
                     oldLevelData.LevelRows, oldLevelData.MaxColumns);
                 levelController.LoadLevelCore(currentLevel, levelData);
+                levelController.EnableScoring();
             }
 
         }
 
         private LevelInstance LoadLevelCore(string levelName, LevelData levelData)
         {
+            // The level that is replaced no longer reacts to events.
+            if (CurrentLevel != null)
+            {
+                EventManager.StopListening(CurrentLevel);
+            }
             TimeController.ResetTime();
             GameBoard.LoadBoardForLevel(levelData);
 

@@ -46,6 +46,37 @@ namespace IntegrationTests
             Directory.Delete(folder, true);
         }
 
+        /// <summary>
+        /// A level1 save loaded while tutorial1 runs: the saved score is shown and charged, and
+        /// tutorial1 no longer reacts to the loaded level's events.
+        /// </summary>
+        [UnityTest]
+        public IEnumerator LoadSaveOfAnotherLevel()
+        {
+            SetupScene();
+            yield return new WaitForEndOfFrame();
+            GameController.LevelController.LoadLevel("level1");
+            GameController.ModalDialog.ContinueClicked();
+            yield return new WaitForSeconds(31);
+            int savedScore = GameController.DecreasingScore.Score;
+            Assert.Less(savedScore, 30);
+            string folder = Path.Combine(Path.GetTempPath(), "saveLoadTest-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", folder);
+            GameController.Save("otherLevel");
+
+            GameController.LevelController.LoadLevel("tutorial1");
+            GameController.ModalDialog.ContinueClicked();
+            GameController.Load("otherLevel");
+            Assert.AreEqual("Score: " + savedScore, GameController.DecreasingScore.ScoreInfo.ScoreText.text);
+            Assert.IsTrue(GameController.DecreasingScore.ScoreInfo.gameObject.activeSelf);
+            var train = GameController.TrainController.Trains.First();
+            Assert.DoesNotThrow(() => EventManager.TriggerEvent("trainStoppedAtSemaphore", train));
+            EventManager.TriggerEvent("trainDisposed", train);
+            Assert.Less(GameController.DecreasingScore.Score, savedScore);
+            Directory.Delete(folder, true);
+        }
+
         private List<string> TrainStates()
         {
             return GameController.TrainController.Trains
