@@ -70,9 +70,10 @@ while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
                 Console.WriteLine(PathOf(go));
             break;
         case "texts":
-            // Visible ones: enabled, not empty, and not on an object whose renderer is switched off.
+            // Visible ones: enabled, not empty, not on an object whose renderer is switched off, and not
+            // under a CanvasGroup faded out.
             foreach (var text in ActiveObjects().SelectMany(go => go.GetComponents<TMP_Text>())
-                         .Where(t => t.enabled && !string.IsNullOrEmpty(t.text) && t.GetComponent<Renderer>()?.enabled != false))
+                         .Where(t => t.enabled && !string.IsNullOrEmpty(t.text) && t.GetComponent<Renderer>()?.enabled != false && !FadedOut(t.transform)))
                 Console.WriteLine($"{PathOf(text.gameObject)}: {text.text?.Replace("\n", "\\n")}");
             break;
         case "quit":
@@ -145,6 +146,8 @@ IEnumerable<GameObject> ActiveObjects()
         new[] { t }.Concat(Enumerable.Range(0, t.childCount).Select(t.GetChild).Where(c => c.gameObject.activeSelf).SelectMany(Below));
     return Engine.RootObjects.Where(r => r.activeSelf).SelectMany(r => Below(r.transform)).Select(t => t.gameObject);
 }
+
+bool FadedOut(Transform t) => t && (t.GetComponent<CanvasGroup>() is { enabled: true, alpha: <= 0f } || FadedOut(t.parent));
 
 string PathOf(GameObject go) => go.transform.parent ? PathOf(go.transform.parent.gameObject) + "/" + go.name : go.name;
 

@@ -318,8 +318,7 @@ namespace Scenes
             var detailPanel = detailPanelRoot.AddComponent<DetailPanel>();
 
             var trainInfoRoot = UiChild(detailPanelRoot, "TrainInfo");
-            trainInfoRoot.AddComponent<CanvasGroup>();
-            trainInfoRoot.AddComponent<Animator>();
+            PanelStates(trainInfoRoot.AddComponent<CanvasGroup>(), trainInfoRoot.AddComponent<Animator>());
             var trainInfo = trainInfoRoot.AddComponent<TrainInfo>();
             trainInfo.DestinationLinePrefab = destinationRoot;
             trainInfo.TrainController = trainController;
@@ -333,8 +332,7 @@ namespace Scenes
             trainInfo.ConvertInfo = Label(NewButton(trainInfoRoot, "ConvertInfo", "", trainInfo.ConvertToClicked));
 
             var contractDetailsRoot = UiChild(detailPanelRoot, "ContractDetails");
-            contractDetailsRoot.AddComponent<CanvasGroup>();
-            contractDetailsRoot.AddComponent<Animator>();
+            PanelStates(contractDetailsRoot.AddComponent<CanvasGroup>(), contractDetailsRoot.AddComponent<Animator>());
             var contractDetails = contractDetailsRoot.AddComponent<ContractDetails>();
             contractDetails.DestinationLinePrefab = destinationRoot;
             contractDetails.ContractController = contractController;
@@ -582,6 +580,23 @@ namespace Scenes
             }
 
             return button;
+        }
+
+        /// <summary>
+        /// A detail view's animator states: PanelMovesIn brings the view in; PanelMovesOut fades it out,
+        /// not interactable, and ends with the Reset event. The view starts out.
+        /// </summary>
+        private static void PanelStates(CanvasGroup group, Animator animator)
+        {
+            void View(bool shown)
+            {
+                group.alpha = shown ? 1f : 0f;
+                group.interactable = group.blocksRaycasts = shown;
+            }
+
+            animator.AddState("PanelMovesIn", 0.25f, () => View(true), null);
+            animator.AddState("PanelMovesOut", 0.25f, () => View(false), "Reset");
+            animator.Play("PanelMovesOut");
         }
 
         private static TextMeshProUGUI Label(Button button)

@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine (no rendering): renderers, meshes, materials and sprites only hold
-// their data; Animator remembers the state it was told to play; canvas parts hold their settings.
+// their data; Animator plays the states its scene gives it; canvas parts hold their settings.
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -147,8 +149,33 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         internal string state;
+        private readonly Dictionary<string, (float length, Action clip, string endEvent)> states = new Dictionary<string, (float, Action, string)>();
+        private string endEvent;
+        private float endTime;
 
-        public void Play(string stateName) => state = stateName;
+        /// <summary>A controller's state: its clip's length, what the clip sets, and the method an event at its end calls (or null).</summary>
+        public void AddState(string stateName, float length, Action clip, string endEvent) => states[stateName] = (length, clip, endEvent);
+
+        /// <summary>Starts the state, as Unity does, unless it is already the current one; its clip applies at once.</summary>
+        public void Play(string stateName)
+        {
+            if (stateName == state) return;
+            state = stateName;
+            endEvent = null;
+            if (!states.TryGetValue(stateName, out var found)) return;
+            found.clip();
+            (endEvent, endTime) = (found.endEvent, Time.time + found.length);
+        }
+
+        // The animation event at the clip's end calls the method on every script of this object.
+        private void Update()
+        {
+            if (endEvent == null || Time.time < endTime) return;
+            var methodName = endEvent;
+            endEvent = null;
+            foreach (var script in gameObject.GetComponents<MonoBehaviour>())
+                Engine.Call(script, script.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null));
+        }
     }
 
     public sealed class CanvasGroup : Behaviour
