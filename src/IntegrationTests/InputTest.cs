@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Linq;
-using Game;
 using Game.Board;
 using Game.Hud.Menu;
 using NUnit.Framework;

@@ -11,9 +11,29 @@ namespace IntegrationTests
 {
     public class SaveLoadTest : BaseIntegrationTest
     {
+        private string folder;
+        private string oldDataPath;
+
+        [SetUp]
+        public void UseTemporaryFolder()
+        {
+            folder = Path.Combine(Path.GetTempPath(), "saveLoadTest-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            oldDataPath = Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH");
+            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", folder);
+        }
+
+        [TearDown]
+        public void RestoreDataPath()
+        {
+            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", oldDataPath);
+            Directory.Delete(folder, true);
+        }
+
         /// <summary>
-        /// Saves level1 with trains on the board, lets the game run on, then loads the save and
-        /// expects the time and the trains of the save back, and time running again.
+        /// Saves level1 with trains on the board, lets the game run on and changes score and money,
+        /// then loads the save and expects the time, trains, score and money of the save back, and
+        /// time running again.
         /// </summary>
         [UnityTest]
         public IEnumerator SaveAndLoad()
@@ -24,10 +44,9 @@ namespace IntegrationTests
             GameController.ModalDialog.ContinueClicked();
             GameController.TimeController.TimeFaster();
             yield return new WaitForSeconds(5);
+            GameController.DecreasingScore.InitScore(25, (int) Time.fixedTime);
+            GameController.LevelController.Wallet.InitWallet(700);
 
-            string folder = Path.Combine(Path.GetTempPath(), "saveLoadTest-" + Guid.NewGuid());
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", folder);
             TimeSpan savedTime = GameController.TimeController.CurrentTime;
             List<string> savedTrains = TrainStates();
             int savedToDispatch = GameController.TrainController.TrainsToDispatchCount();
@@ -36,14 +55,17 @@ namespace IntegrationTests
 
             yield return new WaitForSeconds(4);
             CollectionAssert.AreNotEqual(savedTrains, TrainStates());
+            GameController.DecreasingScore.InitScore(10, (int) Time.fixedTime);
+            GameController.LevelController.Wallet.InitWallet(100);
 
             GameController.Load("saveLoadTest");
             Assert.AreEqual(savedTime, GameController.TimeController.CurrentTime);
             CollectionAssert.AreEqual(savedTrains, TrainStates());
             Assert.AreEqual(savedToDispatch, GameController.TrainController.TrainsToDispatchCount());
+            Assert.AreEqual(25, GameController.DecreasingScore.Score);
+            Assert.AreEqual(700, GameController.LevelController.Wallet.MoneyAmount);
             yield return new WaitForSeconds(1);
             Assert.Greater(GameController.TimeController.CurrentTime, savedTime);
-            Directory.Delete(folder, true);
         }
 
         /// <summary>
@@ -57,24 +79,20 @@ namespace IntegrationTests
             yield return new WaitForEndOfFrame();
             GameController.LevelController.LoadLevel("level1");
             GameController.ModalDialog.ContinueClicked();
-            yield return new WaitForSeconds(31);
-            int savedScore = GameController.DecreasingScore.Score;
-            Assert.Less(savedScore, 30);
-            string folder = Path.Combine(Path.GetTempPath(), "saveLoadTest-" + Guid.NewGuid());
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", folder);
+            GameController.TimeController.TimeFaster();
+            yield return new WaitForSeconds(5);
+            GameController.DecreasingScore.InitScore(25, (int) Time.fixedTime);
             GameController.Save("otherLevel");
 
             GameController.LevelController.LoadLevel("tutorial1");
             GameController.ModalDialog.ContinueClicked();
             GameController.Load("otherLevel");
-            Assert.AreEqual("Score: " + savedScore, GameController.DecreasingScore.ScoreInfo.ScoreText.text);
+            Assert.AreEqual("Score: 25", GameController.DecreasingScore.ScoreInfo.ScoreText.text);
             Assert.IsTrue(GameController.DecreasingScore.ScoreInfo.gameObject.activeSelf);
             var train = GameController.TrainController.Trains.First();
             Assert.DoesNotThrow(() => EventManager.TriggerEvent("trainStoppedAtSemaphore", train));
             EventManager.TriggerEvent("trainDisposed", train);
-            Assert.Less(GameController.DecreasingScore.Score, savedScore);
-            Directory.Delete(folder, true);
+            Assert.Less(GameController.DecreasingScore.Score, 25);
         }
 
         private List<string> TrainStates()

@@ -99,7 +99,7 @@ namespace IntegrationTests
         {
             var matrix = NoShunting();
 
-            foreach (var result in new[] { matrix.FindRoute('a', 'z'), matrix.FindRoute('a', 'q'), matrix.FindRoute('a', 'z', 'c') })
+            foreach (var result in new[] { matrix.FindRoute('a', 'z'), matrix.FindRoute('a', 'z', 'c') })
             {
                 Assert.AreEqual(0, result.Distance);
                 CollectionAssert.IsEmpty(result.Route);

@@ -291,7 +291,6 @@ namespace Scenes
             contractsPanel.Content = UiChild(contractsPanelRoot, "Content");
             var autoAcceptRoot = UiChild(contractsPanelRoot, "AutoAccept");
             var autoAccept = autoAcceptRoot.AddComponent<Toggle>();
-            autoAccept.isOn = true;
             NewText(autoAcceptRoot, "Label", "Auto accept");
             autoAccept.onValueChanged.AddListener(isOn => contractsPanel.AutoAcceptContractsChanged());
             contractsPanel.AutoAcceptContracts = autoAccept;

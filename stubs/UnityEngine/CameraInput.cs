@@ -46,7 +46,6 @@ namespace UnityEngine
 
     public struct Resolution
     {
-        public int width { get; set; }
         public int height { get; set; }
     }
 
@@ -55,39 +54,36 @@ namespace UnityEngine
     {
         public static int width => 1920;
         public static int height => 1080;
-        public static Resolution currentResolution => new Resolution { width = width, height = height };
+        public static Resolution currentResolution => new Resolution { height = height };
     }
 
     public static partial class Input
     {
-        private static readonly HashSet<int> buttons = new HashSet<int>(), buttonsDown = new HashSet<int>(), buttonsUp = new HashSet<int>();
-        private static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
+        private static readonly HashSet<int> buttonsDown = new HashSet<int>(), buttonsUp = new HashSet<int>();
+        private static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>();
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; private set; }
 
-        public static bool GetMouseButton(int button) => buttons.Contains(button);
         public static bool GetMouseButtonDown(int button) => buttonsDown.Contains(button);
         public static bool GetMouseButtonUp(int button) => buttonsUp.Contains(button);
         public static bool GetKey(KeyCode key) => keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
-        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var value) ? value : 0f;
+
+        /// <summary>What the host set for this frame; else Horizontal and Vertical follow the held keys, as by the engine's default input settings.</summary>
+        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var value) ? value
+            : axisName == "Horizontal" ? KeyAxis(KeyCode.A, KeyCode.LeftArrow, KeyCode.D, KeyCode.RightArrow)
+            : axisName == "Vertical" ? KeyAxis(KeyCode.S, KeyCode.DownArrow, KeyCode.W, KeyCode.UpArrow) : 0f;
+
+        private static float KeyAxis(KeyCode negative, KeyCode altNegative, KeyCode positive, KeyCode altPositive) =>
+            (keys.Contains(positive) || keys.Contains(altPositive) ? 1f : 0f) - (keys.Contains(negative) || keys.Contains(altNegative) ? 1f : 0f);
 
         // Host side: one-frame edges and axes are cleared at the end of Engine.Frame().
         public static void SetMousePosition(Vector3 screenPosition) => mousePosition = screenPosition;
 
-        public static void PressMouseButton(int button)
-        {
-            buttons.Add(button);
-            buttonsDown.Add(button);
-        }
+        public static void PressMouseButton(int button) => buttonsDown.Add(button);
 
-        public static void ReleaseMouseButton(int button)
-        {
-            buttons.Remove(button);
-            buttonsUp.Add(button);
-        }
+        public static void ReleaseMouseButton(int button) => buttonsUp.Add(button);
 
         public static void PressKey(KeyCode key)
         {
@@ -95,11 +91,7 @@ namespace UnityEngine
             keysDown.Add(key);
         }
 
-        public static void ReleaseKey(KeyCode key)
-        {
-            keys.Remove(key);
-            keysUp.Add(key);
-        }
+        public static void ReleaseKey(KeyCode key) => keys.Remove(key);
 
         public static void SetAxis(string name, float value) => axes[name] = value;
 
@@ -108,31 +100,22 @@ namespace UnityEngine
             buttonsDown.Clear();
             buttonsUp.Clear();
             keysDown.Clear();
-            keysUp.Clear();
             axes.Clear();
         }
     }
 
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
         Escape = 27,
         Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
+        A = 97,
+        D = 100,
+        S = 115,
+        W = 119,
         UpArrow = 273,
         DownArrow = 274,
         RightArrow = 275,
         LeftArrow = 276,
-        RightShift = 303,
-        LeftShift = 304,
-        RightControl = 305,
-        LeftControl = 306,
-        RightAlt = 307,
-        LeftAlt = 308
+        LeftControl = 306
     }
 }

@@ -3,11 +3,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.Metadata;
-using System.Reflection.PortableExecutable;
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("UnityEngine.TestRunner")]
@@ -39,7 +36,7 @@ namespace UnityEngine
             {
                 if (!b.live || b.started) continue;
                 b.started = true;
-                if (Call(b, For(b).Start) is IEnumerator routine) StartCoroutine((MonoBehaviour)b, routine);
+                Call(b, For(b).Start);
             }
             Physics.UpdateTriggers();
             RunCoroutines(Phase.FixedUpdate);
@@ -353,31 +350,7 @@ namespace UnityEngine
             }
 
             var loaded = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).ToList();
-            var found = loaded.Where(UsesEngine).Select(Search).FirstOrDefault(m => m != null);
-            if (found != null) return found;
-            var loadedNames = new HashSet<string>(loaded.Select(a => a.GetName().Name));
-            foreach (var path in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
-            {
-                if (loadedNames.Contains(Path.GetFileNameWithoutExtension(path)) || !ReferencesEngine(path)) continue;
-                found = Search(Assembly.LoadFrom(path));
-                if (found != null) return found;
-            }
-            return null;
-        }
-
-        private static bool ReferencesEngine(string path)
-        {
-            try
-            {
-                using var pe = new PEReader(File.OpenRead(path));
-                if (!pe.HasMetadata) return false;
-                var md = pe.GetMetadataReader();
-                return md.AssemblyReferences.Any(h => md.GetString(md.GetAssemblyReference(h).Name) == "UnityEngine");
-            }
-            catch (BadImageFormatException)
-            {
-                return false;
-            }
+            return loaded.Where(UsesEngine).Select(Search).FirstOrDefault(m => m != null);
         }
     }
 

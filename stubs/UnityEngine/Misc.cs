@@ -68,9 +68,7 @@ namespace UnityEngine.Analytics
 {
     public enum AnalyticsResult
     {
-        Ok,
-        NotInitialized,
-        AnalyticsDisabled
+        Ok
     }
 
     /// <summary>Events are logged with Debug.Log, not sent.</summary>

@@ -12,12 +12,6 @@ namespace UnityEngine
 
         [field: SerializeField] public bool isTrigger { get; set; }
 
-        public bool enabled
-        {
-            get => enabledState;
-            set => enabledState = value;
-        }
-
         public Rigidbody attachedRigidbody
         {
             get
@@ -55,15 +49,11 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         [field: SerializeField] public bool isKinematic { get; set; }
-        [field: SerializeField] public bool useGravity { get; set; } = true;
     }
 
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
-        public Transform transform => collider ? collider.transform : null;
     }
 
     /// <summary>An oriented box in world space.</summary>
@@ -178,7 +168,7 @@ namespace UnityEngine
                 if ((layerMask & (1 << c.gameObject.layer)) == 0 || !c.WorldBox().Intersect(ray, out var distance) || distance > best)
                     continue;
                 best = distance;
-                hitInfo = new RaycastHit { collider = c, distance = distance, point = ray.origin + ray.direction * distance };
+                hitInfo = new RaycastHit { collider = c };
             }
             return hitInfo.collider;
         }

@@ -23,7 +23,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
         public void Invoke()
         {
@@ -164,13 +163,7 @@ namespace TMPro
     public enum TextAlignmentOptions
     {
         TopLeft,
-        Top,
-        TopRight,
-        Left,
-        Center,
-        Right,
         BottomLeft,
-        Bottom,
         BottomRight
     }
 
