@@ -47,7 +47,7 @@ namespace Game.Hud.Menu
             }
 
             // The parent containers are hidden, not the buttons, so these menu entries start out
-            // unavailable.
+            // unavailable; Update shows Buy, Build and Research on levels that enable building.
             BuyButton.transform.parent.gameObject.SetActive(false);
             BuildButton.transform.parent.gameObject.SetActive(false);
             FinanceButton.transform.parent.gameObject.SetActive(false);
@@ -65,6 +65,9 @@ namespace Game.Hud.Menu
             var buildingsEnabled = LevelController.CurrentLevel.IsBuildingEnabled;
             BuildButton.interactable = buildingsEnabled;
             BuyButton.interactable = buildingsEnabled;
+            BuyButton.transform.parent.gameObject.SetActive(buildingsEnabled);
+            BuildButton.transform.parent.gameObject.SetActive(buildingsEnabled);
+            ResearchButton.transform.parent.gameObject.SetActive(buildingsEnabled);
         }
 
 		[UsedImplicitly]
