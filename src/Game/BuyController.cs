@@ -184,7 +184,7 @@ namespace Game
 		{
 			// The price is based on how many stations are already owned, so it is read before this
 			// station is added.
-			if (!CryptoCurrencyWallet.BuyStation(boughtStations.Count))
+			if (!CryptoCurrencyWallet.BuyStation(boughtStations.Distinct().Count()))
 			{
 				return;
 			}

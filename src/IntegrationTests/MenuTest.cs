@@ -28,6 +28,10 @@ namespace IntegrationTests
             Assert.IsFalse(buildButton.gameObject.activeInHierarchy && buildButton.IsInteractable());
         }
 
+        /// <summary>
+        /// A platform costs 500 per station owned (Central and East End: 1000), an autoblock 1000;
+        /// what the wallet can't pay for is refused.
+        /// </summary>
         [UnityTest]
         public IEnumerator BuyRefusedWithoutMoney()
         {
@@ -36,14 +40,17 @@ namespace IntegrationTests
             GameController.LevelController.LoadLevel("campaign");
             var gameButtons = Object.FindObjectOfType<GameButtons>();
             var wallet = GameController.LevelController.Wallet;
-            wallet.InitWallet(999);
+            wallet.InitWallet(1500);
+            var platform = GameController.NodeRepository.GetNodeByName("Node:Track:2:17,33-24,33");
             var autoBlock = GameController.NodeRepository.GetNodeByName("Node:AutoBlock:24:33");
 
             gameButtons.BuyClicked();
+            GameController.NodeSelected(platform);
             GameController.NodeSelected(autoBlock);
             gameButtons.BuyClicked();
+            Assert.IsTrue(platform.Active);
             Assert.IsFalse(autoBlock.Active);
-            Assert.AreEqual(999, wallet.MoneyAmount);
+            Assert.AreEqual(500, wallet.MoneyAmount);
         }
     }
 }
