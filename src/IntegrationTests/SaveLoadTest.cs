@@ -95,6 +95,33 @@ namespace IntegrationTests
             Assert.Less(GameController.DecreasingScore.Score, 25);
         }
 
+        /// <summary>
+        /// Two routes over one switch, each passed by its train: the switch is free, and a save
+        /// loads it free.
+        /// </summary>
+        [UnityTest]
+        public IEnumerator SwitchPassedOnTwoRoutesLoadsFree()
+        {
+            SetupScene();
+            yield return new WaitForEndOfFrame();
+            GameController.LevelController.LoadLevel("unitTest");
+            var interlocking = GameController.Interlocking;
+            Game.Railroad.Node Node(string name) => Game.GameController.NodeRepository.GetNodeByName("Node:" + name);
+            string[] passed = { "Semaphore:4:3", "Track:2:4,3-19,3", "Switch:19:3" };
+            foreach (var destination in new[] { "Track:2:21,2-26,2", "Track:2:21,3-26,3" })
+            {
+                Assert.IsNotNull(interlocking.CreatePath(Node("Semaphore:4:3"), Node(destination), false));
+                foreach (var name in passed)
+                {
+                    Node(name).AllocationState = Game.Railroad.Node.State.Free;
+                }
+            }
+
+            GameController.Save("sharedSwitch");
+            GameController.Load("sharedSwitch");
+            Assert.AreEqual(Game.Railroad.Node.State.Free, Node("Switch:19:3").AllocationState);
+        }
+
         private List<string> TrainStates()
         {
             return GameController.TrainController.Trains

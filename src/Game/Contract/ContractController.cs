@@ -523,6 +523,8 @@ namespace Game.Contract
                 // Matrices are rebuilt and initialized is set, so Update does not generate the two
                 // initial contracts on top of the loaded ones.
                 contractController.initialized = true;
+                // The loaded board's stations are checked again, as after LevelStarted.
+                contractController.disabledReason = 0;
                 contractController.Contracts = contracts.Select(savedContract => savedContract.Load()).ToList();
                 contractController.contractGenerator = new ContractGenerator(contractController);
                 contractController.AutoAccept = autoAccept;

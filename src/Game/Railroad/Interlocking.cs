@@ -82,7 +82,9 @@ namespace Game.Railroad {
         }
 
         public void DeallocateNode(Node node) {
-            var path = createdPaths.FirstOrDefault(p => p.Route.Contains(node));
+            // The node is released on the route that still holds it, not on an older route that
+            // released it already.
+            var path = createdPaths.FirstOrDefault(p => p.Route.Contains(node) && !p.Deallocated.Contains(node));
             if (path == null) {
                 return;
             }
