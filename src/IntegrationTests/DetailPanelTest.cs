@@ -36,6 +36,13 @@ namespace IntegrationTests
             Assert.IsFalse(trainInfo.GetComponent<CanvasGroup>().interactable);
             Assert.IsNull(trainInfo.Train);
             Assert.IsFalse(train.BoardTrain.IsHighlighted);
+
+            // Its contract asked for, a train without one keeps its view.
+            GameController.DetailPanel.ShowTrain(train);
+            GameController.DetailPanel.ShowContractForDisplayedTrain();
+            yield return new WaitForSeconds(1);
+            Assert.AreEqual(1f, trainInfo.GetComponent<CanvasGroup>().alpha);
+            Assert.AreSame(train, trainInfo.Train);
         }
     }
 }

@@ -51,15 +51,14 @@ namespace Game.Hud {
 
         [UsedImplicitly]
         public void ShowContractForDisplayedTrain() {
+            var train = TrainInfo.Train;
+            // A train without a contract keeps its view.
+            if (train == null || train.Schedule == null || train.Schedule.Contract == null) 
+                return;
             if (currentPanel != Panel.Contract || activeAnimator == null) {
                 Hide();
                 activeAnimator = ContractDetails.GetComponent<Animator>();
             }
-            var train = TrainInfo.Train;
-            // The panel may already have switched to contract details here, but nothing is shown
-            // if the displayed train has no contract.
-            if (train == null || train.Schedule == null || train.Schedule.Contract == null) 
-                return;
             
             activeAnimator.Play("PanelMovesIn");
             ContractDetails.Contract = train.Schedule.Contract;
