@@ -77,7 +77,7 @@ namespace Game.Level {
       Train.Train train = (Train.Train) attributes[0];
       // The leading vehicle in the new direction; if it has a control post the train can be driven
       // that way, so no hint is needed.
-      Vehicle controlVehicle = train.Direction == RailroadDirection.West ? train.Vehicles.Last() : train.Vehicles.First();
+      Vehicle controlVehicle = train.Direction == RailroadDirection.East ? train.Vehicles.Last() : train.Vehicles.First();
       if (controlVehicle.HasControlPost) {
         return;
       }
@@ -88,7 +88,7 @@ namespace Game.Level {
       }
 
       // The node just ahead of the head track in the direction of travel.
-      Node rightClicked = train.Direction == RailroadDirection.West ? track.East : track.West;
+      Node rightClicked = train.Direction == RailroadDirection.East ? track.East : track.West;
 
       Semaphore semaphore = rightClicked as Semaphore;
       if (semaphore == null) {

@@ -108,6 +108,7 @@ namespace Game.Score
                 var penalization = SecondsForPoint;
                 NewMessage(train, $"{train.Schedule.ReportingNumber}: -{penalization} for missing {train.NextStation().Station.Name}");
                 Minus(penalization);
+                UpdateText();
             }
             //All right!
         }
