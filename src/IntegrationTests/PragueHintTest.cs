@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Game.Board;
-using Game.Level;
 using Game.Railroad;
 using Game.Schedule;
 using Game.Train;
