@@ -38,13 +38,7 @@ namespace IntegrationTests
         [UnityTest]
         public IEnumerator SaveAndLoad()
         {
-            SetupScene();
-            yield return new WaitForEndOfFrame();
-            GameController.LevelController.LoadLevel("level1");
-            GameController.ModalDialog.ContinueClicked();
-            GameController.TimeController.TimeFaster();
-            yield return new WaitForSeconds(5);
-            GameController.DecreasingScore.InitScore(25, (int) Time.fixedTime);
+            yield return PlayLevel1WithScore25();
             GameController.LevelController.Wallet.InitWallet(700);
 
             TimeSpan savedTime = GameController.TimeController.CurrentTime;
@@ -75,13 +69,7 @@ namespace IntegrationTests
         [UnityTest]
         public IEnumerator LoadSaveOfAnotherLevel()
         {
-            SetupScene();
-            yield return new WaitForEndOfFrame();
-            GameController.LevelController.LoadLevel("level1");
-            GameController.ModalDialog.ContinueClicked();
-            GameController.TimeController.TimeFaster();
-            yield return new WaitForSeconds(5);
-            GameController.DecreasingScore.InitScore(25, (int) Time.fixedTime);
+            yield return PlayLevel1WithScore25();
             GameController.Save("otherLevel");
 
             GameController.LevelController.LoadLevel("tutorial1");
@@ -120,6 +108,20 @@ namespace IntegrationTests
             GameController.Save("sharedSwitch");
             GameController.Load("sharedSwitch");
             Assert.AreEqual(Game.Railroad.Node.State.Free, Node("Switch:19:3").AllocationState);
+        }
+
+        /// <summary>
+        /// level1 played for five seconds with trains on the board, its score set to 25.
+        /// </summary>
+        private IEnumerator PlayLevel1WithScore25()
+        {
+            SetupScene();
+            yield return new WaitForEndOfFrame();
+            GameController.LevelController.LoadLevel("level1");
+            GameController.ModalDialog.ContinueClicked();
+            GameController.TimeController.TimeFaster();
+            yield return new WaitForSeconds(5);
+            GameController.DecreasingScore.InitScore(25, (int) Time.fixedTime);
         }
 
         private List<string> TrainStates()
