@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Game.Board;
 using Game.Contract;
 using UnityEngine;
@@ -53,8 +54,9 @@ public class StationBuilder
 
 	public StationBuilder AddWeight(TrainType trainType, string weight)
 	{
-		// Parsed with the current culture; a malformed value throws FormatException.
-		Weights[trainType] = double.Parse(weight);
+		// Parsed with the invariant culture, so a decimal point reads the same on every machine; a
+		// malformed value throws FormatException.
+		Weights[trainType] = double.Parse(weight, CultureInfo.InvariantCulture);
 		return this;
 	}
 

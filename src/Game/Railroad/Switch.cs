@@ -262,8 +262,9 @@ namespace Game.Railroad {
 
         /// <summary>
         /// Steps through every east/west pair, advancing the west index first and then the east
-        /// one, and wraps to the first pair after the last. Example with 2 east and 2 west: (0,0)
-        /// to (0,1) to (1,1) to (0,0). Does nothing while the switch is not free.
+        /// one with the west index back at 0, and wraps to the first pair after the last. Example
+        /// with 2 east and 2 west: (0,0) to (0,1) to (1,0) to (1,1) to (0,0). Does nothing while
+        /// the switch is not free.
         /// </summary>
         public void ChangeConnectionForward() {
             if (this.AllocationState != State.Free) {
@@ -293,13 +294,13 @@ namespace Game.Railroad {
             } else if (j < WestConnections.Count - 1) {
                 SetConnected(EastConnections[i], WestConnections[j + 1]);
             } else if (i < EastConnections.Count - 1) {
-                SetConnected(EastConnections[i + 1], WestConnections[j]);
+                SetConnected(EastConnections[i + 1], WestConnections.First());
             }
         }
 
         /// <summary>
-        /// Reverse of ChangeConnectionForward: steps the east index back first, then the west one,
-        /// and wraps from (0,0) to the last pair.
+        /// Reverse of ChangeConnectionForward: steps the east index back first, then the west one
+        /// with the east index back at the last, and wraps from (0,0) to the last pair.
         /// </summary>
         public void ChangeConnectionBackward() {
             if (this.AllocationState != State.Free) {
@@ -327,7 +328,7 @@ namespace Game.Railroad {
             } else if (i > 0) {
                 SetConnected(EastConnections[i - 1], WestConnections[j]);
             } else if (j > 0) {
-                SetConnected(EastConnections[i], WestConnections[j - 1]);
+                SetConnected(EastConnections.Last(), WestConnections[j - 1]);
             }
         }
         

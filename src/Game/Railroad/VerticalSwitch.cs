@@ -140,11 +140,13 @@ namespace Game.Railroad {
         }
 
         /// <summary>
-        /// List.Remove drops the entry and shifts later slots down, so slot indexes no longer match
-        /// their positions after a removal.
+        /// Empties the node's slot, so the other slots keep their positions.
         /// </summary>
         public override void RemoveEast(Node node) {
-            branches.Remove(node);
+            int index = branches.IndexOf(node);
+            if (index != -1) {
+                branches[index] = null;
+            }
         }
 
         /// <summary>
@@ -157,7 +159,10 @@ namespace Game.Railroad {
         }
 
         public override void RemoveConnection(Node node) {
-            branches.Remove(node);
+            int index = branches.IndexOf(node);
+            if (index != -1) {
+                branches[index] = null;
+            }
         }
 
         public override Node GetNext(RailroadDirection direction) {
