@@ -68,11 +68,14 @@ namespace Game {
 
         /// <summary>
         /// The node must already carry its new name. Removing an oldName that is absent does
-        /// nothing, but AddNode throws if the new name is already taken.
+        /// nothing, but AddNode throws if the new name is already taken, and the node then stays
+        /// under oldName.
         /// </summary>
         public void RenameNode(string oldName, Node node) {
-            nodes.Remove(oldName);
-            AddNode(node);
+            if (oldName != node.Name) {
+                AddNode(node);
+                nodes.Remove(oldName);
+            }
         }
 
         public void Clear() {

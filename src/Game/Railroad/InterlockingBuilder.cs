@@ -220,11 +220,12 @@ namespace Game.Railroad
 
         /// <summary>
         /// Each connected component is traversed once, from the first of its nodes met in the given
-        /// set; results are added to interlocking.PossiblePaths and are not cleared first.
+        /// set; only the semaphores first met in this call are searched. Results are added to
+        /// interlocking.PossiblePaths and are not cleared first.
         /// </summary>
         public void Build(Interlocking interlocking, HashSet<Node> nodes)
         {
-
+            origins.Clear();
             foreach (var node in nodes)
             {
                 if (!allNodes.Contains(node)) {

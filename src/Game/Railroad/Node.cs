@@ -144,10 +144,9 @@ namespace Game.Railroad
                     }
                     else
                     {
-                        // The node where the offset ends adds only its part past the offset. This
-                        // take is not limited to meterToGo, so a short distance can be overshot on
-                        // this node.
-                        take = nodeLength - length;
+                        // The node where the offset ends adds only its part past the offset, up to
+                        // meterToGo.
+                        take = Math.Min(meterToGo, nodeLength - length);
                         length = 0; // ray is crossing
                     }
                 }
