@@ -619,6 +619,41 @@ namespace IntegrationTests
         }
 
         /// <summary>
+        /// A track laid east from the signal at (4, 26) joins it on the signal's east side, and one
+        /// laid west from the signal at (4, 21) on its west side; the platforms stay linked.
+        /// </summary>
+        [UnityTest]
+        public IEnumerator TestTracksFromSemaphoreSides()
+        {
+            SetupScene();
+
+            GameController.LevelController.SwitchToBuildMode();
+            GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
+
+            var eastSemaphore = GetBoardSemaphore(4, 26).Semaphore;
+            var westSemaphore = GetBoardSemaphore(4, 21).Semaphore;
+            var platform = eastSemaphore.West;
+            LeftClick(4, 26);
+            LeftClick(4, 29);
+            RightClick();
+            LeftClick(4, 21);
+            LeftClick(4, 18);
+            RightClick();
+
+            var eastTrack = GetBoardTrackFromGrid(4, 28).Track;
+            Assert.AreSame(eastTrack, eastSemaphore.East);
+            Assert.AreSame(eastSemaphore, eastTrack.West);
+            Assert.AreSame(platform, eastSemaphore.West);
+
+            var westTrack = GetBoardTrackFromGrid(4, 19).Track;
+            Assert.AreSame(westTrack, westSemaphore.West);
+            Assert.AreSame(westSemaphore, westTrack.East);
+            Assert.AreSame(platform, westSemaphore.East);
+
+            yield return null;
+        }
+
+        /// <summary>
         /// The shunting tool places an East-facing signal first, and a second click on the same
         /// cell turns it West.
         /// </summary>

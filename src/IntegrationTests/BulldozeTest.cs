@@ -871,8 +871,68 @@ namespace IntegrationTests
 
             TestCellContent(3, 20, GridCell.ContentType.SemaphoreWest);
 
-            // Clears the link directly after the assertions. Nothing here checks this value.
-            GetBoardSemaphore(3, 20).Semaphore.West = null;
+            // The removed switch no longer stands west of the semaphore.
+            Assert.IsNull(GetBoardSemaphore(3, 20).Semaphore.West);
+
+            yield return null;
+        }
+
+        /// <summary>
+        /// Once the tracks beyond the autoblock's signals are cut, a right click removes each
+        /// signal and leaves the autoblock with no neighbour.
+        /// </summary>
+        [UnityTest]
+        public IEnumerator BulldozeSemaphoresBesideAutoBlock()
+        {
+            SetupScene();
+
+            GameController.LevelController.SwitchToBuildMode();
+
+            nodesCount = 25;
+
+            GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
+            LeftClick(3, 34);
+            LeftClick(3, 35);
+            LeftClick(3, 31);
+            LeftClick(3, 30);
+
+            GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Semaphore);
+            RightClick(3, 31);
+            RightClick(3, 34);
+
+            nodesCount -= 2;
+
+            Assert.AreEqual(nodesCount, GameController.GameBoard.Nodes.Count);
+            var autoBlock = (AutoBlock)Game.GameController.NodeRepository.GetNodeByName("Node:AutoBlock:31:3");
+            Assert.IsNull(autoBlock.West);
+            Assert.IsNull(autoBlock.East);
+
+            yield return null;
+        }
+
+        /// <summary>
+        /// Taking the track tool ends a bulldoze in progress, so its highlighted cells are no
+        /// destinations of a new track.
+        /// </summary>
+        [UnityTest]
+        public IEnumerator TrackToolEndsBulldoze()
+        {
+            SetupScene();
+
+            GameController.LevelController.SwitchToBuildMode();
+
+            nodesCount = 25;
+
+            GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
+            LeftClick(3, 10);
+
+            GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
+            LeftClick(4, 21);
+            LeftClick(3, 12);
+            RightClick();
+
+            Assert.AreEqual(nodesCount, GameController.GameBoard.Nodes.Count);
+            TestCellContent(3, 12, GridCell.ContentType.TrackHorizontal);
 
             yield return null;
         }

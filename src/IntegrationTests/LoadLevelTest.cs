@@ -4,6 +4,7 @@ using Game;
 using Game.Board;
 using Game.Railroad;
 using Game.Schedule;
+using Game.Topology;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -36,6 +37,36 @@ namespace IntegrationTests
             GameController.LevelController.LoadLevel("campaign");
             GameController.LevelController.LoadLevel("debug");
             GameController.LevelController.LoadLevel("unitTest2");
+        }
+
+        /// <summary>
+        /// A level loaded again links its stations through its own autoblock only.
+        /// </summary>
+        [UnityTest]
+        public IEnumerator ReloadedLevelTopologyHasItsOwnAutoBlocks()
+        {
+            SetupScene();
+            yield return null;
+            GameController.LevelController.LoadLevel("campaign");
+            GameController.LevelController.LoadLevel("campaign");
+            var autoBlock = GameController.NodeRepository.GetNodeByName("Node:AutoBlock:24:33");
+            var westEnd = GameController.GameBoard.Stations["West End"];
+            CollectionAssert.AreEqual(new[] { autoBlock }, GameController.GameBoard.StationsTopology.NeighboursConnectionValues(westEnd));
+        }
+
+        /// <summary>
+        /// A station letter may end a row that is shorter than the widest one.
+        /// </summary>
+        [UnityTest]
+        public IEnumerator StationSignAtTheEndOfAShortRow()
+        {
+            SetupScene();
+            yield return null;
+            var level = new[] { ">_1c_<".ToCharArray(), " c".ToCharArray() };
+            var stations = new Dictionary<char, StationBuilder> { { 'c', StationBuilder.Create("Central", 'c') } };
+            GameController.ClearBoard();
+            GameController.GameBoard.LoadBoardForLevel(new LevelData(level, stations, new TopologyGraph<char, char>(null), 2, 6));
+            Assert.IsNotNull(GameController.GameBoard.Stations["Central"].StationSign);
         }
     }
 }

@@ -78,8 +78,9 @@ namespace Game.Board
                     Destroy(station.StationSign);
                 }
 
-            // Stations, StationsByRef and AutoBlockByRef are not reset here, so autoblock lists
-            // from a previous level stay in AutoBlockByRef.
+            // Stations and StationsByRef are not reset here; the autoblock lists are emptied, so
+            // the next level's topology gets only its own autoblocks.
+            AutoBlockByRef.Clear();
             if (GameController.NodeRepository != null)
                 GameController.NodeRepository.Clear();
             Endpoints = new EndpointRegistry();
@@ -115,7 +116,7 @@ namespace Game.Board
 
                     // If the next char is station name and its beginning, we create the sign on that spot
                     if (GameBoard.IsStationIndication(nextChar))
-                        if (column < LevelData.MaxColumns - 1 && LevelData.Level[row][column + 1] == ' ' ||
+                        if (column < LevelData.Level[row].Length - 1 && LevelData.Level[row][column + 1] == ' ' ||
                             column > 0 && LevelData.Level[row][column - 1] == ' ')
                         {
                             // [column + 1] is the first letter of the name, row is the position of the name (in grid)
@@ -528,9 +529,10 @@ namespace Game.Board
             if (boardSemaphore.Semaphore.West == null && boardSemaphore.Semaphore.East != null)
             {
                 var east = boardSemaphore.Semaphore.East as Track;
-                // The east neighbour is cast to Track without a check. With no west side, the east
-                // track gets no western node and the point becomes its track end.
-                east.West = null;
+                // With no west side, an east track gets no western node and the point becomes its
+                // track end; an autoblock there is no track and leaves no track end.
+                if (east != null)
+                    east.West = null;
 
                 RemoveSemaphoreObject(boardSemaphore);
 
@@ -542,11 +544,16 @@ namespace Game.Board
             if (boardSemaphore.Semaphore.East == null && boardSemaphore.Semaphore.West != null)
             {
                 var west = boardSemaphore.Semaphore.West as Track;
-                west.East = null;
+                // A west track gets no eastern node and the point becomes its track end; an
+                // autoblock is no track and stays registered at the point, where it ends.
+                if (west != null)
+                    west.East = null;
 
                 RemoveSemaphoreObject(boardSemaphore);
                 var newEnp = Endpoints.GetOrCreateEndpoint(boardSemaphore.Point);
                 newEnp.EndOfTrack = west;
+                if (west == null)
+                    newEnp.WesternTracks.Add(boardSemaphore.Semaphore.West);
                 return newEnp;
             }
 

@@ -249,6 +249,7 @@ namespace Game.Board.Build
                     Destroy(cells[i][j].gameObject);
                 }
             }
+            Destroy(voidCell.gameObject);
             // After this UpdateLevel rebuilds the grid through LoadLevel, while GetGridCell needs
             // a loaded grid.
             cells = null;
@@ -804,7 +805,7 @@ namespace Game.Board.Build
             // If there is a semaphore, add the track 
             if (endpoint.Semaphore != null)
             {
-                if (direction == RailroadDirection.West)
+                if (direction == RailroadDirection.East)
                 {
                     endpoint.WesternTracks.Add(currentlyBuiltTrack.NewBoardTrack.Track);
                     endpoint.Semaphore.West = currentlyBuiltTrack.NewBoardTrack.Track;
@@ -1549,14 +1550,19 @@ namespace Game.Board.Build
         }
 
         /// <summary>
-        /// Switching away from Track with a track in progress ends that track first, the same as a
-        /// right click.
+        /// Switching away from Track with a track in progress ends that track first, and switching
+        /// away from Bulldoze with a bulldoze in progress ends that bulldoze, the same as a right
+        /// click.
         /// </summary>
         public void SetTypeToBuild(TypeToBuild type)
         {
             if (typeToBuild == TypeToBuild.Track && currentlyBuiltTrack != null)
             {
                 FinishTrack();
+            }
+            if (typeToBuild == TypeToBuild.Bulldoze && bulldozeOrigin != null)
+            {
+                FinishBulldoze();
             }
             typeToBuild = type;
         }
