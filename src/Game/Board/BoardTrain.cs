@@ -226,10 +226,11 @@ namespace Game.Board {
             // cut that node off the path and shorten the overlay accordingly
             if (nodesToOverlay.First() is AutoBlock || nodesToOverlay.First() is Sink) {
                 // Only the part of the group beyond the offboard node is drawn. For example, a
-                // node of length 20 with offset 5 hides 15, so a length of 30 shrinks to 15. A
-                // negative result means the whole group is off the board.
-                length -= nodesToOverlay.First().Length - offset;
-                offset = 0f;
+                // node of length 20 with offset 5 hides 15, so a length of 30 shrinks to 15; with
+                // offset 25 the group starts 5 beyond the node and keeps its length. A negative
+                // result means the whole group is off the board.
+                length -= Mathf.Max(0f, nodesToOverlay.First().Length - offset);
+                offset = Mathf.Max(0f, offset - nodesToOverlay.First().Length);
                 nodesToOverlay = nodesToOverlay.GetRange(1, nodesToOverlay.Count - 1);
                 if (length < 0f) {
                     return null;
@@ -253,10 +254,12 @@ namespace Game.Board {
 
                 if (!spotted) {
                     // The offset is consumed segment by segment until it ends exactly at a point
-                    // or inside a segment.
+                    // or inside a segment. Ending at a point, the length starts with the next
+                    // segment.
                     if (ourOffset == distance) {
                         polyLine.Add(to);
                         spotted = true;
+                        continue;
                     }
 
                     // When the offset ends inside a segment, that segment is split at the offset
