@@ -54,17 +54,20 @@ public class BoardCamera : MonoBehaviour {
     private void AdjustPosition(float xDelta, float zDelta) {
         var direction = new Vector3(xDelta, 0, zDelta).normalized;
         var damping = Mathf.Max(Mathf.Abs(xDelta), Mathf.Abs(zDelta));
-        // Lerp's t is the raw orthographic size, which Mathf.Lerp clamps to 0..1, so any size of 1
-        // or more moves at moveSpeedMaxZoom.
-        var distance = Mathf.Lerp(moveSpeedMinZoom, moveSpeedMaxZoom, Zoom) * damping * Time.deltaTime;
+        // Lerp's t runs from 0 at the smallest zoom (4-pixel tracks) to 1 at the largest (1-pixel
+        // tracks), so the speed grows with the viewed area.
+        var t = (Zoom - OrtographicSizeForTrackWidth(4)) / (OrtographicSizeForTrackWidth(1) - OrtographicSizeForTrackWidth(4));
+        var distance = Mathf.Lerp(moveSpeedMinZoom, moveSpeedMaxZoom, t) * damping * Time.deltaTime;
 
         CameraPosition = PixelPerfectPosition(CameraPosition + direction * distance);
     }
 
     private void AdjustZoom(float delta) {
-        // The zoom step is derived from the current size once, then kept as an integer so repeated
-        // scrolls never drift.
-        trackPixelHeight = trackPixelHeight ?? (int) TrackPixelHeight(Zoom);
+        // The zoom step is kept as an integer so repeated scrolls never drift. It is derived from
+        // the current size again when something else (a loaded game, ZoomToDisplayWhole) changed it.
+        if (trackPixelHeight == null || Zoom != OrtographicSizeForTrackWidth((int) trackPixelHeight)) {
+            trackPixelHeight = (int) TrackPixelHeight(Zoom);
+        }
         // Only the sign of the scroll counts: one notch changes track height by exactly one pixel,
         // whatever the wheel speed.
         trackPixelHeight += Math.Sign(delta);
@@ -149,8 +152,8 @@ public class BoardCamera : MonoBehaviour {
     /// </summary>
     private static float OrtographicSizeForTrackWidth(int trackWidth) {
         // vertical size = vertical pixels * pixel width / camera size.
-        // vertical pixels = screen resolution height. vertical view area (unity units) = 2 * orthographic size
-        return Screen.currentResolution.height * 8f / 2f / trackWidth;
+        // vertical pixels = rendered screen height. vertical view area (unity units) = 2 * orthographic size
+        return Screen.height * 8f / 2f / trackWidth;
     }
 
     /**
@@ -158,8 +161,8 @@ public class BoardCamera : MonoBehaviour {
      */
     private static float TrackPixelHeight(float orthographicSize) {
         // track width = vertical view area / vertical pixels * pixel width
-        // vertical pixels = screen resolution height. vertical view area (unity units) = 2 * orthographic size
-        return Screen.currentResolution.height * 8 / 2 / orthographicSize;
+        // vertical pixels = rendered screen height. vertical view area (unity units) = 2 * orthographic size
+        return Screen.height * 8 / 2 / orthographicSize;
     }
 
     /// <summary>

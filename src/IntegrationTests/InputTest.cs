@@ -48,6 +48,33 @@ namespace IntegrationTests
             Assert.IsTrue(routingDisabled);
         }
 
+        /// <summary>
+        /// Loading a level sets the zoom that shows the whole board; a scroll after it steps from
+        /// that zoom, not from the one an earlier scroll left.
+        /// </summary>
+        [UnityTest]
+        public IEnumerator ScrollStepsFromZoomOfLoadedLevel()
+        {
+            SetupScene();
+            yield return null;
+            GameController.LevelController.LoadLevel("debug");
+            float levelZoom = Camera.main.orthographicSize;
+            yield return Scroll(0.1f);
+            float zoomedIn = Camera.main.orthographicSize;
+            Assert.Less(zoomedIn, levelZoom);
+
+            GameController.LevelController.LoadLevel("debug");
+            Assert.AreEqual(levelZoom, Camera.main.orthographicSize);
+            yield return Scroll(0.1f);
+            Assert.AreEqual(zoomedIn, Camera.main.orthographicSize);
+        }
+
+        private static IEnumerator Scroll(float delta)
+        {
+            Input.SetAxis("Mouse ScrollWheel", delta);
+            yield return null;
+        }
+
         private static IEnumerator Click(Vector3 worldPoint, int button)
         {
             Input.SetMousePosition(Camera.main.WorldToScreenPoint(worldPoint));
