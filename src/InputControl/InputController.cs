@@ -230,8 +230,8 @@ namespace InputControl
         /// <summary>
         /// Picks the routing controller lazily on first use: auto-routing when there is no current
         /// level or the level is auto-routed, otherwise manual. Once manual is chosen, it switches
-        /// to auto-routing as soon as AutomaticRouting is researched. That switch updates only
-        /// routingController; an active controller that is already set keeps its value.
+        /// to auto-routing as soon as AutomaticRouting is researched. That switch also moves an
+        /// active manual controller to auto-routing; build mode keeps its controller.
         /// </summary>
         private IBoardInputController GetActiveController()
         {
@@ -248,6 +248,11 @@ namespace InputControl
             }
             else if (ReferenceEquals(this.routingController, this.manualRoutingInputController) && this.ResearchController.HasResearched(ResearchController.Research.AutomaticRouting))
             {
+                if (ReferenceEquals(this.activeController, this.manualRoutingInputController))
+                {
+                    this.activeController = this.autoRoutingInputController;
+                }
+
                 this.routingController = this.autoRoutingInputController;
             }
 
