@@ -19,11 +19,12 @@ public static class StringUtils
     }
 
     /// <summary>
-    /// Trims all kind of empty chars.
+    /// Trims all kind of empty chars, also whitespace and zero-width chars mixed at either end.
     /// </summary>
     public static string TrimFull(this string source)
     {
-        return source.Trim().Trim("\ufeff\u200b".ToCharArray());
+        var trimmed = source.Trim().Trim("\ufeff\u200b".ToCharArray());
+        return trimmed.Length == source.Length ? trimmed : TrimFull(trimmed);
     }
     
 }
