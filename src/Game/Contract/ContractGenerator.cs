@@ -106,10 +106,18 @@ namespace Game.Contract
             // routing == 0 is the same as BORDER2BORDER. The origin is a border point only for the
             // routings that start at a border.
             Station originStation = RandomStation(routing == 0 || routing == TrainRouting.BORDER2STATION, TrainType.FREIGHT);
+            if (originStation == null)
+            {
+                return null;
+            }
             bool originInbound = routing == TrainRouting.STATION2BORDER || routing == TrainRouting.STATION2STATION;
             var origin = new ContractedStationVisit(originStation, !originInbound, false);
 
             Station destinationStation = RandomStation(routing == 0 || routing == TrainRouting.STATION2BORDER, TrainType.FREIGHT);
+            if (destinationStation == null)
+            {
+                return null;
+            }
             bool destinationInbound = routing == TrainRouting.BORDER2STATION || routing == TrainRouting.STATION2STATION;
             var destination = new ContractedStationVisit(destinationStation, !destinationInbound, destinationInbound);
 
@@ -121,7 +129,7 @@ namespace Game.Contract
                 optionalStop = GenerateWithRetries(() =>
                 {
                     Station stop = RandomStation(false, TrainType.FREIGHT);
-                    if (stop == originStation || stop == destinationStation)
+                    if (stop == null || stop == originStation || stop == destinationStation)
                     {
                         return null;
                     }
@@ -167,10 +175,18 @@ namespace Game.Contract
                     throw new NotImplementedException("Unknown / unsupported routing: " + routing);
             }
             Station originStation = RandomStation(routing == 0 || routing == TrainRouting.BORDER2STATION, TrainType.IC);
+            if (originStation == null)
+            {
+                return null;
+            }
             bool originInbound = routing == TrainRouting.STATION2BORDER;
             var origin = new ContractedStationVisit(originStation, !originInbound, false);
 
             Station destinationStation = RandomStation(routing == 0 || routing == TrainRouting.STATION2BORDER, TrainType.IC);
+            if (destinationStation == null)
+            {
+                return null;
+            }
             bool destinationInbound = routing == TrainRouting.BORDER2STATION || routing == TrainRouting.STATION2STATION;
             var destination = new ContractedStationVisit(destinationStation, !destinationInbound, false);
 
