@@ -21,8 +21,8 @@
 
          private List<ScheduledTrain> scheduledTrains = new List<ScheduledTrain>();
          /// <summary>
-         /// Trains at index 0 through dispatchedIdx have been handed out; a later sort would mix
-         /// handed-out and pending trains.
+         /// Trains at index 0 through dispatchedIdx have been handed out; a later sort leaves them
+         /// in place.
          /// </summary>
          private int dispatchedIdx = -1; // always includes the last dispatched time or -1 is nothing was dispatched
          private bool sorted = false;
@@ -62,11 +62,11 @@
                  return null;
              }
 
-             // Sorting is deferred to here, so adding trains after some were dispatched re-sorts
-             // the whole list under an index that no longer matches.
+             // Sorting is deferred to here, and only the trains after dispatchedIdx are sorted, so
+             // trains added after some were dispatched stay behind the handed-out ones.
              if (!sorted)
              {
-                 scheduledTrains.Sort(ByPrepareTime);
+                 scheduledTrains.Sort(dispatchedIdx + 1, scheduledTrains.Count - dispatchedIdx - 1, Comparer<ScheduledTrain>.Create(ByPrepareTime));
                  sorted = true;
              }
 
