@@ -119,10 +119,9 @@ namespace Game.Level
 
         public static ScheduledTrain CentralToEast(string reportingNumber, TimeSpan beginTime)
         {
-            // Direction is West even though the run heads to East End, and the platform differs
-            // from EastToWest's Central stop (3 rather than 1). Keep the platforms distinct if
-            // these runs are timetabled together.
-            return new ScheduledTrainBuilder(reportingNumber, beginTime, RailroadDirection.West)
+            // The platform differs from EastToWest's Central stop (3 rather than 1). Keep the
+            // platforms distinct if these runs are timetabled together.
+            return new ScheduledTrainBuilder(reportingNumber, beginTime, RailroadDirection.East)
                 .WithStop(central, 3)
                 .WithTransit(central2EastDuration)
                 .WithStop(eastEnd, 2)
