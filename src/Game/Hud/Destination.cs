@@ -68,7 +68,7 @@ namespace Game.Hud {
                     time.text = $"stops for {visit.Duration.TotalMinutes} min";
                 }
                 else {
-                    time.text = $"stops for {visit.Duration.TotalHours} h {visit.Duration.Minutes} min";
+                    time.text = $"stops for {(int)visit.Duration.TotalHours} h {visit.Duration.Minutes} min";
                 }
             }
 

@@ -102,15 +102,15 @@ namespace Game.Schedule
         /// </summary>
         public void SetConversion(ScheduledTrain convertsTo)
         {
-            ConvertsTo = convertsTo;
-            convertsTo.ConvertsFrom = this;
-            KeepAtTerminus = false;
-
-            // Throws after the links are already set, so a failed call leaves both trains linked.
+            // Throws before the links are set, so a failed call leaves both trains unchanged.
             if (!convertsTo.Visits.First().Station.Equals(Visits.Last().Station))
             {
                 throw new Exception("Bad station for conversion train.");
             }
+
+            ConvertsTo = convertsTo;
+            convertsTo.ConvertsFrom = this;
+            KeepAtTerminus = false;
 
             // The follow-on train starts when this one leaves its terminus and on the same track,
             // so its timetable is overwritten here.
