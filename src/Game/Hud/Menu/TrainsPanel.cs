@@ -22,6 +22,7 @@ namespace Game.Hud.Menu
 		readonly Dictionary<string, TrainsPanelItem> atSemaphoreTrains = new Dictionary<string, TrainsPanelItem>();
 		readonly Dictionary<string, TrainsPanelItem> justArrivedTrains = new Dictionary<string, TrainsPanelItem>();
 		readonly List<string> nonUpdatedTrains = new List<string>();
+		readonly List<string> nonUpdatedArrivedTrains = new List<string>();
 		/// <summary>
 		/// Created in the constructor because the detector needs only this panel, not scene
 		/// references.
@@ -34,14 +35,15 @@ namespace Game.Hud.Menu
 		}
 
 		/// <summary>
-		/// Keeps both lists in sync each frame; a train can appear in both, so both dictionaries
-		/// are checked on removal.
+		/// Keeps both lists in sync each frame; a train can appear in both, so each list keeps its
+		/// own pending keys and loses an item only when its train left that list.
 		/// </summary>
 		void Update()
 		{
 			nonUpdatedTrains.Clear();
+			nonUpdatedArrivedTrains.Clear();
 			nonUpdatedTrains.AddRange(atSemaphoreTrains.Keys);
-			nonUpdatedTrains.AddRange(justArrivedTrains.Keys);
+			nonUpdatedArrivedTrains.AddRange(justArrivedTrains.Keys);
 
 			TrainsAtSemaphore().ForEach(train =>
 			{
@@ -52,7 +54,7 @@ namespace Game.Hud.Menu
 			JustArrivedTrains().ForEach(train =>
 			{
 				CheckOrCreate(train, justArrivedTrains, JustArriveContent);
-				nonUpdatedTrains.Remove(train.Schedule.ReportingNumber);
+				nonUpdatedArrivedTrains.Remove(train.Schedule.ReportingNumber);
 			});
 
 			AtSemaphoreZeroText.gameObject.SetActive(!TrainsAtSemaphore().Any());
@@ -65,7 +67,9 @@ namespace Game.Hud.Menu
 					atSemaphoreTrains[i].Clear();
 					atSemaphoreTrains.Remove(i);
 				}
-
+			});
+			nonUpdatedArrivedTrains.ForEach(i =>
+			{
 				if (justArrivedTrains.ContainsKey(i))
 				{
 					justArrivedTrains[i].Clear();
