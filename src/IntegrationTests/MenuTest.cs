@@ -29,8 +29,8 @@ namespace IntegrationTests
         }
 
         /// <summary>
-        /// A platform costs 500 per station owned (Central and East End: 1000), an autoblock 1000;
-        /// what the wallet can't pay for is refused.
+        /// A platform costs 500 per station owned and 500 for its own (Central and East End owned:
+        /// 1500), an autoblock 1000; what the wallet can't pay for is refused.
         /// </summary>
         [UnityTest]
         public IEnumerator BuyRefusedWithoutMoney()
@@ -50,7 +50,7 @@ namespace IntegrationTests
             gameButtons.BuyClicked();
             Assert.IsTrue(platform.Active);
             Assert.IsFalse(autoBlock.Active);
-            Assert.AreEqual(500, wallet.MoneyAmount);
+            Assert.AreEqual(0, wallet.MoneyAmount);
         }
     }
 }

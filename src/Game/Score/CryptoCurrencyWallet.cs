@@ -77,7 +77,7 @@ namespace Game.Score
         /// </summary>
         public bool BuyStation(int boughtStationCount)
         {
-        	var price = 500 * boughtStationCount;
+        	var price = 500 * (boughtStationCount + 1);
         	if (MoneyAmount >= price)
             {
                 Minus(price);
