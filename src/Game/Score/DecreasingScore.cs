@@ -210,8 +210,8 @@ namespace Game.Score
                 return;
             }
             var secondsElapsed = timeInSeconds - lastTimeInSeconds;
-            // The remainder is kept, because lastTimeInSeconds moves only when a point is charged,
-            // for example 75 seconds charges 2.
+            // The remainder is kept, because lastTimeInSeconds moves only by the seconds charged,
+            // for example 75 seconds charges 2 and keeps 15.
             var penalization = secondsElapsed / SecondsForPoint;
             if (penalization > 0)
             {
@@ -219,7 +219,7 @@ namespace Game.Score
                 Minus(penalization);
                 UpdateText();
                 // Updated only on a charge; otherwise partial intervals would be lost.
-                lastTimeInSeconds = timeInSeconds;    
+                lastTimeInSeconds += penalization * SecondsForPoint;
                 ScoreInfo.DisplayMessage(null, $"-{penalization} for time played");
             }
         }
