@@ -150,7 +150,7 @@ namespace Game {
         }
 
         public void ShowNextLevelDialog(long milis) {
-            Invoke(nameof(ShowNextLevelDialog), milis);
+            Invoke(nameof(ShowNextLevelDialog), milis / 1000f);
         }
 
         public void ShowGameOverDialog() {

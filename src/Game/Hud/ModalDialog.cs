@@ -99,9 +99,11 @@ namespace Game.Hud
 
 			if (ContinueAction != null)
 			{
-				ContinueAction.Invoke();
-				// Cleared after the call, so an action that sets a new ContinueAction loses it.
+				// Cleared before the call, so an action that opens another dialog keeps that
+				// dialog's ContinueAction.
+				var continueAction = ContinueAction;
 				ContinueAction = null;
+				continueAction.Invoke();
 			}
 		}
 
@@ -113,8 +115,9 @@ namespace Game.Hud
 
 			if (SkipAction != null)
 			{
-				SkipAction.Invoke();
+				var skipAction = SkipAction;
 				SkipAction = null;
+				skipAction.Invoke();
 			}
 		}
 	}

@@ -117,7 +117,7 @@ namespace Game.Level
                 timeController.TimeNormal();
                 gameController.DisplayBoardDialog(track.BoardTrack.GetPosition(), "Good! Now you can use shunting to modify the trains composition. Let's proceed to another level.");
                 EventManager.StopListening("trainStopped", TrainStopped);
-                gameController.ShowNextLevelDialog(5);
+                gameController.ShowNextLevelDialog(5000);
             }    
         }
 
