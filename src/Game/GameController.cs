@@ -235,9 +235,12 @@ namespace Game {
             CreateRepositories();
             var formatter = new BinaryFormatter { Binder = new SavedGameBinder() };
             var file = File.OpenRead(GetSaveName(saveName));
-            var savedGame = (SavedGame) formatter.Deserialize(file);
-            savedGame.Load(this);
-            file.Close();
+            try {
+                var savedGame = (SavedGame) formatter.Deserialize(file);
+                savedGame.Load(this);
+            } finally {
+                file.Close();
+            }
         }
 
         public static bool SaveGameExist(string saveName) {
