@@ -44,17 +44,11 @@ namespace UnityEngine
         }
     }
 
-    public struct Resolution
-    {
-        public int height { get; set; }
-    }
-
     /// <summary>A fixed virtual screen of 1920x1080 pixels.</summary>
     public static class Screen
     {
         public static int width => 1920;
         public static int height => 1080;
-        public static Resolution currentResolution => new Resolution { height = height };
     }
 
     public static partial class Input

@@ -143,10 +143,7 @@ namespace Game.Railroad {
         /// Empties the node's slot, so the other slots keep their positions.
         /// </summary>
         public override void RemoveEast(Node node) {
-            int index = branches.IndexOf(node);
-            if (index != -1) {
-                branches[index] = null;
-            }
+            RemoveConnection(node);
         }
 
         /// <summary>
