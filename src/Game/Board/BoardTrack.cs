@@ -150,10 +150,10 @@ namespace Game.Board
             for (var i = 0; i < TrackPoints.Count - 1; i++)
             {
                 var child = new GameObject("trackCollider" + i);
-                var index = LayerMask.NameToLayer("ActiveBoardElement");
+                var layer = LayerMask.NameToLayer("ActiveBoardElement");
 
                 child.transform.parent = transform;
-                child.layer = index;
+                child.layer = layer;
                 child.isStatic = true;
 
                 var point2 = TrackPoints[i + 1];
@@ -322,27 +322,27 @@ namespace Game.Board
         /// </summary>
         public static List<Vector3> JoinedTrackPoints(List<Node> trackNodes, RailroadDirection direction)
         {
-            var trackNodesTotal = trackNodes.OfType<Track>().ToList();
+            var tracks = trackNodes.OfType<Track>().ToList();
 
-            if (!trackNodesTotal.Any())
+            if (!tracks.Any())
                 return null;
 
             // take the first track and order
 
-            var recources = new List<Vector3>(CorrectOrderTrackPoints(direction, trackNodesTotal.First()));
+            var joinedPoints = new List<Vector3>(CorrectOrderTrackPoints(direction, tracks.First()));
 
-            for (var i = 1; i < trackNodesTotal.Count; i++)
+            for (var i = 1; i < tracks.Count; i++)
             {
-                var corrected = CorrectOrderTrackPoints(recources, trackNodesTotal[i]);
+                var corrected = CorrectOrderTrackPoints(joinedPoints, tracks[i]);
 
-                if (recources[recources.Count - 1] != corrected[0])
+                if (joinedPoints[joinedPoints.Count - 1] != corrected[0])
                     throw new ArgumentException("trackNodes do not chain");
 
                 // The shared joint point is already in the chain, so it is skipped.
-                recources.AddRange(corrected.Skip(1));
+                joinedPoints.AddRange(corrected.Skip(1));
             }
 
-            return recources;
+            return joinedPoints;
         }
 
         private static List<Vector3> CorrectOrderTrackPoints(RailroadDirection direction, Track track)
@@ -414,6 +414,6 @@ namespace Game.Board
         /// <summary>
         /// Computed once from Elevation at type load.
         /// </summary>
-        public static Vector3 Elevator = new Vector3(0, Elevation, 0);
+        public static Vector3 ElevationOffset = new Vector3(0, Elevation, 0);
     }
 }

@@ -179,15 +179,14 @@ namespace Game.Board {
             }
 
             //group consecutive vehicles of the same type
-            int i = 0;
+            int groupSize = 0;
             for (int j = 0; j < vehicles.Count; j++) {
-                i++;
+                groupSize++;
                 // edge of vehicles needs special treatment
                 if (j == vehicles.Count - 1 || vehicles[j].GetType() != vehicles[j + 1].GetType()) {
                     // offset = distance from head pos.
-                    float offset = startOffset + ((j - i + 1) * TrainMetrics.PieceLength);
-                    // The variable i describes how many cars belong to this group
-                    float length = i * TrainMetrics.PieceLength;
+                    float offset = startOffset + ((j - groupSize + 1) * TrainMetrics.PieceLength);
+                    float length = groupSize * TrainMetrics.PieceLength;
 
                     List<Vector3> overlay =
                         ConstructTrackOverlay(Train.OccupiedNodes, offset, length, oppositeHeadingDirection);
@@ -195,11 +194,10 @@ namespace Game.Board {
                     // Groups that lie entirely off the board or have no track points are skipped,
                     // so the result can hold fewer entries than there are groups.
                     if (overlay != null) {
-                        Vehicle proto = vehicles[j];
-                        trackOverlays.Add(new TrackOverlay(proto, overlay));
+                        trackOverlays.Add(new TrackOverlay(vehicles[j], overlay));
                     }
 
-                    i = 0;
+                    groupSize = 0;
                 }
             }
 
@@ -245,20 +243,20 @@ namespace Game.Board {
             }
 
             List<Vector3> polyLine = new List<Vector3>();
-            bool spotted = false;
+            bool startFound = false;
 
             for (int i = 1; i < points.Count; i++) {
                 Vector3 from = points[i - 1];
                 Vector3 to = points[i];
                 float distance = (to - from).magnitude;
 
-                if (!spotted) {
+                if (!startFound) {
                     // The offset is consumed segment by segment until it ends exactly at a point
                     // or inside a segment. Ending at a point, the length starts with the next
                     // segment.
                     if (ourOffset == distance) {
                         polyLine.Add(to);
-                        spotted = true;
+                        startFound = true;
                         continue;
                     }
 
@@ -267,7 +265,7 @@ namespace Game.Board {
                     if (ourOffset < distance) {
                         Vector3 intersection = Vector3.MoveTowards(from, to, ourOffset);
                         polyLine.Add(intersection);
-                        spotted = true;
+                        startFound = true;
                         from = intersection;
                         distance = (to - from).magnitude;
                     }
@@ -276,7 +274,7 @@ namespace Game.Board {
                     ourOffset = ourOffset - distance;
                 }
 
-                if (spotted) {
+                if (startFound) {
                     if (ourLength == distance) {
                         polyLine.Add(to);
                         break;
@@ -298,10 +296,8 @@ namespace Game.Board {
                 polyLine.Reverse();
             }
 
-            // make sure to be at elevator ready
-            polyLine = polyLine.Select(vector3 => vector3 + TrainMetrics.Elevator).ToList();
-
-            return polyLine;
+            // lift the points to the train's elevation
+            return polyLine.Select(vector3 => vector3 + TrainMetrics.ElevationOffset).ToList();
         }
 
         public class TrackOverlay {
