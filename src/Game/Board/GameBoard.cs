@@ -97,9 +97,6 @@ namespace Game.Board
             // initialize endpoints
             Endpoints = new EndpointRegistry();
             LevelData = levelData;
-            // firstNode is assigned by west-facing semaphores and sinks but never read afterwards
-            // in this method.
-            Node firstNode = null;
             for (var column = 0; column < LevelData.MaxColumns; ++column)
             {
                 for (var row = 0; row < LevelData.LevelRows; ++row)
@@ -112,15 +109,15 @@ namespace Game.Board
                     // A lowercase letter only creates a sign when a space sits on one side of it,
                     // marking the edge of a name; other letters are skipped. A letter at the edge
                     // still falls through to the switch below, which has no case for letters.
-                    var nextChar = LevelData.Level[row][column];
+                    var cellChar = LevelData.Level[row][column];
 
-                    // If the next char is station name and its beginning, we create the sign on that spot
-                    if (GameBoard.IsStationIndication(nextChar))
+                    // If the cell is station name and its beginning, we create the sign on that spot
+                    if (GameBoard.IsStationIndication(cellChar))
                         if (column < LevelData.Level[row].Length - 1 && LevelData.Level[row][column + 1] == ' ' ||
                             column > 0 && LevelData.Level[row][column - 1] == ' ')
                         {
                             // [column + 1] is the first letter of the name, row is the position of the name (in grid)
-                            var station = LevelData.StationMap[nextChar];
+                            var station = LevelData.StationMap[cellChar];
                             var sign = CreateStationSign(column, row, station.Name);
                             station.WithStationSign(sign);
                         }
@@ -133,13 +130,11 @@ namespace Game.Board
                     // Every node case traces tracks eastward, or diagonally north-east and
                     // south-east, so track segments are always owned by the node at their western
                     // end.
-                    switch (nextChar)
+                    switch (cellChar)
                     {
                         case '<':
                             {
-                                var semaphore = CreateSemaphore(column, row, RailroadDirection.West, false);
-                                if (firstNode == null)
-                                    firstNode = semaphore;
+                                CreateSemaphore(column, row, RailroadDirection.West, false);
 
                                 // A west-facing semaphore still traces east, because tracks are
                                 // always built from west to east.
@@ -148,9 +143,7 @@ namespace Game.Board
                             }
                         case '(':
                             {
-                                var semaphore = CreateSemaphore(column, row, RailroadDirection.West, /*isShunting*/ true);
-                                if (firstNode == null)
-                                    firstNode = semaphore;
+                                CreateSemaphore(column, row, RailroadDirection.West, /*isShunting*/ true);
 
                                 LookupTrackAhead(LevelData.Level, column, row, LookupTrackBuilder.Direction.E, LevelData.StationMap);
                                 break;
@@ -172,11 +165,9 @@ namespace Game.Board
                             {
                                 // The sink is created before its eastward track, so CreateTrack
                                 // finds it as the track's western node.
-                                var sink = CreateSink(column, row);
+                                CreateSink(column, row);
                                 LookupTrackAhead(LevelData.Level, column, row, LookupTrackBuilder.Direction.E,
                                     LevelData.StationMap);
-                                if (firstNode == null)
-                                    firstNode = sink;
                                 break;
                             }
                         // Switch glyphs are grouped by which diagonal branch leaves them east:
@@ -244,10 +235,10 @@ namespace Game.Board
         /// <summary>
         /// Only ASCII 'a' to 'z' count; uppercase and accented letters do not.
         /// </summary>
-        public static bool IsStationIndication(char nextChar)
+        public static bool IsStationIndication(char cellChar)
         {
             // Any lowercase letter
-            if (nextChar >= 'a' && nextChar <= 'z')
+            if (cellChar >= 'a' && cellChar <= 'z')
                 return true;
 
             return false;
@@ -305,9 +296,8 @@ namespace Game.Board
                         CreateSwitch(x, y);
                     }
                     var track2 = CreateTrack(new List<Vector2> { splitPoint, trackPoints[1] });
-                    var sw = endpoint.Switch;
                     if (reusingSwitch)
-                        sw.AddConnection(RailroadDirection.East, track2);
+                        endpoint.Switch.AddConnection(RailroadDirection.East, track2);
                 }
                 else
                 {
@@ -327,10 +317,10 @@ namespace Game.Board
         // Creates the track and registers it in endpoint registry
         private Track CreateTrack(List<Vector2> bendpoints)
         {
-            var registeredTrack = Endpoints.GetOrCreateEndpoint(bendpoints.First());
+            var startEndpoint = Endpoints.GetOrCreateEndpoint(bendpoints.First());
 
-            if (registeredTrack.Semaphore == null && registeredTrack.Switch == null && registeredTrack.VerticalSwitch == null &&
-                registeredTrack.WesternTracks.Any())
+            if (startEndpoint.Semaphore == null && startEndpoint.Switch == null && startEndpoint.VerticalSwitch == null &&
+                startEndpoint.WesternTracks.Any())
             {
                 throw new ArgumentException("Can not extend track justy by another track");
             }
@@ -341,7 +331,7 @@ namespace Game.Board
             phyTrack.gameObject.isStatic = true;
 
             // lookup for nearest object before track or before dead end
-            var prevNode = registeredTrack.Semaphore ?? registeredTrack.Switch ?? (Node)registeredTrack.VerticalSwitch ?? registeredTrack.Sink;
+            var prevNode = startEndpoint.Semaphore ?? startEndpoint.Switch ?? (Node)startEndpoint.VerticalSwitch ?? startEndpoint.Sink;
 
             // create backend track logical object
             var track = ScriptableObject.CreateInstance<Track>();
@@ -361,7 +351,7 @@ namespace Game.Board
 
         public Semaphore SplitTrackWithSemaphore(Vector2 point, BoardTrack boardTrack, bool shunting)
         {
-            return (Semaphore)SplitTrack(point, boardTrack, (f, f1) => CreateSemaphore(f, f1, shunting));
+            return (Semaphore)SplitTrack(point, boardTrack, (x, y) => CreateSemaphore(x, y, shunting));
         }
 
 
@@ -450,12 +440,12 @@ namespace Game.Board
         {
             var path = new List<Vector2>();
 
-            var start = newTrack.GridTrackPoints.First();
-            var secondEnd = oldTrack.GridTrackPoints.First();
+            var newStart = newTrack.GridTrackPoints.First();
+            var oldStart = oldTrack.GridTrackPoints.First();
 
             // Direction is judged only from the two first points: newTrack extends east, or south
             // in y, when it starts before oldTrack.
-            var toEast = start.x < secondEnd.x || start.y < secondEnd.y;
+            var toEast = newStart.x < oldStart.x || newStart.y < oldStart.y;
 
             var newNodeName = newTrack.Track.Name;
             path.AddRange(newTrack.GridTrackPoints);
@@ -536,9 +526,9 @@ namespace Game.Board
 
                 RemoveSemaphoreObject(boardSemaphore);
 
-                var newEnp = Endpoints.GetOrCreateEndpoint(boardSemaphore.Point);
-                newEnp.EndOfTrack = east;
-                return newEnp;
+                var newEndpoint = Endpoints.GetOrCreateEndpoint(boardSemaphore.Point);
+                newEndpoint.EndOfTrack = east;
+                return newEndpoint;
             }
 
             if (boardSemaphore.Semaphore.East == null && boardSemaphore.Semaphore.West != null)
@@ -550,11 +540,11 @@ namespace Game.Board
                     west.East = null;
 
                 RemoveSemaphoreObject(boardSemaphore);
-                var newEnp = Endpoints.GetOrCreateEndpoint(boardSemaphore.Point);
-                newEnp.EndOfTrack = west;
+                var newEndpoint = Endpoints.GetOrCreateEndpoint(boardSemaphore.Point);
+                newEndpoint.EndOfTrack = west;
                 if (west == null)
-                    newEnp.WesternTracks.Add(boardSemaphore.Semaphore.West);
-                return newEnp;
+                    newEndpoint.WesternTracks.Add(boardSemaphore.Semaphore.West);
+                return newEndpoint;
             }
 
             RemoveSemaphoreObject(boardSemaphore);
@@ -812,11 +802,11 @@ namespace Game.Board
         {
             StationsTopology = new TopologyGraph<Station, AutoBlock>(null);
 
-            var tempTopology = new Dictionary<TopologyNode<char, char>, TopologyNode<Station, AutoBlock>>();
+            var stationNodeByLevelNode = new Dictionary<TopologyNode<char, char>, TopologyNode<Station, AutoBlock>>();
             var originConnections = new HashSet<TopologyConnection<char, char>>();
             foreach (var node in LevelData.StationsTopology.Nodes)
             {
-                tempTopology[node] = StationsTopology.CreateNodeIfAbsent(StationsByRef[node.Value]);
+                stationNodeByLevelNode[node] = StationsTopology.CreateNodeIfAbsent(StationsByRef[node.Value]);
                 node.Neighbours.Values.ForEach(connection =>
                 {
                     originConnections.Add(connection);
@@ -825,8 +815,8 @@ namespace Game.Board
 
             foreach (var connection in originConnections)
             {
-                TopologyNode<Station, AutoBlock> first = tempTopology[connection.Ends[0]];
-                TopologyNode<Station, AutoBlock> second = tempTopology[connection.Ends[1]];
+                TopologyNode<Station, AutoBlock> first = stationNodeByLevelNode[connection.Ends[0]];
+                TopologyNode<Station, AutoBlock> second = stationNodeByLevelNode[connection.Ends[1]];
                 List<AutoBlock> autoBlocks = connection.Values.SelectMany(c =>
                 {
                     if (!AutoBlockByRef.ContainsKey(c)) 
