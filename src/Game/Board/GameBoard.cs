@@ -258,9 +258,9 @@ namespace Game.Board
             {
                 // Autoblock segments create no Track; CreateAutoBlock requires a semaphore already
                 // registered at the first point.
-                if (result.AutoBlock > 0)
+                if (result.AutoBlockCount > 0)
                 {
-                    var autoBlock = CreateAutoBlock(trackPoints, result.AutoBlock);
+                    var autoBlock = CreateAutoBlock(trackPoints, result.AutoBlockCount);
                     if (result.NodeName != '\0')
                     {
                         if (!AutoBlockByRef.ContainsKey(result.NodeName))

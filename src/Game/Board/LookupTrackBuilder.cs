@@ -20,7 +20,7 @@ namespace Game.Board
 
         public char NodeName { get; private set; }
         public int TrackNumber { get; private set; }
-        public int AutoBlock { get; private set; }
+        public int AutoBlockCount { get; private set; }
         public bool XCross { get; private set; }
 
         private int row;
@@ -41,17 +41,14 @@ namespace Game.Board
             this.strict = strict;
 
             lastDirection = Direction.None;
-            AutoBlock = 0;
+            AutoBlockCount = 0;
 
             Move(direction);
         }
 
-        /// <summary>
-        /// x is the row and y is the column.
-        /// </summary>
-        public static LookupTrackBuilder From(char[][] level, int x, int y, Direction direction, bool strict = false)
+        public static LookupTrackBuilder From(char[][] level, int row, int column, Direction direction, bool strict = false)
         {
-            return new LookupTrackBuilder(level, x, y, direction, strict);
+            return new LookupTrackBuilder(level, row, column, direction, strict);
         }
 
         private void AddPoint()
@@ -121,14 +118,14 @@ namespace Game.Board
                     {
                         // These characters end the track: the walker steps onto the node cell and
                         // records it as the final point.
-                        MadeMove(direction);
+                        Step(direction);
                         AddPoint();
 
                         return;
                     }
                     case '×':
                     {
-                        MadeMove(direction);
+                        Step(direction);
                         AddPoint();
                         // XCross is set only when the crossing is reached diagonally, not from a
                         // horizontal or vertical run.
@@ -142,7 +139,7 @@ namespace Game.Board
 
                     case '/':
                     {
-                        MadeMove(direction);
+                        Step(direction);
 
                         direction = Direction.Ne;
                         continue;
@@ -150,7 +147,7 @@ namespace Game.Board
 
                     case '\\':
                     {
-                        MadeMove(direction);
+                        Step(direction);
 
                         direction = Direction.Se;
                         continue;
@@ -159,7 +156,7 @@ namespace Game.Board
                     case '_':
                     {
                         station = true;
-                        MadeMove(direction);
+                        Step(direction);
 
                         direction = Direction.E;
                         continue;
@@ -167,7 +164,7 @@ namespace Game.Board
 
                     case '-':
                     {
-                        MadeMove(direction);
+                        Step(direction);
 
                         direction = Direction.E;
                         continue;
@@ -175,7 +172,7 @@ namespace Game.Board
 
                     case '|':
                     {
-                        MadeMove(direction);
+                        Step(direction);
 
                         // A vertical bar keeps the walk moving upward if it was heading up (N or
                         // Ne), otherwise downward.
@@ -248,9 +245,9 @@ namespace Game.Board
 
                     case '=':
                     {
-                        // Each '=' passed raises AutoBlock by one, for example "==" gives 2.
-                        AutoBlock++;
-                        MadeMove(direction);
+                        // Each '=' passed raises AutoBlockCount by one, for example "==" gives 2.
+                        AutoBlockCount++;
+                        Step(direction);
 
                         direction = Direction.E;
                         continue;
@@ -261,28 +258,28 @@ namespace Game.Board
             }
         }
 
-        private void MadeMove(Direction direction)
+        private void Step(Direction direction)
         {
-            row = GetIndexX(direction);
-            column = GetIndexY(direction);
+            row = NextRow(direction);
+            column = NextColumn(direction);
         }
 
         private char NextCharAt(Direction direction)
         {
-            int ii = GetIndexX(direction);
-            int jj = GetIndexY(direction);
+            int nextRow = NextRow(direction);
+            int nextColumn = NextColumn(direction);
 
             // Anything outside the grid, including ragged rows, reads as a space, so edges act
             // like blank cells and never throw.
-            if (this.level.Length <= ii || jj < 0 || ii < 0 || this.level[ii].Length <= jj)
+            if (this.level.Length <= nextRow || nextColumn < 0 || nextRow < 0 || this.level[nextRow].Length <= nextColumn)
             {
                 return ' ';
             }
 
-            return this.level[ii][jj];
+            return this.level[nextRow][nextColumn];
         }
 
-        private int GetIndexX(Direction direction)
+        private int NextRow(Direction direction)
         {
             switch (direction)
             {
@@ -306,7 +303,7 @@ namespace Game.Board
             }
         }
 
-        private int GetIndexY(Direction direction)
+        private int NextColumn(Direction direction)
         {
             switch (direction)
             {
