@@ -159,7 +159,7 @@ namespace Game.Board
                 var point2 = TrackPoints[i + 1];
                 var point1 = TrackPoints[i];
 
-                var collider = PolylineMeshBuilder.GetBoxCollider(point1, point2, child);
+                var collider = PolylineMeshBuilder.AddBoxCollider(point1, point2, child);
 
                 colliders.Add(collider);
             }

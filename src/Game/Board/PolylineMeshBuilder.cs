@@ -56,40 +56,40 @@ namespace Game.Board
             for (int i = 0; i < polyline.Count; i++)
             {
                 Vector3 current = polyline[i];
-                Vector3 vec1a = i == 0 ? Vector3.zero : current - polyline[i - 1];
-                Vector3 vec1b = i == polyline.Count - 1 ? Vector3.zero : current - polyline[i + 1];
-                Vector3 vecNorm;
-                if (vec1a == Vector3.zero)
+                Vector3 fromPrevious = i == 0 ? Vector3.zero : current - polyline[i - 1];
+                Vector3 fromNext = i == polyline.Count - 1 ? Vector3.zero : current - polyline[i + 1];
+                Vector3 offsetDirection;
+                if (fromPrevious == Vector3.zero)
                 {
-                    vecNorm = new Vector3(-vec1b.z, 0, vec1b.x);
+                    offsetDirection = new Vector3(-fromNext.z, 0, fromNext.x);
                 }
-                else if (vec1b == Vector3.zero)
+                else if (fromNext == Vector3.zero)
                 {
-                    vecNorm = new Vector3(-vec1a.z, 0, vec1a.x);
+                    offsetDirection = new Vector3(-fromPrevious.z, 0, fromPrevious.x);
                 }
                 else
                 {
                     // At interior vertices the bisector of the two edges is used as the offset
                     // direction, giving a mitred joint.
-                    vecNorm = Vector3.Normalize(vec1a) + Vector3.Normalize(vec1b);
+                    offsetDirection = Vector3.Normalize(fromPrevious) + Vector3.Normalize(fromNext);
                 }
 
                 // Collinear edges cancel out; fall back to the perpendicular of the next edge,
                 // which is nonzero since duplicates were removed.
-                if (vecNorm == Vector3.zero)
+                if (offsetDirection == Vector3.zero)
                 {
-                    vecNorm = new Vector3(-vec1b.z, 0, vec1b.x);
+                    offsetDirection = new Vector3(-fromNext.z, 0, fromNext.x);
                 }
 
-                vecNorm = Vector3.Normalize(vecNorm);
-                float alpha = vec1a != Vector3.zero ? Vector3.Angle(vec1a, vecNorm) : Vector3.Angle(vecNorm, vec1b);
+                offsetDirection = Vector3.Normalize(offsetDirection);
+                float alpha = fromPrevious != Vector3.zero ? Vector3.Angle(fromPrevious, offsetDirection) : Vector3.Angle(offsetDirection, fromNext);
 
                 // Lengthens the offset at sharp corners to keep the ribbon width constant. For
                 // example, width 8 at a 90° angle gives len 4, and at 30° it gives 8.
                 var len = width / 2 / (float)Math.Sin(alpha / 180 * Math.PI);
 
-                var p1 = current + vecNorm * len;
-                var p2 = current + vecNorm * -len;
+                var p1 = current + offsetDirection * len;
+                var p2 = current + offsetDirection * -len;
 
                 offsetSegments.Add(new[] { p1, p2 });
             }
@@ -112,7 +112,7 @@ namespace Game.Board
             managedMesh.RecalculateNormals();
         }
 
-        public static BoxCollider GetBoxCollider(Vector3 first, Vector3 next, GameObject gameObject)
+        public static BoxCollider AddBoxCollider(Vector3 first, Vector3 next, GameObject gameObject)
         {
             var boxCollider = gameObject.AddComponent<BoxCollider>();
 
@@ -124,7 +124,7 @@ namespace Game.Board
 
             boxCollider.isTrigger = true;
 
-            // direction from resultpoints.previous to resultpoints.current but not normalized (because magnitude do metter)
+            // Direction from first to next; LookRotation turns the box's z axis along the segment.
             Vector3 boxRotationDirection = next - first;
             // create a Quaternion to assign in the BoxCollider Script and apply it
             Quaternion boxRotation = Quaternion.LookRotation(boxRotationDirection);
@@ -136,17 +136,17 @@ namespace Game.Board
         /// Orders the three other corners around the first by angle, so the triangle fan winds the
         /// same way whatever the offset order.
         /// </summary>
-        private void AddQuad(List<Vector3> verticles, Color color)
+        private void AddQuad(List<Vector3> corners, Color color)
         {
-            Vector3 pivot = verticles.First();
+            Vector3 pivot = corners.First();
             var comparer = new ClockwiseComparer(pivot);
 
-            List<Vector3> verticlesClockwise = verticles
+            List<Vector3> cornersClockwise = corners
                 .Skip(1)
                 .OrderBy(i => i, comparer)
                 .ToList();
 
-            AddQuad(pivot, verticlesClockwise[0], verticlesClockwise[1], verticlesClockwise[2], color);
+            AddQuad(pivot, cornersClockwise[0], cornersClockwise[1], cornersClockwise[2], color);
         }
 
         private void AddQuad(Vector3 v1, Vector3 v2, Vector3 v3, Vector3 v4, Color color)
