@@ -18,7 +18,7 @@ namespace Game.Board
         private void Awake()
         {
             GetComponent<MeshFilter>().mesh = mesh = new Mesh();
-            meshBuilder = new PolylineMeshBuilder(mesh, 8);
+            meshBuilder = new PolylineMeshBuilder(mesh, TrackMetrics.TrackWidth);
             mesh.name = "Track Mesh";
             colors = GameController.Current.Colors;
 
@@ -131,17 +131,17 @@ namespace Game.Board
 
             for (int i = 0; i < boardTrack.TrackPoints.Count - 1; i++)
             {
-                var gameObject = new GameObject("trackCollider" + i);
+                var child = new GameObject("trackCollider" + i);
                 var next = boardTrack.TrackPoints[i + 1];
                 var first = boardTrack.TrackPoints[i];
-                gameObject.transform.parent = transform;
-                var boxCollider = gameObject.AddComponent<BoxCollider>();
-                gameObject.transform.position = Vector3.Lerp(first, next, 0.5f);
+                child.transform.parent = transform;
+                var boxCollider = child.AddComponent<BoxCollider>();
+                child.transform.position = Vector3.Lerp(first, next, 0.5f);
                 // Width 8 matches the mesh width passed to the builder in Awake.
-                boxCollider.size = new Vector3(8, 0, Vector3.Distance(first, next));
+                boxCollider.size = new Vector3(TrackMetrics.TrackWidth, 0, Vector3.Distance(first, next));
                 boxCollider.isTrigger = true;
 
-                // direction from resultpoints.previous to resultpoints.current but not normalized (because magnitude do metter)
+                // Direction from first to next; LookRotation turns the box's z axis along the segment.
                 var boxRotationDirection = next - first;
                 // create a Quaternion to assign in the BoxCollider Script and apply it
                 var boxRotation = Quaternion.LookRotation(boxRotationDirection);
@@ -162,16 +162,16 @@ namespace Game.Board
 
         private void OnTriggerEnter(Collider other)
         {
-            var otherTrackMesh = other.GetComponentInParent<BoardTrack>();
+            var otherBoardTrack = other.GetComponentInParent<BoardTrack>();
 
-            if (otherTrackMesh == null) return;
+            if (otherBoardTrack == null) return;
             // Tracks that share a grid point connect rather than cross, so they are not recorded
             // as conflicting.
-            if (otherTrackMesh.GridTrackPoints.Any(boardTrack.GridTrackPoints.Contains)) return;
+            if (otherBoardTrack.GridTrackPoints.Any(boardTrack.GridTrackPoints.Contains)) return;
 
             // Only this track's side is added here; the other track's trigger adds the reverse
             // entry.
-            boardTrack.Track.ConflictingTracks.Add(otherTrackMesh.Track);
+            boardTrack.Track.ConflictingTracks.Add(otherBoardTrack.Track);
         }
     }
 }
