@@ -31,7 +31,7 @@ namespace Game.Board
             mesh = tracks.GetComponent<MeshFilter>().mesh = new Mesh();
             meshRenderer = tracks.GetComponent<MeshRenderer>();
             mesh.name = "Switch Mesh";
-            meshBuilder = new PolylineMeshBuilder(mesh, 8f);
+            meshBuilder = new PolylineMeshBuilder(mesh, TrackMetrics.TrackWidth);
         }
 
         /// <summary>
@@ -98,8 +98,8 @@ namespace Game.Board
             var sp1 = new List<Vector3>();
             var sp2 = new List<Vector3>();
 
-            var connection1 = AddSegment(Switch.ConnectionNode1);
-            var connection2 = AddSegment(Switch.ConnectionNode2);
+            var connection1 = ConnectionStub(Switch.ConnectionNode1);
+            var connection2 = ConnectionStub(Switch.ConnectionNode2);
 
             if (connection1.Count == 0 || connection2.Count == 0)
                 return;
@@ -175,7 +175,7 @@ namespace Game.Board
         /// chained at the shared point. Empty when the node is missing, is not a BoardTrack, or the
         /// switch point is not on the track.
         /// </summary>
-        private List<Vector3> AddSegment(Node connectionNode)
+        private List<Vector3> ConnectionStub(Node connectionNode)
         {
             var path = new List<Vector3>();
 
