@@ -11,10 +11,10 @@ namespace Game.Board
     [RequireComponent(typeof(SpriteRenderer), typeof(BoxCollider))]
     public class BoardSemaphore : PooledObject, Highlightable
     {
-        private Vector3 point;
+        private Vector3 scaledPoint;
         private SpriteRenderer spriteRenderer;
         private Colors colors;
-        private BoxCollider Colider;
+        private BoxCollider boxCollider;
 
         public Sprite generalMainSemaphoreSprite;
         public Sprite generalShuntingSemaphoreSprite;
@@ -34,10 +34,10 @@ namespace Game.Board
             get
             {
                 return Semaphore.Direction == RailroadDirection.West
-                    ? new Vector3(point.x + 24f, point.y, point.z)
-                    : new Vector3(point.x - 24f, point.y, point.z);
+                    ? new Vector3(scaledPoint.x + 24f, scaledPoint.y, scaledPoint.z)
+                    : new Vector3(scaledPoint.x - 24f, scaledPoint.y, scaledPoint.z);
             }
-            set => point = value;
+            set => scaledPoint = value;
         }
 
         private Sprite MainSemaphoreSprite => generalMainSemaphoreSprite;
@@ -48,13 +48,13 @@ namespace Game.Board
         public void Awake()
         {
             spriteRenderer = GetComponentInChildren<SpriteRenderer>();
-            Colider = GetComponentInChildren<BoxCollider>();
+            boxCollider = GetComponentInChildren<BoxCollider>();
 
             colors = GameController.Current.Colors;
 
             // Cached once so UpdateDirection can mirror from the original value; reading
-            // Colider.center later would flip an already flipped center back and forth.
-            colliderCenterX = Colider.center.x;
+            // boxCollider.center later would flip an already flipped center back and forth.
+            colliderCenterX = boxCollider.center.x;
         }
 
         /// <summary>
@@ -66,22 +66,22 @@ namespace Game.Board
             if (Semaphore.Direction == RailroadDirection.West)
             {
                 spriteRenderer.flipX = true;
-                Colider.center = new Vector3(-colliderCenterX, Colider.center.y, Colider.center.z);
+                boxCollider.center = new Vector3(-colliderCenterX, boxCollider.center.y, boxCollider.center.z);
             }
             else
             {
-                Colider.center = new Vector3(colliderCenterX, Colider.center.y, Colider.center.z);
+                boxCollider.center = new Vector3(colliderCenterX, boxCollider.center.y, boxCollider.center.z);
                 spriteRenderer.flipX = false;
             }
 
             Refresh();
         }
 
-        public void InitSempahre(Vector2 point)
+        public void InitSemaphore(Vector2 point)
         {
             // Height 0.12 keeps the semaphore above the track plane; Point keeps the unscaled grid
             // coordinate for lookups.
-            ScaledPoint = GameBoard.ScalePoint(point, 0.12f);
+            ScaledPoint = GameBoard.ScalePoint(point, SemaphoreMetrics.SemaphoreElevation);
             Point = point;
         }
 

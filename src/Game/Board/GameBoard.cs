@@ -648,7 +648,7 @@ namespace Game.Board
 
             var phySem = SemaphorePrefab.GetPooledInstance<BoardSemaphore>();
             phySem.transform.SetParent(transform);
-            phySem.InitSempahre(point);
+            phySem.InitSemaphore(point);
             phySem.gameObject.isStatic = true;
 
             var sem = ScriptableObject.CreateInstance<Semaphore>();

@@ -10,6 +10,6 @@ namespace Game.Board
         /// The value is const, so every assembly reading it compiles the value in and must be
         /// rebuilt after a change.
         /// </summary>
-        public const float SemaphoreElevaiton = .12f;
+        public const float SemaphoreElevation = .12f;
     }
 }
