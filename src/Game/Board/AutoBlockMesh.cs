@@ -12,8 +12,7 @@ namespace Game.Board {
         private void Awake() {
             GetComponent<MeshFilter>().mesh = mesh = new Mesh();
             customCollider = gameObject.GetComponent<BoxCollider>();
-            // Segments are 8 units wide.
-            meshBuilder = new PolylineMeshBuilder(mesh, 8f);
+            meshBuilder = new PolylineMeshBuilder(mesh, TrackMetrics.TrackWidth);
             mesh.name = "AutoBlock Mesh";
             colors = GameController.Current.Colors;
         }
@@ -76,11 +75,11 @@ namespace Game.Board {
             meshBuilder.Finish();
 
             var meshRenderer = GetComponent<Renderer>();
-            var outerDimesions = meshRenderer.bounds.size;
+            var outerDimensions = meshRenderer.bounds.size;
             // Widens the collider in z so the thin line is easier to hover and click.
-            outerDimesions.z += 80;
+            outerDimensions.z += 80;
             customCollider.center = Vector3.Lerp(boardAutoBlock.StartPoint, boardAutoBlock.EndPoint, 0.5f);
-            customCollider.size = outerDimesions;
+            customCollider.size = outerDimensions;
         }
     }
 }

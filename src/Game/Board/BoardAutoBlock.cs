@@ -47,9 +47,9 @@ namespace Game.Board {
             var centerPosition = Vector3.Lerp(StartPoint, EndPoint, 0.5f);
             // Both arrows sit 80 units each side of the centre, offset in z alongside the info
             // panel.
-            DirectionArrow1.transform.localPosition = new Vector3(centerPosition.x - 80f, centerPosition.y, centerPosition.z + 45f);
-            DirectionArrow2.transform.localPosition = new Vector3(centerPosition.x +  80f, centerPosition.y, centerPosition.z + 45f);
-            InfoPanel.transform.localPosition = new Vector3(centerPosition.x, centerPosition.y, centerPosition.z + 45f);
+            DirectionArrow1.transform.localPosition = new Vector3(centerPosition.x - 80f, centerPosition.y, centerPosition.z + TrackMetrics.AutoBlockTextOffset);
+            DirectionArrow2.transform.localPosition = new Vector3(centerPosition.x +  80f, centerPosition.y, centerPosition.z + TrackMetrics.AutoBlockTextOffset);
+            InfoPanel.transform.localPosition = new Vector3(centerPosition.x, centerPosition.y, centerPosition.z + TrackMetrics.AutoBlockTextOffset);
         }
 
         private void Awake() {
