@@ -95,7 +95,7 @@ namespace Game.Board
             }
         }
 
-        public void EndOfTrack(Vector2 point, Track track)
+        public void RegisterEndOfTrack(Vector2 point, Track track)
         {
             var endpoint = GetOrCreateEndpoint(point);
             endpoint.EndOfTrack = track;

@@ -746,7 +746,7 @@ namespace Game.Board.Build
 
         private void CreateEndOfTrack(Vector2 point, Track track, RailroadDirection direction)
         {
-            GameBoard.Endpoints.EndOfTrack(point, track);
+            GameBoard.Endpoints.RegisterEndOfTrack(point, track);
             GetGridCell(point).EndOfTrack = direction;
         }
 
