@@ -55,12 +55,12 @@ namespace Game.Board.Build
                 AddPoint(new Vector2(column, row));
             }
 
-            public void FinishTrack(Vector2 vector2, [CanBeNull] BoardTrack trackClicked)
+            public void FinishTrack(Vector2 point, [CanBeNull] BoardTrack trackClicked)
             {
-                AddPoint(vector2);
+                AddPoint(point);
                 // Dictionary.Add throws if this point is already a key, for example when the track
                 // finishes on its start point.
-                TracksForBendpoints.Add(vector2, trackClicked);
+                TracksForBendpoints.Add(point, trackClicked);
             }
 
             /// <summary>
@@ -117,7 +117,7 @@ namespace Game.Board.Build
                     gridCell.name = string.Format("Cell {0},{1}", i, j);
                     // Column maps to x and row to z, 96 units apart. For example, row 2, column 3
                     // sits at (288, 0, 192).
-                    gridCell.transform.localPosition = new Vector3(j*96, 0, i*96);
+                    gridCell.transform.localPosition = new Vector3(j * GameBoard.ScaleRatioX, 0, i * GameBoard.ScaleRatioY);
                     cells[i][j] = gridCell;
                 }
             }
@@ -841,7 +841,7 @@ namespace Game.Board.Build
             var occupyingCell = gridCell.MoveTowards(toRow, toColumn);
             var occupyingContent = occupyingCell.Content;
             var content = gridCell.Content;
-            var occupyingEOT = occupyingCell.EndOfTrack;
+            var occupyingEndOfTrack = occupyingCell.EndOfTrack;
             // Same-row neighbours get the temporary horizontal piece. Rows and columns moving the
             // same way (both up or both down) give DiagonalEast, the same rule
             // DetermineNewTrackFromSteps applies to same-sign steps.
@@ -930,7 +930,7 @@ namespace Game.Board.Build
             
             // EndOfTrack and content are restored together, undoing both changes made to the
             // neighbour above.
-            occupyingCell.EndOfTrack = occupyingEOT;
+            occupyingCell.EndOfTrack = occupyingEndOfTrack;
             occupyingCell.SetContent(occupyingContent);
 
             return newSwitch;
@@ -977,7 +977,7 @@ namespace Game.Board.Build
             {
                 return;
             }
-            var li = new List<GridCell>();
+            var found = new List<GridCell>();
             var dirList = gridCell.PossibleTrackDirections();
             foreach (var dir in dirList)
             {
@@ -997,9 +997,9 @@ namespace Game.Board.Build
                 }
 
                 // dir is {row, column}.
-                li.AddRange(FindBuildDestinations(dir[0], dir[1]));
+                found.AddRange(FindBuildDestinations(dir[0], dir[1]));
             }
-            foreach (var c in li)
+            foreach (var c in found)
             {
                 // color highlight
                 Highlight(c);
@@ -1202,42 +1202,42 @@ namespace Game.Board.Build
         private void BulldozeTrack(GridCell gridCell)
         {
             Debug.LogFormat("Bulldoze: row={0} column={1}", gridCell.Row, gridCell.Column);
-            var nexti = new List<int[]>();
-            var noGoi = new List<int[]>();
+            var nextDirections = new List<int[]>();
+            var noGoDirections = new List<int[]>();
             if (bulldozeOrigin.IsLeadingEast())
             {
-                nexti.Add(GridCell.E);
-                noGoi.Add(GridCell.W);
+                nextDirections.Add(GridCell.E);
+                noGoDirections.Add(GridCell.W);
             }
             if (bulldozeOrigin.IsLeadingNorthEast())
             {
-                nexti.Add(GridCell.Ne);
-                noGoi.Add(GridCell.Sw);
+                nextDirections.Add(GridCell.Ne);
+                noGoDirections.Add(GridCell.Sw);
             }
             if (bulldozeOrigin.IsLeadingSouthEast())
             {
-                nexti.Add(GridCell.Se);
-                noGoi.Add(GridCell.Nw);
+                nextDirections.Add(GridCell.Se);
+                noGoDirections.Add(GridCell.Nw);
             }
             if (bulldozeOrigin.IsLeadingNorthWest())
             {
-                nexti.Add(GridCell.Nw);
-                noGoi.Add(GridCell.Se);
+                nextDirections.Add(GridCell.Nw);
+                noGoDirections.Add(GridCell.Se);
             }
             if (bulldozeOrigin.IsLeadingWest())
             {
-                nexti.Add(GridCell.W);
-                noGoi.Add(GridCell.E);
+                nextDirections.Add(GridCell.W);
+                noGoDirections.Add(GridCell.E);
             }
             if (bulldozeOrigin.IsLeadingSouthWest())
             {
-                nexti.Add(GridCell.Sw);
-                noGoi.Add(GridCell.Ne);
+                nextDirections.Add(GridCell.Sw);
+                noGoDirections.Add(GridCell.Ne);
             }
 
-            for (var i = 0; i < nexti.Count; ++i)
+            for (var i = 0; i < nextDirections.Count; ++i)
             {
-                BulldozeTrackCells(bulldozeOrigin, gridCell, nexti[i], noGoi[i]);
+                BulldozeTrackCells(bulldozeOrigin, gridCell, nextDirections[i], noGoDirections[i]);
             }
 
             // Removing the semaphores, we know for sure that they are there. We wouldn't highlight them otherwise.
@@ -1249,15 +1249,15 @@ namespace Game.Board.Build
             // Evaluated after BulldozeTrackCells has run, so an end-of-track cell it emptied
             // counts here as Null. A plain track or emptied end gets a temporary non-shunting
             // semaphore split in, so the removed piece is bounded by two nodes.
-            var startResult = startCell.IsTrack() || startCell.Content == GridCell.ContentType.Null;
-            var endResult = endCell.IsTrack() || endCell.Content == GridCell.ContentType.Null;
+            var splitStartWithSemaphore = startCell.IsTrack() || startCell.Content == GridCell.ContentType.Null;
+            var splitEndWithSemaphore = endCell.IsTrack() || endCell.Content == GridCell.ContentType.Null;
 
             Semaphore startSemaphore = null;
             Switch startSwitch = null;
             Semaphore endSemaphore = null;
             Switch endSwitch = null;
             BoardTrack boardTrack;
-            if (startResult)
+            if (splitStartWithSemaphore)
             {
                 boardTrack = startCell.GetBoardTrack();
                 startSemaphore = GameBoard.SplitTrackWithSemaphore(startPoint, boardTrack, false);
@@ -1271,10 +1271,10 @@ namespace Game.Board.Build
                 startSwitch = startCell.GetBoardSwitch().Switch;
             }
 
-            if (endResult)
+            if (splitEndWithSemaphore)
             {
                 // If we have splitted a track with semaphore by clicking on start semaphore earlier, then it will be an issue to click here.
-                if (startResult && startSemaphore != null)
+                if (splitStartWithSemaphore && startSemaphore != null)
                 {
                     if (startSemaphore.East == null || GameBoard.GetTrackPointIndex(((Track)startSemaphore.East).BoardTrack, endPoint) == -1)
                     {
@@ -1299,23 +1299,23 @@ namespace Game.Board.Build
             {
                 endSwitch = endCell.GetBoardSwitch().Switch;
             }
-            Track[] track;
+            Track[] tracks;
 
             if (startSemaphore != null && endSemaphore != null)
             {
-                track = GetCommonTrack(startSemaphore, endSemaphore);
+                tracks = GetCommonTrack(startSemaphore, endSemaphore);
             }
             else if (startSemaphore != null && endSwitch != null)
             {
-                track = GetCommonTrack(startSemaphore, endSwitch);
+                tracks = GetCommonTrack(startSemaphore, endSwitch);
             }
             else if (endSemaphore != null && startSwitch != null)
             {
-                track = GetCommonTrack(endSemaphore, startSwitch);
+                tracks = GetCommonTrack(endSemaphore, startSwitch);
             }
             else if (startSwitch != null && endSwitch != null)
             {
-                track = GetCommonTrack(startSwitch, endSwitch);
+                tracks = GetCommonTrack(startSwitch, endSwitch);
             }
             else
             {
@@ -1323,18 +1323,18 @@ namespace Game.Board.Build
             }
 
             // need to delete the piece of track between the semaphores
-            for (int i = 0; i < track.Length; ++i)
+            for (int i = 0; i < tracks.Length; ++i)
             {
-                GameBoard.RemoveTrack(track[i].BoardTrack);
+                GameBoard.RemoveTrack(tracks[i].BoardTrack);
             }
 
             // The semaphores split in above exist only to bound the removal, so they are removed
             // again; signals that were already there before are not removed here.
-            if (startResult)
+            if (splitStartWithSemaphore)
             {
                 RemoveSemaphore(startCell);
             }
-            if (endResult)
+            if (splitEndWithSemaphore)
             {
                 RemoveSemaphore(endCell); // if it is semaphore
             }
@@ -1388,9 +1388,9 @@ namespace Game.Board.Build
             else if (boardSwitch.Switch.EastConnections.Count == 0 || boardSwitch.Switch.WestConnections.Count == 0)
             {
                 var removedBoardTracks = new List<BoardTrack>();
-                foreach (var intralinked in boardSwitch.Switch.GetConnections())
+                foreach (var connection in boardSwitch.Switch.GetConnections())
                 {
-                    var track = intralinked as Track;     // should be always
+                    var track = connection as Track;     // should be always
                     var betweenTrackPoints = new List<Vector2>();
                     Vector2 otherPoint;
                     bool isEastToSwitch;
@@ -1406,12 +1406,12 @@ namespace Game.Board.Build
                         otherPoint = track.BoardTrack.GridTrackPoints[track.BoardTrack.GridTrackPoints.Count - 2];
                         isEastToSwitch = false;
                     }
-                    var deltacolumn = GetDirectionFromPoints(boardSwitch.Point, otherPoint);
-                    var newOtherGridCell = gridCell.Move(deltacolumn);
+                    var stepToOther = GetDirectionFromPoints(boardSwitch.Point, otherPoint);
+                    var newOtherGridCell = gridCell.Move(stepToOther);
                     if (newOtherGridCell.IsTrack())
                     {
-                        var direction = deltacolumn.SequenceEqual(GridCell.E) || deltacolumn.SequenceEqual(GridCell.Ne) ||
-                                        deltacolumn.SequenceEqual(GridCell.Se) ? RailroadDirection.West : RailroadDirection.East;
+                        var direction = stepToOther.SequenceEqual(GridCell.E) || stepToOther.SequenceEqual(GridCell.Ne) ||
+                                        stepToOther.SequenceEqual(GridCell.Se) ? RailroadDirection.West : RailroadDirection.East;
                         CreateEndOfTrack(newOtherGridCell.GetPoint(), track, direction);
                         if (isEastToSwitch)
                         {
@@ -1501,7 +1501,7 @@ namespace Game.Board.Build
         {
             var row = currentlyBuiltTrack.OrigRow + rowStep;
             var column = currentlyBuiltTrack.OrigColumn + columnStep;
-            var li = new List<GridCell>();
+            var result = new List<GridCell>();
             while (true)
             {
                 if (row < 0 || column < 0 || row >= cells.Length || column >= cells[row].Length)
@@ -1510,7 +1510,7 @@ namespace Game.Board.Build
                 }
                 if (CanBuildNewTrackTo(cells[row][column], DetermineNewTrackFromSteps(rowStep, columnStep)))
                 {
-                    li.Add(cells[row][column]);
+                    result.Add(cells[row][column]);
                 }
                 if (cells[row][column].NewTrackEndsHere())
                 {
@@ -1520,7 +1520,7 @@ namespace Game.Board.Build
                 row += rowStep;
             }
 
-            return li;
+            return result;
         }
 
         /// <summary>
@@ -1604,7 +1604,7 @@ namespace Game.Board.Build
         private static int[] GetDirectionFromPoints(Vector2 start, Vector2 end)
         {
             var delta = end - start;
-            delta /= (float)Math.Abs(delta.x);
+            delta /= Math.Abs(delta.x);
             return new[]{(int)delta.y, (int)delta.x};
         }
     }
