@@ -132,7 +132,7 @@ namespace Game
             public SavedLevelController(LevelController levelController)
             {
                 currentLevel = levelController.CurrentLevel?.Name;
-                this.levelData = levelController.GameGrid.LevelData();
+                this.levelData = levelController.GameGrid.GetLevelSymbols();
             }
 
             public void Load(LevelController levelController)
@@ -248,7 +248,7 @@ namespace Game
             GameGrid.FinishBuild();
 
             var newLevelData = new LevelData(
-                GameGrid.LevelData(),
+                GameGrid.GetLevelSymbols(),
                 GameBoard.LevelData.StationMap,
                 GameBoard.LevelData.StationsTopology,
                 GameBoard.LevelData.LevelRows,

@@ -148,13 +148,13 @@ namespace Game.Board.Build
                 {
                     var content = DetermineContent(levelData.Level[i][j]);
                     var gridCell = cells[i][j];
-                    gridCell.OrigSymbol(levelData.Level[i][j]);
+                    gridCell.SetOrigSymbol(levelData.Level[i][j]);
                     gridCell.SetContent(content);
                 }
             }
         }
 
-        public char[][] LevelData()
+        public char[][] GetLevelSymbols()
         {
             var result = new char[cells.Length][];
             for (var i = 0; i < cells.Length; i++)

@@ -204,7 +204,7 @@ namespace Game.Board.Build
             }
 
             // origChar is overwritten on every refresh, so the default and Symbol branches keep
-            // whatever OrigSymbol last stored, and Null clears it to a space.
+            // whatever SetOrigSymbol last stored, and Null clears it to a space.
             origChar = symbol;
             // This replaces the colour picked by the switch: only walls get WallColor and every
             // other content shows DefaultColor. The per-case colours only serve to assign the
@@ -392,7 +392,7 @@ namespace Game.Board.Build
             result.Add(dir);
         }
 
-        public void OrigSymbol(char c)
+        public void SetOrigSymbol(char c)
         {
             origChar = c;
         }
