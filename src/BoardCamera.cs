@@ -56,7 +56,7 @@ public class BoardCamera : MonoBehaviour {
         var damping = Mathf.Max(Mathf.Abs(xDelta), Mathf.Abs(zDelta));
         // Lerp's t runs from 0 at the smallest zoom (4-pixel tracks) to 1 at the largest (1-pixel
         // tracks), so the speed grows with the viewed area.
-        var t = (Zoom - OrtographicSizeForTrackWidth(4)) / (OrtographicSizeForTrackWidth(1) - OrtographicSizeForTrackWidth(4));
+        var t = (Zoom - OrthographicSizeForTrackWidth(4)) / (OrthographicSizeForTrackWidth(1) - OrthographicSizeForTrackWidth(4));
         var distance = Mathf.Lerp(moveSpeedMinZoom, moveSpeedMaxZoom, t) * damping * Time.deltaTime;
 
         CameraPosition = PixelPerfectPosition(CameraPosition + direction * distance);
@@ -65,7 +65,7 @@ public class BoardCamera : MonoBehaviour {
     private void AdjustZoom(float delta) {
         // The zoom step is kept as an integer so repeated scrolls never drift. It is derived from
         // the current size again when something else (a loaded game, ZoomToDisplayWhole) changed it.
-        if (trackPixelHeight == null || Zoom != OrtographicSizeForTrackWidth((int) trackPixelHeight)) {
+        if (trackPixelHeight == null || Zoom != OrthographicSizeForTrackWidth((int) trackPixelHeight)) {
             trackPixelHeight = (int) TrackPixelHeight(Zoom);
         }
         // Only the sign of the scroll counts: one notch changes track height by exactly one pixel,
@@ -81,7 +81,7 @@ public class BoardCamera : MonoBehaviour {
 
         // Zoom must change before snapping, because PixelPerfectPosition picks its grid from the
         // current orthographic size.
-        Zoom = OrtographicSizeForTrackWidth((int) trackPixelHeight);
+        Zoom = OrthographicSizeForTrackWidth((int) trackPixelHeight);
         CameraPosition = PixelPerfectPosition(CameraPosition);
     }
 
@@ -93,38 +93,38 @@ public class BoardCamera : MonoBehaviour {
      * before.
      */
     private static Vector3 PixelPerfectPosition(Vector3 position) {
-        var y = position.z;
+        var z = position.z;
         var x = position.x;
         // The cast truncates, so a size between two pixel-perfect values falls into the lower
         // track-height case.
         switch ((int) TrackPixelHeight(Camera.main.orthographicSize)) {
             case 1:
-                // Each case snaps to a grid step b with offset o, chosen per track height; heights
+                // Each case snaps to a grid step with an offset, chosen per track height; heights
                 // above 4 fall to the default grid below.
                 x = Align(x, 8, 2);
-                y = Align(y, 8, 2);
+                z = Align(z, 8, 2);
                 break;
             case 2:
                 x = Align(x, 4, 0);
-                y = Align(y, 4, 0);
+                z = Align(z, 4, 0);
                 break;
             case 3:
                 x = Align(x, 8, 6);
-                y = Align(y, 8, 4);
+                z = Align(z, 8, 4);
                 break;
             case 4:
                 x = Align(x, 2, 1);
-                y = Align(y, 2, 0);
+                z = Align(z, 2, 0);
                 break;
             default:
                 x = Align(x, (int) TrackPixelHeight(Camera.main.orthographicSize),
                     (int) TrackPixelHeight(Camera.main.orthographicSize) / 2);
-                y = Align(y, (int) TrackPixelHeight(Camera.main.orthographicSize),
+                z = Align(z, (int) TrackPixelHeight(Camera.main.orthographicSize),
                     (int) TrackPixelHeight(Camera.main.orthographicSize) / 2);
                 break;
         }
 
-        return new Vector3(x, position.y, y);
+        return new Vector3(x, position.y, z);
     }
 
     /**
@@ -134,30 +134,30 @@ public class BoardCamera : MonoBehaviour {
     private static float PixelPerfectZoom(float orthographicSize) {
         var trackWidth = TrackPixelHeight(orthographicSize);
         var roundedTrackWidth = (int) Math.Round(trackWidth);
-        return OrtographicSizeForTrackWidth(roundedTrackWidth);
+        return OrthographicSizeForTrackWidth(roundedTrackWidth);
     }
 
     /// <summary>
-    /// Floors x onto the grid o + k*b. Example: x=13, b=8, o=2 gives floor(11/8)=1, so 1*8+2=10.
+    /// Floors value onto the grid offset + k*step. Example: value=13, step=8, offset=2 gives floor(11/8)=1, so 1*8+2=10.
     /// </summary>
-    private static float Align(float x, int b, int o) {
-        x -= o;
-        x /= b;
-        var i = (int) Math.Floor(x);
-        return (i * b) + o;
+    private static float Align(float value, int step, int offset) {
+        value -= offset;
+        value /= step;
+        var i = (int) Math.Floor(value);
+        return (i * step) + offset;
     }
 
     /// <summary>
     /// Example: a 1080-pixel-high screen with a 2-pixel track gives 1080*8/2/2 = 2160.
     /// </summary>
-    private static float OrtographicSizeForTrackWidth(int trackWidth) {
+    private static float OrthographicSizeForTrackWidth(int trackWidth) {
         // vertical size = vertical pixels * pixel width / camera size.
         // vertical pixels = rendered screen height. vertical view area (unity units) = 2 * orthographic size
         return Screen.height * 8f / 2f / trackWidth;
     }
 
     /**
-     * inverse operation of orthographicSizeForTrackWidth
+     * inverse operation of OrthographicSizeForTrackWidth
      */
     private static float TrackPixelHeight(float orthographicSize) {
         // track width = vertical view area / vertical pixels * pixel width
