@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Pool
 {
     /// <summary>
-    /// Keeps inactive instances of a single prefab for reuse. Create it through GetPool so the
+    /// Keeps inactive instances of a single prefab for reuse. Create it through CreatePool so the
     /// prefab is set.
     /// </summary>
     public class ObjectPool : MonoBehaviour
@@ -12,7 +12,7 @@ namespace Pool
         PooledObject prefab;
         readonly List<PooledObject> availableObjects = new List<PooledObject>();
 
-        public static ObjectPool GetPool(PooledObject prefab)
+        public static ObjectPool CreatePool(PooledObject prefab)
         {
             GameObject obj = new GameObject(prefab.name + " Pool");
             ObjectPool pool = obj.AddComponent<ObjectPool>();

@@ -18,7 +18,7 @@ namespace Pool
         {
             if (!poolForPrefab)
             {
-                poolForPrefab = ObjectPool.GetPool(this);
+                poolForPrefab = ObjectPool.CreatePool(this);
             }
             return (T) poolForPrefab.GetObject();
         }
