@@ -46,8 +46,7 @@ namespace InputControl
         /// </summary>
         public void SemaphoreLeftClicked(BoardSemaphore boardSemaphore)
         {
-            var state = boardSemaphore.State;
-            switch (state)
+            switch (boardSemaphore.State)
             {
                 case VisualState.Selected:
                     break;

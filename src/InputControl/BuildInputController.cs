@@ -14,7 +14,7 @@ namespace InputControl
     {
         public GameGrid GameGrid;
 
-        private GridCell highligtedCell;
+        private GridCell highlightedCell;
         /// <summary>
         /// Starts disabled, so no cell reacts before InputController calls BuildMode.
         /// </summary>
@@ -82,15 +82,15 @@ namespace InputControl
                     GridCell gridCell = hit.collider.GetComponentInParent<GridCell>();
                     if (gridCell != null)
                     {
-                        if (this.highligtedCell != gridCell)
+                        if (this.highlightedCell != gridCell)
                         {
-                            if (highligtedCell != null)
+                            if (highlightedCell != null)
                             {
-                                this.highligtedCell.MouseExit();
+                                this.highlightedCell.MouseExit();
                             }
                             
                             gridCell.MouseEnter();
-                            this.highligtedCell = gridCell;
+                            this.highlightedCell = gridCell;
                         }
                         return;
                     }
