@@ -21,8 +21,8 @@ namespace Game.Railroad {
         public Node ConnectionNode1 { get; private set; }
         public Node ConnectionNode2 { get; private set; }
 
-        private Node trailNeed;
-        private Node trailDireciton;
+        private Node trailEntry;
+        private Node trailExit;
 
         public override float Length => 0;
 
@@ -44,16 +44,16 @@ namespace Game.Railroad {
             }
         }
 
-        public void AddConnection(RailroadDirection direction, Node conneciton) {
-            branches[conneciton] = direction;
+        public void AddConnection(RailroadDirection direction, Node connection) {
+            branches[connection] = direction;
 
             if (direction == RailroadDirection.West) {
-                WestConnections.Add(conneciton);
+                WestConnections.Add(connection);
                 // Only west connections are linked back here, since the west node is told this
                 // switch lies to its east.
-                conneciton.AddEast(this);
+                connection.AddEast(this);
             } else {
-                EastConnections.Add(conneciton);
+                EastConnections.Add(connection);
             }
 
             // Picks a default route once both sides have at least one connection, taking the first
@@ -128,12 +128,12 @@ namespace Game.Railroad {
 
         /// <summary>
         /// When the set route does not include the entry node, a temporary route to the first node
-        /// on the other side is recorded in trailNeed/trailDireciton and returned; a repeat call
+        /// on the other side is recorded in trailEntry/trailExit and returned; a repeat call
         /// from that exit node returns the entry node.
         /// </summary>
         public override Node GetNextInPath(Node from) {
-            if (from == trailDireciton) {
-                return trailNeed;
+            if (from == trailExit) {
+                return trailEntry;
             }
 
             if (ConnectionNode1 == from) {
@@ -147,15 +147,15 @@ namespace Game.Railroad {
             // Throws if the opposite side has no connections, because First() is called on an
             // empty list.
             if (EastConnections.Contains(from)) {
-                trailNeed = from;
-                trailDireciton = WestConnections.First();
-                return trailDireciton;
+                trailEntry = from;
+                trailExit = WestConnections.First();
+                return trailExit;
             }
 
             if (WestConnections.Contains(from)) {
-                trailNeed = from;
-                trailDireciton = EastConnections.First();
-                return trailDireciton;
+                trailEntry = from;
+                trailExit = EastConnections.First();
+                return trailExit;
             }
 
             return null;
@@ -167,10 +167,10 @@ namespace Game.Railroad {
         /// </summary>
         protected override void AfterReceiveTrain(Train.Train train) {
             base.AfterReceiveTrain(train);
-            if (trailNeed != null) {
-                SetConnected(trailNeed, trailDireciton);
-                trailDireciton = null;
-                trailNeed = null;
+            if (trailEntry != null) {
+                SetConnected(trailEntry, trailExit);
+                trailExit = null;
+                trailEntry = null;
             }
         }
 
