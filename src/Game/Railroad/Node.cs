@@ -279,7 +279,7 @@ namespace Game.Railroad
 
         public abstract void AddEast(Node node);
         public abstract void RemoveEast(Node node);
-        public abstract void ReplaceWest(Node oldNode, Node newNoda);
+        public abstract void ReplaceWest(Node oldNode, Node newNode);
         public abstract void RemoveConnection(Node node);
 
         /// <summary>

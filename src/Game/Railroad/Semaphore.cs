@@ -189,9 +189,9 @@ namespace Game.Railroad
             East = null;
         }
 
-        public override void ReplaceWest(Node oldNode, Node newNoda)
+        public override void ReplaceWest(Node oldNode, Node newNode)
         {
-            West = newNoda;
+            West = newNode;
         }
 
         public override void RemoveConnection(Node node)

@@ -71,9 +71,9 @@ public class Sink : Node
 		East = null;
 	}
 
-	public override void ReplaceWest(Node oldNode, Node newNoda)
+	public override void ReplaceWest(Node oldNode, Node newNode)
 	{
-		West = newNoda;
+		West = newNode;
 	}
 
 	public override void RemoveConnection(Node node)

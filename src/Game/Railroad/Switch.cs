@@ -225,19 +225,19 @@ namespace Game.Railroad {
             }
         }
 
-        public override void ReplaceWest(Node oldNode, Node newNoda) {
+        public override void ReplaceWest(Node oldNode, Node newNode) {
             if (ConnectionNode1 == oldNode) {
-                ConnectionNode1 = newNoda;
+                ConnectionNode1 = newNode;
                 BoardSwitch.Refresh();
             } else if (ConnectionNode2 == oldNode) {
-                ConnectionNode2 = newNoda;
+                ConnectionNode2 = newNode;
                 BoardSwitch.Refresh();
             }
 
             WestConnections.Remove(oldNode);
-            WestConnections.Add(newNoda);
+            WestConnections.Add(newNode);
             branches.Remove(oldNode);
-            branches[newNoda] = RailroadDirection.West;
+            branches[newNode] = RailroadDirection.West;
         }
 
         /// <summary>

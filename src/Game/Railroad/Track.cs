@@ -118,8 +118,8 @@ namespace Game.Railroad {
             East = null;
         }
 
-        public override void ReplaceWest(Node oldNode, Node newNoda) {
-            West = newNoda;
+        public override void ReplaceWest(Node oldNode, Node newNode) {
+            West = newNode;
         }
 
         public override void RemoveConnection(Node node) {

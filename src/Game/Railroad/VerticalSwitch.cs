@@ -149,10 +149,10 @@ namespace Game.Railroad {
         /// <summary>
         /// Throws if oldNode is not in a slot, since the index would be -1.
         /// </summary>
-        public override void ReplaceWest(Node oldNode, Node newNoda) {
+        public override void ReplaceWest(Node oldNode, Node newNode) {
             int index = branches.IndexOf(oldNode);
 
-            branches[index] = newNoda;
+            branches[index] = newNode;
         }
 
         public override void RemoveConnection(Node node) {
