@@ -76,10 +76,8 @@ namespace Game.Train {
 					return Head.Length;
 				if (Length > Head.Length)
 					return Head.Length;
-				float headLength = Head.Length;
 				// Example: node 100, train 40 gives 70, leaving 30 free on each side.
-				float newHeadPosition = (headLength + Length) / 2;
-				return newHeadPosition;
+				return (Head.Length + Length) / 2;
 			}
 		}
 
@@ -105,10 +103,10 @@ namespace Game.Train {
 			// On a sink track HeadPosition stays 0, and the train enters at the speed that brakes
 			// to a stop exactly SafetyMargin short of the centred position.
 			if (track.IsSinkTrack) {
-				var Tx = CenteredStopHeadPosition;
+				var stopHeadPosition = CenteredStopHeadPosition;
 				// Because MaxAcceleration is 1, v = sqrt(2d) gives a braking distance of d.
-				// Example: Tx 70 and margin 20 give a speed of 10.
-				CurrentVelocity = (float)Math.Sqrt(2 * (Tx - TrainMetrics.SafetyMargin));
+				// Example: stopHeadPosition 70 and margin 20 give a speed of 10.
+				CurrentVelocity = (float)Math.Sqrt(2 * (stopHeadPosition - TrainMetrics.SafetyMargin));
 			} else {
 				HeadPosition = CenteredStopHeadPosition;
 				BoardTrain.Refresh();
@@ -142,9 +140,7 @@ namespace Game.Train {
 			if (Stops.Any() && Stops.Last().Station == station) {
 				return null;
 			}
-			var departure = Schedule.Visits.Where(stop => Equals(stop.Station, station)).Skip(countVisited).FirstOrDefault();
-
-			return departure;
+			return Schedule.Visits.Where(stop => Equals(stop.Station, station)).Skip(countVisited).FirstOrDefault();
 		}
 
 		/// <summary>
@@ -202,8 +198,8 @@ namespace Game.Train {
 		public StationVisit NextStation() {
 			if (Schedule == null) return null;
 			var scheduledStops = new List<StationVisit>(Schedule.Visits);
-			foreach (var doneVisits in Stops) {
-				var scheduledVisit = scheduledStops.FirstOrDefault(visit => visit.Station == doneVisits.Station);
+			foreach (var doneVisit in Stops) {
+				var scheduledVisit = scheduledStops.FirstOrDefault(visit => visit.Station == doneVisit.Station);
 				scheduledStops.Remove(scheduledVisit);
 			}
 			return scheduledStops.FirstOrDefault();
@@ -219,8 +215,7 @@ namespace Game.Train {
 
 			var currentVisit = Stops.Last();
 			int count = Stops.Count(visit => visit.Station.Equals(currentVisit.Station));
-			var lastVisit = Schedule.Visits.Where(visit => visit.Station.Equals(currentVisit.Station)).Skip(count - 1).FirstOrDefault();
-			return lastVisit;
+			return Schedule.Visits.Where(visit => visit.Station.Equals(currentVisit.Station)).Skip(count - 1).FirstOrDefault();
 		}
 
 		[SerializeField] public int CurrentStopIndex;
@@ -266,8 +261,7 @@ namespace Game.Train {
 			if (shortShuntingStop) {
 				// HashSet.Add returns true only on insertion, so the event fires once per stop,
 				// not on every tick.
-				var res = StopReasons.Add(StopReason.ShortShunting);
-				if (res)
+				if (StopReasons.Add(StopReason.ShortShunting))
 					EventManager.TriggerEvent("shortShunting", new object[] { this });
 			}
 			else {
@@ -290,14 +284,14 @@ namespace Game.Train {
 
 			// The leading vehicle depends on the travel direction: going East it is the last vehicle
 			// in the list.
-			Vehicle lastVehicle = Direction == RailroadDirection.East ? Vehicles.Last() : Vehicles.First();
+			Vehicle leadingVehicle = Direction == RailroadDirection.East ? Vehicles.Last() : Vehicles.First();
 			if (!Vehicles.OfType<Locomotive>().Any()) {
 				TargetVelocity = 0;
 			}
 			else if (StopReasons.Any()) {
 				TargetVelocity = 0;
 			}
-			else if (!lastVehicle.HasControlPost) {
+			else if (!leadingVehicle.HasControlPost) {
 				TargetVelocity = 8.33f;
 			}
 			else if (nodesAhead.OfType<Track>().Any(track => track.AllocationState == Node.State.Shunting)) {
@@ -324,7 +318,7 @@ namespace Game.Train {
 		}
 
 		public void OnBeforeSerialize() {
-			StopReasonsSerialized = new List<StopReason>(StopReasons.ToList());
+			StopReasonsSerialized = StopReasons.ToList();
 		}
 
 		public void OnAfterDeserialize() {
@@ -349,13 +343,13 @@ namespace Game.Train {
 						return false;
 					// The stop point is the centred position, but it is never less than
 					// SafetyMargin before the end of the track.
-					var trainPosition = track.BoardTrack.Length;
-					var withReserve = trainPosition - TrainMetrics.SafetyMargin;
-					var reserve = Math.Min(withReserve, (trainPosition + Length) / 2);
+					var trackLength = track.BoardTrack.Length;
+					var latestStop = trackLength - TrainMetrics.SafetyMargin;
+					var stopPosition = Math.Min(latestStop, (trackLength + Length) / 2);
 					if (Head == track) {
-						return HeadPosition + NecessaryLookahead >= reserve;
+						return HeadPosition + NecessaryLookahead >= stopPosition;
 					} else {
-						return Head.NodesAhead(HeadPosition, NecessaryLookahead - reserve, Direction).Contains(track);
+						return Head.NodesAhead(HeadPosition, NecessaryLookahead - stopPosition, Direction).Contains(track);
 					}
 				});
 		}
