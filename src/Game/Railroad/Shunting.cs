@@ -35,8 +35,8 @@ public class Shunting
 			Train = train;
 			// Walks back from the head over the train's length, so the list runs head first and
 			// tail last.
-			List<Node.Segment> source = Train.Head.SegmentsAhead(Train.Head.Length - Train.HeadPosition, Train.Length, Train.Direction.Opposite());
-			if (source.All((Node.Segment segment) => segment.Node != shunting.Track))
+			List<Node.Segment> segments = Train.Head.SegmentsAhead(Train.Head.Length - Train.HeadPosition, Train.Length, Train.Direction.Opposite());
+			if (segments.All(segment => segment.Node != shunting.Track))
 			{
 				throw new ArgumentException("Whole train outside shunting track");
 			}
@@ -44,15 +44,15 @@ public class Shunting
 			float tailEnd;
 			// If the head is off this track, the train enters from the far end and is clipped at
 			// the track length; a tail off the track clips to 0.
-			if (source.First().Node == shunting.Track)
+			if (segments.First().Node == shunting.Track)
 			{
 				headEnd = Train.HeadPosition;
-				tailEnd = ((source.Last().Node == shunting.Track) ? (headEnd - Train.Length) : 0f);
+				tailEnd = ((segments.Last().Node == shunting.Track) ? (headEnd - Train.Length) : 0f);
 			}
 			else
 			{
 				headEnd = shunting.Track.Length;
-				tailEnd = ((source.Last().Node == shunting.Track) ? (shunting.Track.Length - source.Last().Length) : 0f);
+				tailEnd = ((segments.Last().Node == shunting.Track) ? (shunting.Track.Length - segments.Last().Length) : 0f);
 			}
 			if (Train.Direction == RailroadDirection.East)
 			{
@@ -89,21 +89,21 @@ public class Shunting
 			throw new NotImplementedException("runningTrain outside managed Track is not supported yet");
 		}
 		// Sorted west to east so that neighbours in the list are neighbours on the track.
-		List<TrainSpan> trackAllocation = (from span in Trains.ToList().Select((Game.Train.Train train) => new TrainSpan(this, train))
+		List<TrainSpan> trackAllocation = (from span in Trains.Select(train => new TrainSpan(this, train))
 			orderby span.WestEnd
 			select span).ToList();
-		float? num = DistanceToNextTrain(runningTrain, trackAllocation);
-		if (!num.HasValue)
+		float? distance = DistanceToNextTrain(runningTrain, trackAllocation);
+		if (!distance.HasValue)
 		{
 			return StopMode.NONE;
 		}
 		// Closer than the safety margin counts as a collision; otherwise braking is needed only
 		// when the lookahead exceeds the gap.
-		if (num < TrainMetrics.SafetyMargin)
+		if (distance < TrainMetrics.SafetyMargin)
 		{
 			return StopMode.COLISION;
 		}
-		if (num.HasValue && runningTrain.NecessaryLookahead > num)
+		if (distance.HasValue && runningTrain.NecessaryLookahead > distance)
 		{
 			return StopMode.BRAKING;
 		}
@@ -112,49 +112,49 @@ public class Shunting
 
 	public Game.Train.Train[] TrainsToMerge()
 	{
-		List<TrainSpan> trackAllocation = (from span in Trains.ToList().Select((Game.Train.Train train) => new TrainSpan(this, train))
+		List<TrainSpan> trackAllocation = (from span in Trains.Select(train => new TrainSpan(this, train))
 			orderby span.WestEnd
 			select span).ToList();
 		List<Game.Train.Train[]> empty = new List<Game.Train.Train[]>();
 		// Pairs each span with its western neighbour; only the first pair that qualifies is
 		// returned, or null when none does.
-		return trackAllocation.Skip(1).SelectMany(delegate(TrainSpan t2, int idx)
+		return trackAllocation.Skip(1).SelectMany(delegate(TrainSpan eastSpan, int westIndex)
 		{
-			TrainSpan trainSpan = trackAllocation[idx];
+			TrainSpan westSpan = trackAllocation[westIndex];
 			// Merges when the gap is within the margin and the pair are closing, and neither sits
 			// clipped against the west end of the track.
-			return (!(t2.WestEnd - trainSpan.EastEnd <= TrainMetrics.SafetyMargin)) ? empty : ((!(t2.VelocityToEast - trainSpan.VelocityToEast < 0f)) ? empty : ((trainSpan.WestEnd == 0f || t2.EastEnd == 0f) ? empty : new List<Game.Train.Train[]>
+			return (!(eastSpan.WestEnd - westSpan.EastEnd <= TrainMetrics.SafetyMargin)) ? empty : ((!(eastSpan.VelocityToEast - westSpan.VelocityToEast < 0f)) ? empty : ((westSpan.WestEnd == 0f || eastSpan.EastEnd == 0f) ? empty : new List<Game.Train.Train[]>
 			{
-				new Game.Train.Train[2] { trainSpan.Train, t2.Train }
+				new Game.Train.Train[2] { westSpan.Train, eastSpan.Train }
 			}));
 		}).FirstOrDefault();
 	}
 
 	private static float? DistanceToNextTrain(Game.Train.Train runningTrain, List<TrainSpan> trackAllocation)
 	{
-		List<Game.Train.Train> list = trackAllocation.Select((TrainSpan trainSpan) => trainSpan.Train).ToList();
-		int num = list.IndexOf(runningTrain);
-		TrainSpan trainSpan;
-		TrainSpan trainSpan2;
+		List<Game.Train.Train> trains = trackAllocation.Select(trainSpan => trainSpan.Train).ToList();
+		int index = trains.IndexOf(runningTrain);
+		TrainSpan aheadSpan;
+		TrainSpan runningSpan;
 		if (runningTrain.Direction == RailroadDirection.East)
 		{
 			// East looks at the next span eastward, West at the previous one; a train at the end
 			// of the list has nothing ahead.
-			trainSpan = ((num == -1) ? trackAllocation[0] : ((num == trackAllocation.Count - 1) ? null : trackAllocation[num + 1]));
-			if (trainSpan == null)
+			aheadSpan = ((index == -1) ? trackAllocation[0] : ((index == trackAllocation.Count - 1) ? null : trackAllocation[index + 1]));
+			if (aheadSpan == null)
 			{
 				return null;
 			}
-			trainSpan2 = trackAllocation[num];
-			return trainSpan.WestEnd - trainSpan2.EastEnd;
+			runningSpan = trackAllocation[index];
+			return aheadSpan.WestEnd - runningSpan.EastEnd;
 		}
-		trainSpan = ((num == -1) ? trackAllocation[trackAllocation.Count - 1] : ((num == 0) ? null : trackAllocation[num - 1]));
-		if (trainSpan == null)
+		aheadSpan = ((index == -1) ? trackAllocation[trackAllocation.Count - 1] : ((index == 0) ? null : trackAllocation[index - 1]));
+		if (aheadSpan == null)
 		{
 			return null;
 		}
-		trainSpan2 = trackAllocation[num];
-		return trainSpan2.WestEnd - trainSpan.EastEnd;
+		runningSpan = trackAllocation[index];
+		return runningSpan.WestEnd - aheadSpan.EastEnd;
 	}
 
 	public void StopAll()
@@ -167,15 +167,15 @@ public class Shunting
 
 	public float FreeSpace(RailroadDirection end)
 	{
-		List<TrainSpan> list = (from span in Trains.ToList().Select((Game.Train.Train train) => new TrainSpan(this, train))
+		List<TrainSpan> spans = (from span in Trains.Select(train => new TrainSpan(this, train))
 			orderby span.WestEnd
 			select span).ToList();
 		if (end == RailroadDirection.West)
 		{
 			// Throws on an empty track, since First and Last need at least one train.
-			return list.First().WestEnd;
+			return spans.First().WestEnd;
 		}
-		return Track.Length - list.Last().EastEnd;
+		return Track.Length - spans.Last().EastEnd;
 	}
 
 	/// <summary>
@@ -184,30 +184,30 @@ public class Shunting
 	/// </summary>
 	public static Shunting ShuntingAhead(Node head, RailroadDirection direction)
 	{
-		Node node = null;
-		Node node2 = head;
-		int num = 0;
+		Node previous = null;
+		Node current = head;
+		int allocatedSignals = 0;
 		do
 		{
-			if (node2 is Track track && track.Shunting != null && track != head)
+			if (current is Track track && track.Shunting != null && track != head)
 			{
 				return track.Shunting;
 			}
-			if (node2 is Semaphore semaphore && semaphore.IsActingFrom(node))
+			if (current is Semaphore semaphore && semaphore.IsActingFrom(previous))
 			{
 				if (semaphore.AllocationState != Node.State.Allocated)
 				{
 					return null;
 				}
-				num++;
+				allocatedSignals++;
 			}
 			// The first step has no previous node, so it goes by direction; later steps follow the
 			// set path.
-			Node nextInPath = ((node == null) ? node2.GetNext(direction) : node2.GetNextInPath(node));
-			node = node2;
-			node2 = nextInPath;
+			Node next = ((previous == null) ? current.GetNext(direction) : current.GetNextInPath(previous));
+			previous = current;
+			current = next;
 		}
-		while (num < 2 && node2 != null);
+		while (allocatedSignals < 2 && current != null);
 		return null;
 	}
 }
