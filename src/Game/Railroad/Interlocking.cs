@@ -59,13 +59,13 @@ namespace Game.Railroad {
         }
 
         public Path CreatePath(Node origin, Node destination, bool shunting) {
-            var realPath = GetPath(origin, destination, shunting);
-            if (realPath == null) {
+            var matchedPath = GetPath(origin, destination, shunting);
+            if (matchedPath == null) {
                 return null;
             }
 
             // The allocated copy is stored, but the matched template path is what gets returned.
-            var path = new Path(origin, destination, realPath.Route, realPath.NextSemaphore);
+            var path = new Path(origin, destination, matchedPath.Route, matchedPath.NextSemaphore);
             AllocatePath(path);
             createdPaths.Add(path);
 
@@ -78,7 +78,7 @@ namespace Game.Railroad {
                 track.Shunting.StopAll();
             }
 
-            return realPath;
+            return matchedPath;
         }
 
         public void DeallocateNode(Node node) {

@@ -125,7 +125,7 @@ namespace Game.Railroad
 
             var result = new List<Segment>();
 
-            float length = offset;
+            float offsetLeft = offset;
             float meterToGo = distance;
 
             do
@@ -133,21 +133,21 @@ namespace Game.Railroad
                 float nodeLength = current.Length;
                 
                 float take;
-                if (length > 0)
+                if (offsetLeft > 0)
                 {
                     // While still in the offset, a node shorter than what remains is skipped
                     // completely and not added.
-                    if (nodeLength < length)
+                    if (nodeLength < offsetLeft)
                     {
-                        length = length - nodeLength;
+                        offsetLeft = offsetLeft - nodeLength;
                         take = 0;
                     }
                     else
                     {
                         // The node where the offset ends adds only its part past the offset, up to
                         // meterToGo.
-                        take = Math.Min(meterToGo, nodeLength - length);
-                        length = 0; // ray is crossing
+                        take = Math.Min(meterToGo, nodeLength - offsetLeft);
+                        offsetLeft = 0; // ray is crossing
                     }
                 }
                 else
@@ -162,7 +162,7 @@ namespace Game.Railroad
                 // decides the way through points.
                 Node next = (previous == null) ? current.GetNext(direction) : current.GetNextInPath(previous);
 
-                if(length == 0)
+                if(offsetLeft == 0)
                 {
                     // split case
                     result.Add(new Segment(current, take));
@@ -264,10 +264,10 @@ namespace Game.Railroad
             Name = string.Format("Node:{0}:{1}:{2}", GetType().Name, x, y);
         }
 
-        public void SetName(float x, float y, float xx, float yy, int count)
+        public void SetName(float x, float y, float endX, float endY, int count)
         {
             // Argument 5, the count, is put in front of the coordinates in the name.
-            Name = string.Format("Node:{0}:{5}:{1},{2}-{3},{4}", GetType().Name, x, y, xx, yy, count);
+            Name = string.Format("Node:{0}:{5}:{1},{2}-{3},{4}", GetType().Name, x, y, endX, endY, count);
         }
 
         public override string ToString()

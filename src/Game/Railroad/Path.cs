@@ -91,7 +91,7 @@ namespace Game.Railroad
         public bool CanUseForBuilding()
         {
             // True when at least one node on the route is not active yet.
-            return Route.Count(nodes => !nodes.Active) > 0;
+            return Route.Count(node => !node.Active) > 0;
         }
 
         bool Equals(Path other)

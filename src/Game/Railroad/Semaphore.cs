@@ -110,8 +110,8 @@ namespace Game.Railroad
 
             // Exits on the opposite side from the entry; if the entry is not a neighbour, the
             // result is empty.
-            Node direction = from == East ? West : from == West ? East : null;
-            return direction == null ? new HashSet<Node>() : new HashSet<Node> { direction };
+            Node next = from == East ? West : from == West ? East : null;
+            return next == null ? new HashSet<Node>() : new HashSet<Node> { next };
         }
 
         public override Highlightable GetBoardNode()

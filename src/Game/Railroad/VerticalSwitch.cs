@@ -26,11 +26,11 @@ namespace Game.Railroad {
         /// </summary>
         public bool DoConnectionChangesDirection {
             get {
-                int node1 = branches.IndexOf(connectionNode1);
-                int node2 = branches.IndexOf(connectionNode2);
+                int index1 = branches.IndexOf(connectionNode1);
+                int index2 = branches.IndexOf(connectionNode2);
 
-                int minimum = System.Math.Min(node1, node2);
-                int maximum = System.Math.Max(node1, node2);
+                int minimum = System.Math.Min(index1, index2);
+                int maximum = System.Math.Max(index1, index2);
 
                 return (minimum == 0 && maximum == 3) || (minimum == 1 && maximum == 2);
             }

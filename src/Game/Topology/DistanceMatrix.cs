@@ -53,7 +53,7 @@ namespace Game.Topology
         private static readonly RailroadDirection[] Directions = { RailroadDirection.East, RailroadDirection.West };
 
         // For every start state, the best way into each state it reaches.
-        private readonly Dictionary<(TNode, RailroadDirection), Tree> steps = new Dictionary<(TNode, RailroadDirection), Tree>();
+        private readonly Dictionary<(TNode, RailroadDirection), Tree> trees = new Dictionary<(TNode, RailroadDirection), Tree>();
 
         private bool reverseAtVia;
 
@@ -115,13 +115,13 @@ namespace Game.Topology
 
         private void Construct(TopologyGraph<TNode, TConn> graph, bool reversing, bool reversingAtVia)
         {
-            steps.Clear();
+            trees.Clear();
             reverseAtVia = reversingAtVia;
             foreach (var node in graph.Nodes)
             {
                 foreach (var direction in Directions)
                 {
-                    steps[(node.Value, direction)] = Dijkstra(graph, (node.Value, direction), reversing);
+                    trees[(node.Value, direction)] = Dijkstra(graph, (node.Value, direction), reversing);
                 }
             }
         }
@@ -178,7 +178,7 @@ namespace Game.Topology
             (TNode Node, RailroadDirection) bestStart = default, bestEnd = default;
             foreach (var start in starts)
             {
-                if (!steps.TryGetValue(start, out var tree))
+                if (!trees.TryGetValue(start, out var tree))
                 {
                     continue;
                 }
