@@ -83,8 +83,7 @@ namespace Game.Railroad
 
                     // Rechecked here although the search only returns semaphores that act from the
                     // previous node, so non-acting hits are dropped anyway.
-                    bool isActingFrom = semaphore.IsActingFrom(route.Previous.Node);
-                    if (isActingFrom)
+                    if (semaphore.IsActingFrom(route.Previous.Node))
                     {
                         List<Node> backwardRoute = new List<Node>();
                         // Starts at the node before the destination signal, so the route runs from

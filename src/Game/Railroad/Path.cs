@@ -68,8 +68,7 @@ namespace Game.Railroad
             if (!shunting)
             {
                 // Assumes at least two nodes; a one-node route would index at -1.
-                bool canEntry = Route.Last().CanEnter(Route[Route.Count - 2]);
-                return canEntry;
+                return Route.Last().CanEnter(Route[Route.Count - 2]);
             }
 
             // Shunting needs a track destination that already holds something: an occupied or
