@@ -141,10 +141,10 @@ namespace Game.Railroad
 
         /// <summary>
         /// Computes the direct route to the next semaphore.
-        /// This is used in RouteStack.UpdateLocked to reverse routes which come
-        /// from other semaphores to this one.
+        /// GameController.DeletePathFromSemaphore uses it to free the route set from this semaphore.
         /// </summary>
-        /// <returns>The to next semaphore.</returns>
+        /// <returns>This semaphore and the nodes after it, up to but not including the next acting
+        /// semaphore, or to the end of the track.</returns>
         public List<Node> PathToNextSemaphore()
         {
             // Starts as if entered from behind, so the walk goes forward in the facing direction.
