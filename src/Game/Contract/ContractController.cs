@@ -47,7 +47,7 @@ namespace Game.Contract
             AutoAccept = true;
         }
 
-        private void LevelStarted(object[] arg0)
+        private void LevelStarted(object[] args)
         {
             disabledReason = 0;
         }
@@ -110,7 +110,7 @@ namespace Game.Contract
                 noReverseDistances.ConstructWithoutReversing(GameBoard.StationsTopology);
                 noShuntingDistances.ConstructWithoutShunting(GameBoard.StationsTopology);
                 bidirectionalDistances.ConstructBidirectional(GameBoard.StationsTopology);
-                for (int randomNumber = 0; randomNumber < 2; randomNumber++)
+                for (int i = 0; i < 2; i++)
                 {
                     NewContract();
                 }
@@ -169,10 +169,10 @@ namespace Game.Contract
 
             // Prefers a track whose number parity matches the initial direction, West on even and
             // East on odd, falling back to the lowest-numbered track when none matches.
-            int reminder = contract.RoutingResult.InitialDirection == RailroadDirection.West ? 0 : 1;
+            int remainder = contract.RoutingResult.InitialDirection == RailroadDirection.West ? 0 : 1;
             // Numbers are lifted to int? so that FirstOrDefault yields null rather than 0 when no
             // track matches, since 0 is itself a valid even track.
-            int? selected = tracksForReuse.Select(i => (int?)i).FirstOrDefault(track => (track % 2) == reminder && track != null);
+            int? selected = tracksForReuse.Select(i => (int?)i).FirstOrDefault(track => (track % 2) == remainder && track != null);
             if (selected == null)
             {
                 RunTrial(contract, tracksForReuse.First());
@@ -273,8 +273,8 @@ namespace Game.Contract
 
             if (missedStations.Any())
             {
-                string answer = $"You failed in the trial for the contract #{contract.ContractNumber}.\n\nOmmited stations: {string.Join(", ", missedStations.Select(station=>station.Name))}";
-                ModalDialog.ShowModalDialog("Contract Revoked", answer, "Continue", () => DeclineContract(contract));
+                string failureMessage = $"You failed in the trial for the contract #{contract.ContractNumber}.\n\nOmmited stations: {string.Join(", ", missedStations.Select(station=>station.Name))}";
+                ModalDialog.ShowModalDialog("Contract Revoked", failureMessage, "Continue", () => DeclineContract(contract));
                 DetailPanel.ShowContract(contract);
                 return;
             }
@@ -305,7 +305,7 @@ namespace Game.Contract
             // The literal braces are positional placeholders filled by the string.Format call that
             // follows, after interpolation has already been applied.
             string optionalPartOfTheMessage = originalPaymentPerTrain == payment ? "According to your result, the offered payment for each train following the schedule without delays is\n\n" : "Offered payment was up to {2:n0} per train. According to your result, the adjusted payment for each train following the schedule without delays is\n\n";
-            string answer2 = $"You successfully completed the trial for the contract #{contract.ContractNumber} in {delay.TotalMinutes:n0} min.\n\n" +
+            string conditionsMessage = $"You successfully completed the trial for the contract #{contract.ContractNumber} in {delay.TotalMinutes:n0} min.\n\n" +
                 optionalPartOfTheMessage +
                      "<pos=20px><size=130%>{3:n0}</size> per train\n\n" +
                      "Penalizations:\n" +
@@ -314,9 +314,9 @@ namespace Game.Contract
                      "<pos=20px>missed station: <size=130%>{6:n0}</size>\n" +
                      "\n" +
                      "Do you accept this contract?";
-            answer2 = string.Format(answer2, contract.ContractNumber, delay.TotalMinutes, originalPaymentPerTrain, contract.PaymentPerTrain,
+            conditionsMessage = string.Format(conditionsMessage, contract.ContractNumber, delay.TotalMinutes, originalPaymentPerTrain, contract.PaymentPerTrain,
                 contract.DelayPenalization, contract.WrongPlatformPenalization, contract.MissedStopPenalization);
-            ModalDialog.ShowModalDialog("Contract Conditions", answer2, "Accept", () => AcceptContract(contract), "Decline", () => DeclineContract(contract));
+            ModalDialog.ShowModalDialog("Contract Conditions", conditionsMessage, "Accept", () => AcceptContract(contract), "Decline", () => DeclineContract(contract));
             DetailPanel.ShowContract(contract);
         }
 
@@ -407,9 +407,9 @@ namespace Game.Contract
             }
         }
 
-        public static TimeSpan Ceil(TimeSpan baze, TimeSpan offset)
+        public static TimeSpan Ceil(TimeSpan baseTime, TimeSpan offset)
         {
-            TimeSpan result = baze + offset;
+            TimeSpan result = baseTime + offset;
             // Rebuilds from Hours and Minutes only, dropping days and seconds and adding one
             // minute: base 08:59:30 plus offset 00:30:00 gives 09:30:30, returned as 09:31:00. A
             // sum past midnight loses its day part, and minute 59 rolls into the next hour through
@@ -450,14 +450,14 @@ namespace Game.Contract
             return noShuntingDistances.FindRoute(origin, destination);
         }
 
-        public DistanceMatrix<Station, AutoBlock>.RoutingResult DetermineNoShuntingRouting(Contract randomContract)
+        public DistanceMatrix<Station, AutoBlock>.RoutingResult DetermineNoShuntingRouting(Contract contract)
         {
-            return noShuntingDistances.FindRoute(randomContract.Origin.Station, randomContract.MandatoryStop?.Station, randomContract.Destination.Station);
+            return noShuntingDistances.FindRoute(contract.Origin.Station, contract.MandatoryStop?.Station, contract.Destination.Station);
         }
 
-        public DistanceMatrix<Station, AutoBlock>.RoutingResult DetermineBidirectionalRouting(Contract randomContract)
+        public DistanceMatrix<Station, AutoBlock>.RoutingResult DetermineBidirectionalRouting(Contract contract)
         {
-            return bidirectionalDistances.FindRoute(randomContract.Origin.Station, randomContract.MandatoryStop?.Station, randomContract.Destination.Station);
+            return bidirectionalDistances.FindRoute(contract.Origin.Station, contract.MandatoryStop?.Station, contract.Destination.Station);
         }
 
         public Dictionary<string, Station>.ValueCollection Stations => GameBoard.Stations?.Values;
