@@ -103,23 +103,23 @@ namespace Game.Contract
                 default:
                     throw new NotImplementedException("Unknown routing: " + routing);
             }
-            // routing == 0 is the same as BORDER2BORDER. The origin is a border point only for the
+            // The origin is a border point only for the
             // routings that start at a border.
-            Station originStation = RandomStation(routing == 0 || routing == TrainRouting.BORDER2STATION, TrainType.FREIGHT);
+            Station originStation = RandomStation(routing == TrainRouting.BORDER2BORDER || routing == TrainRouting.BORDER2STATION, TrainType.FREIGHT);
             if (originStation == null)
             {
                 return null;
             }
-            bool originInbound = routing == TrainRouting.STATION2BORDER || routing == TrainRouting.STATION2STATION;
-            var origin = new ContractedStationVisit(originStation, !originInbound, false);
+            bool originIsStation = routing == TrainRouting.STATION2BORDER || routing == TrainRouting.STATION2STATION;
+            var origin = new ContractedStationVisit(originStation, !originIsStation, false);
 
-            Station destinationStation = RandomStation(routing == 0 || routing == TrainRouting.STATION2BORDER, TrainType.FREIGHT);
+            Station destinationStation = RandomStation(routing == TrainRouting.BORDER2BORDER || routing == TrainRouting.STATION2BORDER, TrainType.FREIGHT);
             if (destinationStation == null)
             {
                 return null;
             }
-            bool destinationInbound = routing == TrainRouting.BORDER2STATION || routing == TrainRouting.STATION2STATION;
-            var destination = new ContractedStationVisit(destinationStation, !destinationInbound, destinationInbound);
+            bool destinationIsStation = routing == TrainRouting.BORDER2STATION || routing == TrainRouting.STATION2STATION;
+            var destination = new ContractedStationVisit(destinationStation, !destinationIsStation, destinationIsStation);
 
             ContractedStationVisit optionalStop = null;
             // When the origin and destination are the same station, a stop somewhere else is
@@ -174,21 +174,21 @@ namespace Game.Contract
                 default:
                     throw new NotImplementedException("Unknown / unsupported routing: " + routing);
             }
-            Station originStation = RandomStation(routing == 0 || routing == TrainRouting.BORDER2STATION, TrainType.IC);
+            Station originStation = RandomStation(routing == TrainRouting.BORDER2BORDER || routing == TrainRouting.BORDER2STATION, TrainType.IC);
             if (originStation == null)
             {
                 return null;
             }
-            bool originInbound = routing == TrainRouting.STATION2BORDER;
-            var origin = new ContractedStationVisit(originStation, !originInbound, false);
+            bool originIsStation = routing == TrainRouting.STATION2BORDER;
+            var origin = new ContractedStationVisit(originStation, !originIsStation, false);
 
-            Station destinationStation = RandomStation(routing == 0 || routing == TrainRouting.STATION2BORDER, TrainType.IC);
+            Station destinationStation = RandomStation(routing == TrainRouting.BORDER2BORDER || routing == TrainRouting.STATION2BORDER, TrainType.IC);
             if (destinationStation == null)
             {
                 return null;
             }
-            bool destinationInbound = routing == TrainRouting.BORDER2STATION || routing == TrainRouting.STATION2STATION;
-            var destination = new ContractedStationVisit(destinationStation, !destinationInbound, false);
+            bool destinationIsStation = routing == TrainRouting.BORDER2STATION || routing == TrainRouting.STATION2STATION;
+            var destination = new ContractedStationVisit(destinationStation, !destinationIsStation, false);
 
             if (originStation == destinationStation)
             {
@@ -202,7 +202,7 @@ namespace Game.Contract
             if (routing == TrainRouting.BORDER2BORDER)
             {
                 bool allowDeviation = RouletteWheel(0.9, 0.1) == 0;
-                var allRoutes = allowDeviation
+                var candidateStations = allowDeviation
                     ? new List<Station>(contractController.Stations)
                     : contractController.DetermineNoShuntingRouting(originStation, destinationStation).Route;
                 // This only logs the first station that has no IC weight. It does not affect the
@@ -212,7 +212,7 @@ namespace Game.Contract
                     Station stationWithoutWeight = contractController.Stations.First(station => !station.Weights.ContainsKey(TrainType.IC));
                     Debug.Log("Station without ic weigth" + stationWithoutWeight.Name);
                 }
-                var viaStation = allRoutes.Where((station => station != originStation && station != destinationStation && !station.BorderStation && station.Weights.ContainsKey(TrainType.IC)))
+                var viaStation = candidateStations.Where((station => station != originStation && station != destinationStation && !station.BorderStation && station.Weights.ContainsKey(TrainType.IC)))
                     .OrderByDescending(station => station.Weights[TrainType.IC])
                     .FirstOrDefault(station => station.Weights[TrainType.IC] > 0);
                 if (viaStation != null)
