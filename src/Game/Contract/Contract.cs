@@ -52,7 +52,6 @@ namespace Game.Contract
 
             // Every contract starts as NEW. Load overwrites this with the saved status.
             Status = ContractStatus.NEW;
-            ReuseMode = reuseMode;
         }
 
         public DistanceMatrix<Station, AutoBlock>.RoutingResult RoutingResult { get; set; }
@@ -161,14 +160,13 @@ namespace Game.Contract
                 var destinationVisit = destination.Load();
                 var mandatoryStopVisit = mandatoryStop != null ? mandatoryStop.Load() : null;
 
-                var contract = new Contract(trainType, reuseMode, ContractNumber, originVisit, destinationVisit, mandatoryStopVisit, stopsAtEveryStation, period, count, offeredUntil)
+                return new Contract(trainType, reuseMode, ContractNumber, originVisit, destinationVisit, mandatoryStopVisit, stopsAtEveryStation, period, count, offeredUntil)
                 {
                     Status = status,
                     PaymentPerTrain = paymentPerTrain,
                     DelayPenalization = delayPenalization,
                     WrongPlatformPenalization = wrongPlatformPenalization
                 };
-                return contract;
             }
         }
 

@@ -60,9 +60,7 @@ namespace Game.Contract
 
             public ContractedStationVisit Load()
             {
-                var station = stationReference.Load();
-                var contractedStationVisit = new ContractedStationVisit(station, duration, isTerminus);
-                return contractedStationVisit;
+                return new ContractedStationVisit(stationReference.Load(), duration, isTerminus);
             }
         }
     }
