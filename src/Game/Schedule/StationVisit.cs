@@ -24,7 +24,7 @@ namespace Game.Schedule
 
         private RailroadDirection direction;
 
-        private bool firstVisit;
+        private bool hasDirection;
 
         public bool Departed;
 
@@ -54,18 +54,18 @@ namespace Game.Schedule
         {
             // Direction is exposed only for a visit that was given one, normally the first of a
             // schedule; otherwise it returns null.
-            get => firstVisit ? direction : (RailroadDirection?) null;
+            get => hasDirection ? direction : (RailroadDirection?) null;
             set
             {
                 if (value == null)
                 {
-                    // East is only a placeholder; firstVisit false hides it from the getter.
+                    // East is only a placeholder; hasDirection false hides it from the getter.
                     direction = RailroadDirection.East;
-                    firstVisit = false;
+                    hasDirection = false;
                 }
                 else
                 {
-                    firstVisit = true;
+                    hasDirection = true;
                     direction = value ?? RailroadDirection.East;
                 }
             }
@@ -101,7 +101,7 @@ namespace Game.Schedule
                 }
 
                 direction = stationVisit.direction;
-                firstVisit = stationVisit.firstVisit;
+                firstVisit = stationVisit.hasDirection;
                 departed = stationVisit.Departed;
                 nonStop = stationVisit.NonStop;
                 terminus = stationVisit.Terminus;
