@@ -35,7 +35,7 @@ namespace Game.Schedule
         
         private Contract.Contract contract;
 
-        private List<StationVisit> Stations = new List<StationVisit>();
+        private List<StationVisit> visits = new List<StationVisit>();
         private List<Vehicle> Vehicles = new List<Vehicle>();
 
         private bool firstStation = true;
@@ -69,7 +69,7 @@ namespace Game.Schedule
                 stationVisit = new StationVisit(from, time, station, track, terminus, null);
             }
             
-            Stations.Add(stationVisit);
+            visits.Add(stationVisit);
             return this;
         }
 
@@ -112,7 +112,7 @@ namespace Game.Schedule
                 stationVisit = new StationVisit(time, station, track, null);
             }
             
-            Stations.Add(stationVisit);
+            visits.Add(stationVisit);
             return this;
         }
 
@@ -135,7 +135,7 @@ namespace Game.Schedule
         }
 
         /// <summary>
-        /// Same as WithContractedStationVisit(visit, trackNumber) but random track number.
+        /// Same as WithContractedStationVisit(visit, trackNumber) but without a fixed track (track number -1).
         /// </summary>
         /// <exception cref="Exception">If PrototypeForContract has not been called</exception>
         public ScheduledTrainBuilder WithContractedStationVisit(ContractedStationVisit visit)
@@ -239,13 +239,12 @@ namespace Game.Schedule
         {
             // The lists are passed on, not copied, so calling Build twice shares the visits and
             // vehicles.
-            var train = new ScheduledTrain(reportingNumber, maxSpeed, Stations, Vehicles, prototype, contract)
+            return new ScheduledTrain(reportingNumber, maxSpeed, visits, Vehicles, prototype, contract)
             {
                 Destination = destination,
                 Origin = origin,
                 KeepAtTerminus = keepAtTerminus
             };
-            return train;
         }
     }
 }
