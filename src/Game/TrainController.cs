@@ -59,7 +59,7 @@ namespace Game
         {
             LogVisits();
             Depart();
-            Dispose();
+            DisposeFinishedTrains();
             SpawnWaiting();
             SpawnNew();
             MoveTrains();
@@ -125,9 +125,7 @@ namespace Game
                 
                 if (train.StationTrackToVisit(train.Head))
                 {
-                    bool x = train.StationTrackToVisit(train.Head);
                     LogVisit(train, (Track) train.Head);
-                    bool y = train.StationTrackToVisit(train.Head);
                 }
             });
         }
@@ -138,10 +136,10 @@ namespace Game
         private void LogVisit(Train.Train train, Track track)
         {
             Station station = track.Station;
-            StationVisit schedule = train.Schedule.Visits.Find(stop => Equals(stop.Station, station));
+            StationVisit scheduledVisit = train.Schedule.Visits.Find(stop => Equals(stop.Station, station));
             bool implicitStop = train.ImplicitUnvisited(track);
 
-            if (schedule == null && !implicitStop)
+            if (scheduledVisit == null && !implicitStop)
             {
                 Debug.Log("Destination not found in train schedule");
                 return;
@@ -156,7 +154,7 @@ namespace Game
                     return;
                 }
 
-                if (!schedule.NonStop)
+                if (!scheduledVisit.NonStop)
                 {
                     return;
                 }
@@ -168,13 +166,13 @@ namespace Game
                 TimeSpan to = TimeController.CurrentTime + DEFAULT_STOP_DURATION;
                 nextStop = new StationVisit(TimeController.CurrentTime, to, station, track, false, train.Direction);
             }
-            else if (schedule.NonStop)
+            else if (scheduledVisit.NonStop)
             {
                 nextStop = new StationVisit(TimeController.CurrentTime, station, track, train.Direction);
             }
             else
             {
-                TimeSpan scheduledDeparture = schedule.To;
+                TimeSpan scheduledDeparture = scheduledVisit.To;
                 TimeSpan minimumDeparture = TimeController.CurrentTime + (train.Schedule.IsPrototype ? DEFAULT_STOP_DURATION : SHORTEST_POSSIBLE_STOP);
 
                 // Departure is the later of the timetable time and the minimum stop. For example,
@@ -183,7 +181,7 @@ namespace Game
                 // 10:01:00.
                 TimeSpan newVisitTo = scheduledDeparture.CompareTo(minimumDeparture) > 0 ? scheduledDeparture : minimumDeparture;
 
-                nextStop = new StationVisit(TimeController.CurrentTime, newVisitTo, station, track, schedule.Terminus, train.Direction);
+                nextStop = new StationVisit(TimeController.CurrentTime, newVisitTo, station, track, scheduledVisit.Terminus, train.Direction);
             }
             train.AddVisit(nextStop);
             EventManager.TriggerEvent("trainStopped", train, track);
@@ -238,7 +236,7 @@ namespace Game
         }
 
         
-        private void Dispose()
+        private void DisposeFinishedTrains()
         {
             if (Trains == null)
             {
@@ -293,7 +291,7 @@ namespace Game
         }
 
 
-        public void AddWaitng(ScheduledTrain scheduledTrain)
+        public void AddWaiting(ScheduledTrain scheduledTrain)
         {
             GameController.ScheduledTrainRepository.AddTrain(scheduledTrain);
             waitingForTrack.Add(scheduledTrain);
@@ -387,8 +385,7 @@ namespace Game
             train.Schedule.Disposed = true;
             if (destroyBoardTrain)
             {
-                BoardTrain boardTrain = train.BoardTrain;
-                Destroy(boardTrain.gameObject);
+                Destroy(train.BoardTrain.gameObject);
             }
             EventManager.TriggerEvent("trainDisposed", train);
         }

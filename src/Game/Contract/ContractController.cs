@@ -230,7 +230,7 @@ namespace Game.Contract
             }
             else
             {
-                TrainController.AddWaitng(trialSchedule);
+                TrainController.AddWaiting(trialSchedule);
             }
 
             contract.Status = ContractStatus.TRIAL;
