@@ -79,29 +79,29 @@ namespace Game {
                     var stationBuilder = StationBuilder
                         .Create(segments[1].TrimFull(), Convert.ToChar(segments[0].TrimFull()));
                     if (segments.Length == 4) {
-                        var coachYAardInfo = Regex.Split(segments[2].TrimFull(), " +");
-                        if (coachYAardInfo.Length != 2) {
+                        var coachYardInfo = Regex.Split(segments[2].TrimFull(), " +");
+                        if (coachYardInfo.Length != 2) {
                             continue;
                         }
-                        var coachYardRef = Convert.ToChar(coachYAardInfo[1].TrimFull());
+                        var coachYardRef = Convert.ToChar(coachYardInfo[1].TrimFull());
                         // The coach yard reference is kept only if that station was defined on an
                         // earlier line, so yards must be listed before the stations that point to
                         // them.
                         if (stationMap.ContainsKey(coachYardRef)) {
                             stationBuilder.ClosestCoachYardRef = coachYardRef;
                         }
-                        var maxTrains = Regex.Split(segments[3].TrimFull(), " +");
+                        var trainWeights = Regex.Split(segments[3].TrimFull(), " +");
                         // Exactly four weights are needed, in the order freight, IC, regional,
                         // commuter; otherwise the station is never added.
-                        if (maxTrains.Length != 4) {
+                        if (trainWeights.Length != 4) {
                             continue;
                         }
                         stationBuilder
-                            .BeingBorder(coachYAardInfo[0])
-                            .AddWeight(TrainType.FREIGHT, maxTrains[0])
-                            .AddWeight(TrainType.IC, maxTrains[1])
-                            .AddWeight(TrainType.REG, maxTrains[2])
-                            .AddWeight(TrainType.COMMUTER, maxTrains[3]);
+                            .BeingBorder(coachYardInfo[0])
+                            .AddWeight(TrainType.FREIGHT, trainWeights[0])
+                            .AddWeight(TrainType.IC, trainWeights[1])
+                            .AddWeight(TrainType.REG, trainWeights[2])
+                            .AddWeight(TrainType.COMMUTER, trainWeights[3]);
                     }
                     // A repeated station key makes Dictionary.Add throw.
                     stationMap.Add(Convert.ToChar(segments[0].TrimFull()), stationBuilder);

@@ -89,14 +89,14 @@ namespace Game {
 
         [UsedImplicitly]
         public void Load() {
-            StartCoroutine(LoadLevel());
+            StartCoroutine(LoadSavedGame());
         }
 
         /// <summary>
         /// Waits one physics step so the "Loading..." text can render before the load blocks the
         /// frame.
         /// </summary>
-        private IEnumerator LoadLevel() {
+        private IEnumerator LoadSavedGame() {
             LoadText.text = "Loading...";
             LoadTextLast.gameObject.SetActive(false);
             yield return new WaitForFixedUpdate();
