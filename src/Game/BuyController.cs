@@ -96,11 +96,11 @@ namespace Game
 
 			// An auto block is buyable only if it is one of the connection values between a bought
 			// station and its neighbours. With no bought stations, no auto block qualifies.
-			var possibleNeighbors = boughtStations
+			var connectingAutoBlocks = boughtStations
                 .SelectMany(station => GameBoard.StationsTopology.NeighboursConnectionValues(station))
                 .ToList();
 
-			return possibleNeighbors.Contains(autoBlock);
+			return connectingAutoBlocks.Contains(autoBlock);
 		}
 
 		private bool CanBeBoughtAsStation(Track track)

@@ -30,7 +30,7 @@ namespace Game
         {
             if (selectedSemaphore != null)
             {
-                UpdatePossibleDesinations();
+                UpdatePossibleDestinations();
             }
         }
 
@@ -61,7 +61,7 @@ namespace Game
             }
 
             selectedSemaphore = newSelectedSemaphore;
-            UpdatePossibleDesinations();
+            UpdatePossibleDestinations();
             selectedSemaphore.BoardSemaphore.Select();
         }
 
@@ -82,7 +82,7 @@ namespace Game
             {
                 // Holding Left Control while clicking is passed through to Interlocking and can
                 // change the path it builds.
-                Path newPath = Interlocking.CreatePath(selectedSemaphore, node, ModifKeyPressed());
+                Path newPath = Interlocking.CreatePath(selectedSemaphore, node, ModifierKeyPressed());
 
                 if (newPath == null)
                 {
@@ -151,9 +151,9 @@ namespace Game
             possibleDestinations = null;
         }
 
-        private void UpdatePossibleDesinations()
+        private void UpdatePossibleDestinations()
         {
-            List<Node> newPossibleDestinations = Interlocking.GetPossibleDestinations(selectedSemaphore, ModifKeyPressed());
+            List<Node> newPossibleDestinations = Interlocking.GetPossibleDestinations(selectedSemaphore, ModifierKeyPressed());
             // The highlight is rebuilt only when the destination set changes, compared by count
             // and membership, to avoid per-frame flicker.
             if (possibleDestinations != null && possibleDestinations.Count == newPossibleDestinations.Count && possibleDestinations.All(newPossibleDestinations.Contains))
@@ -179,7 +179,7 @@ namespace Game
             }
         }
 
-        private static bool ModifKeyPressed()
+        private static bool ModifierKeyPressed()
         {
             return Input.GetKey(KeyCode.LeftControl);
         }
