@@ -149,8 +149,8 @@ namespace Game {
             }
         }
 
-        public void ShowNextLevelDialog(long milis) {
-            Invoke(nameof(ShowNextLevelDialog), milis / 1000f);
+        public void ShowNextLevelDialog(long milliseconds) {
+            Invoke(nameof(ShowNextLevelDialog), milliseconds / 1000f);
         }
 
         public void ShowGameOverDialog() {
@@ -248,8 +248,7 @@ namespace Game {
         }
 
         public static DateTime GetSaveGameTime(string saveName) {
-            var lastWriteTime = File.GetLastWriteTime(GetSaveName(saveName));
-            return lastWriteTime;
+            return File.GetLastWriteTime(GetSaveName(saveName));
         }
 
         /// <summary>
@@ -278,7 +277,6 @@ namespace Game {
             TrainController.Clear();
             Interlocking.Clear();
             Timetable.Clear();
-            Interlocking.Clear();
             if (NodeRepository != null)
                 NodeRepository.Clear();
             if (ScheduledTrainRepository != null)
@@ -449,7 +447,7 @@ namespace Game {
             StationRepository = new StationRepository();            
         }
 
-        public void ActiveNode(Node node) {
+        public void ActivateNode(Node node) {
             node.Active = true;
             node.GetBoardNode().Refresh();
         }
