@@ -69,7 +69,7 @@
                  var loadedVisits = visits.Select(savedVisit => savedVisit.Load()).ToList();
                  var loadedVehicles = vehicles.Select(savedVehicle => savedVehicle.Load()).ToList();
                  var loadedContract = contract == null ? null : contract.Load(contractController);
-                 var loaded = new ScheduledTrain(reportingNumber, maxSpeed, loadedVisits,
+                 return new ScheduledTrain(reportingNumber, maxSpeed, loadedVisits,
                      loadedVehicles, prototype, loadedContract)
                  {
                      Origin = origin,
@@ -78,7 +78,6 @@
                      Disposed = disposed,
                      KeepAtTerminus = keepAtTerminus
                  };
-                 return loaded;
              }
 
              public void LoadConverts(ScheduledTrainRepository scheduledTrainRepository)
