@@ -252,8 +252,7 @@ namespace Game.Score
                       train.Schedule.ReportingNumber + " [" + actualStop.Station.Name + "]:" + minutes);
 
             // For example, 3 minutes late at a DelayPenalization of 10 costs 30.
-            var points = minutes <= 0 ? 0 : minutes * train.Schedule.Contract.DelayPenalization;
-            return points;
+            return minutes <= 0 ? 0 : minutes * train.Schedule.Contract.DelayPenalization;
         }
     }
 }

@@ -195,8 +195,7 @@ namespace Game.Score
                       train.Schedule.ReportingNumber + " [" + actualStop.Station.Name + "]:" + minutes);
 
             // One point per full minute late, for example 150 seconds late costs 2.
-            var points = minutes <= 0 ? 0 : minutes;
-            return points;
+            return minutes <= 0 ? 0 : minutes;
         }
 
         /// <summary>
