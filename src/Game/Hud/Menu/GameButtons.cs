@@ -112,37 +112,37 @@ namespace Game.Hud.Menu
         public void ResearchClicked()
         {
             // Read before DeactivateAll, which sets activePanel to None.
-            var wasClosed = activePanel == GamePanel.Research;
+            var wasOpen = activePanel == GamePanel.Research;
             DeactivateAll();
             // Opening a panel always leaves any build or buy mode.
             ChangeMode(GameMode.Default);
 
-            ResearchButton.image.sprite = wasClosed ? Colors.NormalMenuButton : Colors.SelectedMenuButton;
-            ResearchPanel.gameObject.SetActive(!wasClosed);
-            activePanel = wasClosed ? GamePanel.None : GamePanel.Research;
+            ResearchButton.image.sprite = wasOpen ? Colors.NormalMenuButton : Colors.SelectedMenuButton;
+            ResearchPanel.gameObject.SetActive(!wasOpen);
+            activePanel = wasOpen ? GamePanel.None : GamePanel.Research;
         }
 
 		[UsedImplicitly]
         public void ContractsClicked()
         {
-            var wasClosed = activePanel == GamePanel.Contracts;
+            var wasOpen = activePanel == GamePanel.Contracts;
             DeactivateAll();
             ChangeMode(GameMode.Default);
 
-            ContractsButton.image.sprite = wasClosed ? Colors.NormalMenuButton : Colors.SelectedMenuButton;
-            ContractsPanel.gameObject.SetActive(!wasClosed);
-            activePanel = wasClosed ? GamePanel.None : GamePanel.Contracts;
+            ContractsButton.image.sprite = wasOpen ? Colors.NormalMenuButton : Colors.SelectedMenuButton;
+            ContractsPanel.gameObject.SetActive(!wasOpen);
+            activePanel = wasOpen ? GamePanel.None : GamePanel.Contracts;
         }
 
 		[UsedImplicitly]
         public void TrainsClicked()
         {
-            var wasClosed = activePanel == GamePanel.Trains;
+            var wasOpen = activePanel == GamePanel.Trains;
             DeactivateAll();
             ChangeMode(GameMode.Default);
-            TrainsButton.image.sprite = wasClosed ? Colors.NormalMenuButton : Colors.SelectedMenuButton;
-            TrainsPanel.gameObject.SetActive(!wasClosed);
-            activePanel = wasClosed ? GamePanel.None : GamePanel.Trains;
+            TrainsButton.image.sprite = wasOpen ? Colors.NormalMenuButton : Colors.SelectedMenuButton;
+            TrainsPanel.gameObject.SetActive(!wasOpen);
+            activePanel = wasOpen ? GamePanel.None : GamePanel.Trains;
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace Game.Hud.Menu
 
 		readonly Dictionary<string, TrainsPanelItem> atSemaphoreTrains = new Dictionary<string, TrainsPanelItem>();
 		readonly Dictionary<string, TrainsPanelItem> justArrivedTrains = new Dictionary<string, TrainsPanelItem>();
-		readonly List<string> nonUpdatedTrains = new List<string>();
+		readonly List<string> nonUpdatedAtSemaphoreTrains = new List<string>();
 		readonly List<string> nonUpdatedArrivedTrains = new List<string>();
 		/// <summary>
 		/// Created in the constructor because the detector needs only this panel, not scene
@@ -40,16 +40,16 @@ namespace Game.Hud.Menu
 		/// </summary>
 		void Update()
 		{
-			nonUpdatedTrains.Clear();
+			nonUpdatedAtSemaphoreTrains.Clear();
 			nonUpdatedArrivedTrains.Clear();
-			nonUpdatedTrains.AddRange(atSemaphoreTrains.Keys);
+			nonUpdatedAtSemaphoreTrains.AddRange(atSemaphoreTrains.Keys);
 			nonUpdatedArrivedTrains.AddRange(justArrivedTrains.Keys);
 
 			TrainsAtSemaphore().ForEach(train =>
 			{
 				CheckOrCreate(train, atSemaphoreTrains, AtSemaphoreContent);
 				// Keys are reporting numbers, so two trains sharing one would share a single item.
-				nonUpdatedTrains.Remove(train.Schedule.ReportingNumber);
+				nonUpdatedAtSemaphoreTrains.Remove(train.Schedule.ReportingNumber);
 			});
 			JustArrivedTrains().ForEach(train =>
 			{
@@ -60,7 +60,7 @@ namespace Game.Hud.Menu
 			AtSemaphoreZeroText.gameObject.SetActive(!TrainsAtSemaphore().Any());
 			JustArrivedZeroText.gameObject.SetActive(!JustArrivedTrains().Any());
 
-			nonUpdatedTrains.ForEach(i =>
+			nonUpdatedAtSemaphoreTrains.ForEach(i =>
 			{
 				if (atSemaphoreTrains.ContainsKey(i))
 				{
