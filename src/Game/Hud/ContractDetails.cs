@@ -59,9 +59,9 @@ namespace Game.Hud {
             Reject.interactable = Contract.IsRejectable;
             
             // A track can be chosen only while the contract is NEW.
-            var isTrial = Contract.Status == ContractStatus.NEW;
-            RunTrainPanel.SetActive(isTrial);
-            if (isTrial) {
+            var canRunTrial = Contract.Status == ContractStatus.NEW;
+            RunTrainPanel.SetActive(canRunTrial);
+            if (canRunTrial) {
                 List<Railroad.Track> conversionTracks = null;
                 // With REUSE_EXIT, only tracks offered for conversion can be chosen. Otherwise a
                 // track must be active and free.

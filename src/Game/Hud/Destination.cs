@@ -29,12 +29,12 @@ namespace Game.Hud {
         }
 
         public void SetDestination(Train.Train train, StationVisit stop) {                        
-            var atLastStation = train.LastStation != null && train.LastStation.Departed;
+            var departedLastStation = train.LastStation != null && train.LastStation.Departed;
             var nextStation = train.NextStation();
             var lastStationByTimetable = train.LastStationBySchedule();
             // After departing the last station, the current stop is the next station. Before that,
             // it is the last station by schedule. && binds tighter than ||.
-            var stopIsCurrent = atLastStation && nextStation != null && nextStation == stop || !atLastStation && lastStationByTimetable != null && lastStationByTimetable == stop; 
+            var stopIsCurrent = departedLastStation && nextStation != null && nextStation == stop || !departedLastStation && lastStationByTimetable != null && lastStationByTimetable == stop; 
             destination.text =
                 $"{stop.Station.Name} ({(stop.Track == null ? "any" : stop.Track.StationNumber.ToString())})";
             if (stopIsCurrent) {

@@ -53,7 +53,7 @@ namespace Game.Hud
 		public void ShowModalDialog(string title, string text,
 			string continueText, Action continueAction,
 			string skipText = null, Action skipAction = null,
-			bool hideModal = true)
+			bool hideDetailPanel = true)
 		{
 			ContinueButtonText.text = continueText;
 			ContinueAction = continueAction;
@@ -66,12 +66,12 @@ namespace Game.Hud
 				SkipAction = skipAction;
 			}
 
-			ShowModalDialog(title, text, hideModal);
+			ShowModalDialog(title, text, hideDetailPanel);
 		}
 
-		private void ShowModalDialog(string title, string text, bool hideModal)
+		private void ShowModalDialog(string title, string text, bool hideDetailPanel)
 		{
-			if (hideModal)
+			if (hideDetailPanel)
 			{
 				GameController.HideDetailPanel();
 			}

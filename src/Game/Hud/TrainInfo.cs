@@ -114,9 +114,9 @@ namespace Game.Hud {
         }
 
         if (Train.Schedule.Destination!=null){
-          Destination destinationDestination = Instantiate(DestinationLinePrefab, Destinations.transform, false).GetComponent<Destination>();
-          destinationDestination.SetCustomDestination(String.Format("<i>continues to</i> {0}", Train.Schedule.Destination));
-          destinationList.Add(destinationDestination);
+          Destination continuationLine = Instantiate(DestinationLinePrefab, Destinations.transform, false).GetComponent<Destination>();
+          continuationLine.SetCustomDestination(String.Format("<i>continues to</i> {0}", Train.Schedule.Destination));
+          destinationList.Add(continuationLine);
         }
 
         // The last line has no separator below it; with an origin or continuation line present
@@ -174,33 +174,33 @@ namespace Game.Hud {
     /// or destination that is not already among them.
     /// </summary>
     private void FillPrototypeDestinationTable() {
-      Train.Stops.ForEach(station => {
+      Train.Stops.ForEach(stop => {
         Destination destination = Instantiate(DestinationLinePrefab, Destinations.transform, false).GetComponent<Destination>();
-        destination.SetDestination(Train, station);
+        destination.SetDestination(Train, stop);
         destinationList.Add(destination);
       });
       Contract.Contract contract = Train.Schedule.Contract;
 
       // Each Remove consumes one matching stop, so a station visited twice can satisfy two
       // contract points.
-      var remainingVisits = Train.Stops.Select(visit => visit.Station).ToList();
+      var remainingStations = Train.Stops.Select(visit => visit.Station).ToList();
 
-      if (contract != null && !remainingVisits.Remove(contract.Origin.Station)) {
+      if (contract != null && !remainingStations.Remove(contract.Origin.Station)) {
         Destination destination = Instantiate(DestinationLinePrefab, Destinations.transform, false).GetComponent<Destination>();
         destination.SetDestination(contract.Origin);
         destinationList.Add(destination);
       }
 
-      if (contract?.MandatoryStop != null && !remainingVisits.Remove(contract.MandatoryStop.Station)) {
+      if (contract?.MandatoryStop != null && !remainingStations.Remove(contract.MandatoryStop.Station)) {
         Destination destination = Instantiate(DestinationLinePrefab, Destinations.transform, false).GetComponent<Destination>();
         destination.SetDestination(contract.MandatoryStop);
         destinationList.Add(destination);
         // After adding the mandatory stop, the origin's station is removed once more from the
         // remaining stops.
-        remainingVisits.Remove(contract.Origin.Station);
+        remainingStations.Remove(contract.Origin.Station);
       }
 
-      if (contract != null && !remainingVisits.Remove(contract.Destination.Station)) {
+      if (contract != null && !remainingStations.Remove(contract.Destination.Station)) {
         Destination destination = Instantiate(DestinationLinePrefab, Destinations.transform, false).GetComponent<Destination>();
         destination.SetDestination(contract.Destination);
         destinationList.Add(destination);
