@@ -34,7 +34,7 @@ namespace Game.Level {
 
       List<Node> boughtNodes = new List<Node>();
 
-      int sum = gameController.LevelController.Wallet.MoneyAmount;
+      int savedBalance = gameController.LevelController.Wallet.MoneyAmount;
       // Temporary balance large enough to cover the four bought tracks.
       gameController.LevelController.Wallet.InitWallet(100000);
 
@@ -73,7 +73,7 @@ namespace Game.Level {
       node.Active = true;
 
       // Restores the balance saved before buying.
-      gameController.LevelController.Wallet.InitWallet(sum);
+      gameController.LevelController.Wallet.InitWallet(savedBalance);
     }
 
   }

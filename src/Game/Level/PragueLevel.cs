@@ -88,9 +88,9 @@ namespace Game.Level {
       }
 
       // The node just ahead of the head track in the direction of travel.
-      Node rightClicked = train.Direction == RailroadDirection.East ? track.East : track.West;
+      Node nodeAhead = train.Direction == RailroadDirection.East ? track.East : track.West;
 
-      Semaphore semaphore = rightClicked as Semaphore;
+      Semaphore semaphore = nodeAhead as Semaphore;
       if (semaphore == null) {
         return;
       }

@@ -61,7 +61,7 @@ namespace Game.Level
                 "Continue",
                 null,
                 "Skip tutorial",
-                LoadLevel1,
+                SkipTutorial,
                 true);
 
             // Node names encode board positions. Renaming or moving these nodes in the board data
@@ -85,7 +85,7 @@ namespace Game.Level
         /// Unsubscribes first, so a skip does not leave this handler attached after the level
         /// changes.
         /// </summary>
-        private void LoadLevel1()
+        private void SkipTutorial()
         {
             EventManager.StopListening("trainStoppedAtSemaphore", trainStoppedAtSemaphore);
             levelController.LoadLevel("prague");
@@ -155,8 +155,8 @@ namespace Game.Level
         {
             List<Node> addedNodes = (List<Node>)args[0];
             Node semaphore = nodeRepository.GetNodeByName("Node:Semaphore:18:2");
-            // The track checked is platform 3 (28,3-33,3), not the 28,2-33,2 track that this
-            // handler later routes to itself.
+            // The track checked is East End platform 1 (28,3-33,3), not East End platform 2
+            // (28,2-33,2), which this handler later routes to itself.
             if (step == "createC2E1" && addedNodes.Contains(semaphore) && addedNodes.Contains(nodeRepository.GetNodeByName("Node:Track:2:28,3-33,3")))
             {
                 timeController.TimeNormal();

@@ -172,11 +172,10 @@ namespace Game.Level
                 var nextComponent = nodeRepository.GetNodeByName("Node:Semaphore:15:5");
                 gameController.DisplayBoardDialog(nextComponent.GetBoardNode().GetPosition(), "You have finished the route for a train. All tracks, switches and semaphores are set and allocated for the train.\n\nWatch the train approaching the station!");
 
-                // Format "000" pads 100 to three digits, giving reporting number "Os1100".
-                var no = $"Os1{100:000}";
+                var reportingNumber = "Os1100";
 
                 //create train
-                var train = new ScheduledTrainBuilder(no, timeController.CurrentTime.Add(TimeSpan.FromSeconds(25)), RailroadDirection.West)
+                var train = new ScheduledTrainBuilder(reportingNumber, timeController.CurrentTime.Add(TimeSpan.FromSeconds(25)), RailroadDirection.West)
                 .WithStop(stations["Iron Falls"], 2)
                 .WithTransit(TimeSpan.FromSeconds(180))
                 .WithTerminus(stations["Minestown"], 1)

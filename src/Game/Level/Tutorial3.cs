@@ -77,7 +77,7 @@ namespace Game.Level
                 timeController.TimeNormal();
                 gameController.DisplayBoardDialog(track.BoardTrack.GetPosition(),
                     "Good. The next station is in the opposite direction. You can change train's direction by right clicking the train. Note that you can only change the direciton when train is stopped.");
-                EventManager.StartListening("trainDirectionChanged", TrainRightClicked);
+                EventManager.StartListening("trainDirectionChanged", TrainDirectionChanged);
                 step++;
             }
             else if (step == 3 && track.Station.LevelChar == 'f' && train.Schedule.ReportingNumber == "Os1000")
@@ -125,7 +125,7 @@ namespace Game.Level
         /// Handles two reversals: Os1000 at step 2, and the detached locomotive "Lo0" at step 9.
         /// The listener is removed after each one and subscribed again for the second.
         /// </summary>
-        private void TrainRightClicked(object[] args)
+        private void TrainDirectionChanged(object[] args)
         {
             var train = (Game.Train.Train)args[0];
             if (step == 2 && train.Schedule.ReportingNumber == "Os1000")
@@ -134,7 +134,7 @@ namespace Game.Level
                 gameController.DisplayBoardDialog(train.Head.GetBoardNode().GetPosition(),
                     "Nice. Train will depature according schedule. Build its path to the destination. Notice how slow is train when locomotive is at the back. You can increase the speed of time with '>>' / '>>>' buttons in rigth upper corner (Space Bar cycles through them).");
                 step++;
-                EventManager.StopListening("trainDirectionChanged", TrainRightClicked);
+                EventManager.StopListening("trainDirectionChanged", TrainDirectionChanged);
             }
             else if (step == 9 && train.Schedule.ReportingNumber == "Lo0")
             {
@@ -142,7 +142,7 @@ namespace Game.Level
                 gameController.DisplayBoardDialog(detachedTrainTrack.GetBoardNode().GetPosition(),
                     "Once close enough, locomotive will automatically attach to the train on the shunting track.");
                 step++;
-                EventManager.StopListening("trainDirectionChanged", TrainRightClicked);
+                EventManager.StopListening("trainDirectionChanged", TrainDirectionChanged);
                 EventManager.StartListening("trainAttached", TrainAttached);
             }
         }
@@ -178,7 +178,7 @@ namespace Game.Level
                     "Now we needs to send this locomotive back to its train. As the track is occupied, normal path can not be built to it, we shall switch the semaphore to the shunting mode.\nClick the semaphore to start building the path and then hold CTRL to highligh possible shunting tracks the locomotive can be sent to. Click the track with the train to finish building the path.\nThen reverse the locomotive to move back to its train.");
               
                 EventManager.StopListening("trainStoppedAtSemaphore", TrainStoppedAtSemaphore);
-                EventManager.StartListening("trainDirectionChanged", TrainRightClicked);
+                EventManager.StartListening("trainDirectionChanged", TrainDirectionChanged);
 
                 step++;
             }
