@@ -262,7 +262,7 @@ namespace IntegrationTests
         /// because the end node is reused.
         /// </summary>
         [UnityTest]
-        public IEnumerator TestUnfinishedTracks1()
+        public IEnumerator TestJoiningUnfinishedTracks()
         {
             SetupScene();
             

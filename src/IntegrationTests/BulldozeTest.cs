@@ -282,7 +282,7 @@ namespace IntegrationTests
         }
 
         [UnityTest]
-        public IEnumerator BulldozeTrackFromTheEnd2()
+        public IEnumerator BulldozeTrackFromTheEndReversed()
         {
             SetupScene();
 
@@ -521,7 +521,7 @@ namespace IntegrationTests
         }
 
         [UnityTest]
-        public IEnumerator BulldozeTrackToSwtich()
+        public IEnumerator BulldozeTrackToSwitch()
         {
             SetupScene();
 
@@ -550,7 +550,7 @@ namespace IntegrationTests
         }
 
         [UnityTest]
-        public IEnumerator BulldozeTrackToSwtichToSouth()
+        public IEnumerator BulldozeTrackToSwitchToSouth()
         {
             SetupScene();
 
@@ -592,7 +592,7 @@ namespace IntegrationTests
         }
 
         [UnityTest]
-        public IEnumerator BulldozeTrackToSwtichToNorth()
+        public IEnumerator BulldozeTrackToSwitchToNorth()
         {
             SetupScene();
 
@@ -663,7 +663,7 @@ namespace IntegrationTests
         }
 
         [UnityTest]
-        public IEnumerator BulldozeTrackFromLockedSemaphore2()
+        public IEnumerator BulldozeTrackFromLockedSemaphoreOpposite()
         {
             SetupScene();
 
@@ -689,7 +689,7 @@ namespace IntegrationTests
         }
 
         [UnityTest]
-        public IEnumerator BulldozeFromSwitch1()
+        public IEnumerator BulldozeFromSwitchAlongMainLine()
         {
             SetupScene();
 
@@ -714,7 +714,7 @@ namespace IntegrationTests
         }
 
         [UnityTest]
-        public IEnumerator BulldozeFromSwitch2()
+        public IEnumerator BulldozeFromSwitchAlongBranch()
         {
             SetupScene();
 
@@ -811,7 +811,7 @@ namespace IntegrationTests
         }
 
         [UnityTest]
-        public IEnumerator BulldozeToInvalidSwitch2()
+        public IEnumerator BulldozeToInvalidSwitchOpposite()
         {
             SetupScene();
 
