@@ -36,13 +36,13 @@ namespace UnityEngine.TestTools
 
             public override TestResult Execute(TestExecutionContext context)
             {
-                int exceptions = Engine.ExceptionCount;
+                int exceptionsBefore = Engine.ExceptionCount;
                 try
                 {
                     Engine.Frame();
-                    CheckExceptions(exceptions);
+                    CheckExceptions(exceptionsBefore);
                     var method = ((TestMethod)context.CurrentTest).Method.MethodInfo;
-                    Run((IEnumerator)method.Invoke(context.TestObject, null), exceptions);
+                    Run((IEnumerator)method.Invoke(context.TestObject, null), exceptionsBefore);
                     context.CurrentResult.SetResult(ResultState.Success);
                 }
                 catch (Exception e)
@@ -52,11 +52,11 @@ namespace UnityEngine.TestTools
                 return context.CurrentResult;
             }
 
-            private static void Run(IEnumerator steps, int exceptions)
+            private static void Run(IEnumerator steps, int exceptionsBefore)
             {
                 while (steps.MoveNext())
                 {
-                    if (steps.Current is IEnumerator nested) Run(nested, exceptions);
+                    if (steps.Current is IEnumerator nested) Run(nested, exceptionsBefore);
                     else if (steps.Current is WaitForSeconds wait)
                     {
                         float end = Time.time + wait.seconds;
@@ -64,7 +64,7 @@ namespace UnityEngine.TestTools
                         while (Time.time < end - 1e-4f);
                     }
                     else Engine.Frame();
-                    CheckExceptions(exceptions);
+                    CheckExceptions(exceptionsBefore);
                 }
             }
 

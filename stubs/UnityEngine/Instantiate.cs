@@ -46,9 +46,9 @@ namespace UnityEngine
             foreach (var c in source.components)
             {
                 if (c.destroyed) continue;
-                var cc = c is Transform && c.GetType() == typeof(Transform) ? copy.transform : copy.AddComponentOnly(c.GetType());
-                map[c] = cc;
-                pairs.Add((c, cc));
+                var componentCopy = c is Transform && c.GetType() == typeof(Transform) ? copy.transform : copy.AddComponentOnly(c.GetType());
+                map[c] = componentCopy;
+                pairs.Add((c, componentCopy));
             }
             foreach (var child in source.transform.children)
             {

@@ -82,9 +82,9 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             if (activeSelf == value) return;
-            bool was = activeInHierarchy;
+            bool wasActive = activeInHierarchy;
             activeSelf = value;
-            if (was != activeInHierarchy) Engine.ActiveChanged(this);
+            if (wasActive != activeInHierarchy) Engine.ActiveChanged(this);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
