@@ -51,8 +51,7 @@ namespace IntegrationTests
         {
             SetupScene();
             yield return new WaitForEndOfFrame();
-            LevelInstance levelInstance = GameController.LevelController.LoadLevel("shuntingTest");
-            Dictionary<string, Station> stations = levelInstance.Stations;
+            Dictionary<string, Station> stations = GameController.LevelController.LoadLevel("shuntingTest").Stations;
             Assert.AreEqual(2, stations.Count);
             CollectionAssert.Contains(stations.Keys, "Central");
             CollectionAssert.Contains(stations.Keys, "West End");
@@ -94,8 +93,7 @@ namespace IntegrationTests
         {
             SetupScene();
             yield return new WaitForEndOfFrame();
-            LevelInstance levelInstance = GameController.LevelController.LoadLevel("shuntingTest");
-            Dictionary<string, Station> stations = levelInstance.Stations;
+            Dictionary<string, Station> stations = GameController.LevelController.LoadLevel("shuntingTest").Stations;
             Assert.AreEqual(2, stations.Count);
             CollectionAssert.Contains(stations.Keys, "Central");
             CollectionAssert.Contains(stations.Keys, "West End");
@@ -136,8 +134,7 @@ namespace IntegrationTests
         {
             SetupScene();
             yield return new WaitForEndOfFrame();
-            LevelInstance levelInstance = GameController.LevelController.LoadLevel("shuntingTest");
-            Dictionary<string, Station> stations = levelInstance.Stations;
+            Dictionary<string, Station> stations = GameController.LevelController.LoadLevel("shuntingTest").Stations;
             Assert.AreEqual(2, stations.Count);
             CollectionAssert.Contains(stations.Keys, "Central");
             CollectionAssert.Contains(stations.Keys, "West End");
@@ -204,8 +201,7 @@ namespace IntegrationTests
         {
             SetupScene();
             yield return new WaitForEndOfFrame();
-            LevelInstance levelInstance = GameController.LevelController.LoadLevel("shuntingTest");
-            Dictionary<string, Station> stations = levelInstance.Stations;
+            Dictionary<string, Station> stations = GameController.LevelController.LoadLevel("shuntingTest").Stations;
             Assert.AreEqual(2, stations.Count);
             CollectionAssert.Contains(stations.Keys, "Central");
             CollectionAssert.Contains(stations.Keys, "West End");
@@ -258,8 +254,7 @@ namespace IntegrationTests
         {
             SetupScene();
             yield return new WaitForEndOfFrame();
-            LevelInstance levelInstance = GameController.LevelController.LoadLevel("shuntingTest");
-            Dictionary<string, Station> stations = levelInstance.Stations;
+            Dictionary<string, Station> stations = GameController.LevelController.LoadLevel("shuntingTest").Stations;
             Assert.AreEqual(2, stations.Count);
             CollectionAssert.Contains(stations.Keys, "Central");
             CollectionAssert.Contains(stations.Keys, "West End");
