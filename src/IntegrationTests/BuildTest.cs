@@ -34,7 +34,7 @@ namespace IntegrationTests
             
             // Every test starts from 25 nodes, so each later increment is counted from that
             // baseline.
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             Assert.AreEqual(nodesCount, GameController.GameBoard.Nodes.Count);
             
             GameController.LevelController.SwitchToBuildMode();
@@ -104,7 +104,7 @@ namespace IntegrationTests
         {
             SetupScene();
             
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             Assert.AreEqual(nodesCount, GameController.GameBoard.Nodes.Count);
 
             GameController.LevelController.SwitchToBuildMode();
@@ -192,7 +192,7 @@ namespace IntegrationTests
         {
             SetupScene();
             
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             Assert.AreEqual(nodesCount, GameController.GameBoard.Nodes.Count);
             
             GameController.LevelController.SwitchToBuildMode();
@@ -268,7 +268,7 @@ namespace IntegrationTests
             
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             
             yield return new WaitForEndOfFrame();
             
@@ -404,7 +404,7 @@ namespace IntegrationTests
             SetupScene();
             
             GameController.LevelController.SwitchToBuildMode();
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
 
@@ -471,7 +471,7 @@ namespace IntegrationTests
             SetupScene();
             
             GameController.LevelController.SwitchToBuildMode();
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             #region First building
 
@@ -524,7 +524,7 @@ namespace IntegrationTests
             SetupScene();
             
             GameController.LevelController.SwitchToBuildMode();
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             #region First building
 
@@ -578,7 +578,7 @@ namespace IntegrationTests
             
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Semaphore);
 
@@ -604,7 +604,7 @@ namespace IntegrationTests
             
             GameController.LevelController.SwitchToBuildMode();
             
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             LeftClick(4, 21);
             LeftClick(4, 20);
             RightClick(0, 0);
@@ -663,7 +663,7 @@ namespace IntegrationTests
             SetupScene();
             
             GameController.LevelController.SwitchToBuildMode();
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.ShuntingSemaphore);
             
             // Create shunting semaphore West, turn All the way to East and back again.
@@ -709,7 +709,7 @@ namespace IntegrationTests
             SetupScene();
             
             GameController.LevelController.SwitchToBuildMode();
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             
             LeftClick(3, 11); // Switch 3 West - South
@@ -745,7 +745,7 @@ namespace IntegrationTests
             SetupScene();
             
             GameController.LevelController.SwitchToBuildMode();
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             
             LeftClick(3, 11); // Switch 3 West - South
@@ -779,7 +779,7 @@ namespace IntegrationTests
             SetupScene();
             
             GameController.LevelController.SwitchToBuildMode();
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             LeftClick(3, 20); // Switch 5 East - West

@@ -25,7 +25,7 @@ namespace IntegrationTests
 
             // Node count of the freshly set up scene; every test resets it because nodesCount
             // lives on the base class and would otherwise carry over between tests.
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             PlaceAndTestSemaphoreEast(3, 11);
 
@@ -52,7 +52,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             PlaceAndTestSemaphoreEast(3, 11);
 
@@ -75,7 +75,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             // The semaphore at (3, 4) belongs to the level, so a bulldoze click on it must change
@@ -95,7 +95,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             // Bulldoze works as a drag between two clicks. The clicked end cells survive as
@@ -132,7 +132,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             LeftClick(3, 11);
             // The same cut with the clicks reversed, dragging westward, must give the mirror
@@ -162,7 +162,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             LeftClick(3, 5);
@@ -208,7 +208,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             // Mirror of the east-end case: the branch runs westward from (3, 7) to (4, 5).
             LeftClick(3, 7);
@@ -249,7 +249,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             LeftClick(3, 7);
             LeftClick(4, 8);
@@ -288,7 +288,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             LeftClick(3, 7);
             LeftClick(4, 8);
@@ -326,7 +326,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             LeftClick(3, 10);
             LeftClick(4, 9);
@@ -363,7 +363,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             // A drag that ends on the level semaphore at (3, 4) must stop at it. The semaphore and
@@ -390,7 +390,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             // Mirror case against the west-facing level semaphore at (3, 21).
@@ -417,7 +417,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             LeftClick(3, 15);
             // After a one-cell cut, each side's free end must not accept the other as a
@@ -447,7 +447,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             // A semaphore placed by the user also acts as a stop for the drag. The semaphore
             // survives, (3, 12) is cleared, and the count is unchanged because the net node change
             // is zero.
@@ -479,7 +479,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             //Building a track from the west end
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
@@ -527,7 +527,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             // Cutting into the level switch near (3, 28) removes the switch's junction and two
@@ -556,7 +556,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             // The branch from (3, 7) to the north row 2 creates a switch at (3, 7). Cutting the
             // main line east of it must turn (3, 7) into a plain diagonal (TrackDiagonalWest), so
@@ -598,7 +598,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
 
             // Same as the previous test with the branch on row 4. The leftover switch cell becomes
@@ -640,7 +640,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             LeftClick(3, 4);
@@ -669,7 +669,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             LeftClick(3, 31);
@@ -695,7 +695,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             // Cutting from the switch leg back to the level semaphore at (3, 26) removes the
@@ -720,7 +720,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             // Same as above, starting on the other leg of the switch (row 2).
@@ -744,7 +744,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             // The connection from (3, 10) to row 2 ends on existing track, so two switches are
@@ -779,7 +779,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             // This span runs into the switch near (3, 19) and leaves it with only one leg. The
@@ -817,7 +817,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             // Eastern mirror of the invalid switch case: (3, 28) is cleared and both legs at
@@ -850,7 +850,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             // A user semaphore right next to the switch that gets removed is also taken out with
             // the cut, which removes three nodes instead of two. The cell stays a west semaphore.
@@ -888,7 +888,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             LeftClick(3, 34);
@@ -921,7 +921,7 @@ namespace IntegrationTests
 
             GameController.LevelController.SwitchToBuildMode();
 
-            nodesCount = 25;
+            nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Bulldoze);
             LeftClick(3, 10);
