@@ -172,7 +172,7 @@ namespace Scenes
             var cellRoot = Child(prefabs, "GridCell");
             cellRoot.layer = gridLayer;
             var cellRenderer = cellRoot.AddComponent<MeshRenderer>();
-            Box(cellRoot, Vector3.zero, new Vector3(96, 0, 96));
+            Box(cellRoot, Vector3.zero, new Vector3(GameBoard.ScaleRatioX, 0, GameBoard.ScaleRatioY));
             var cellPrefab = cellRoot.AddComponent<GridCell>();
             cellPrefab.MeshRenderer = cellRenderer;
             cellPrefab.DebugText = WorldText(cellRoot, "DebugText");
