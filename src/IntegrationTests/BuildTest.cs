@@ -143,8 +143,8 @@ namespace IntegrationTests
             nodesCount += 5;
             Assert.AreEqual(nodesCount, GameController.GameBoard.Nodes.Count);
             TestCellContent(3, 6, GridCell.ContentType.Switch3);
-            // This cell was a Switch 6 above. A later track joining at (3, 17) turns it into
-            // Switch 5.
+            // (3, 17), plain track beside the Switch 6 at (3, 18), becomes Switch 5 when the track
+            // above starts there.
             TestCellContent(3, 17, GridCell.ContentType.Switch5);
 
             yield return new WaitForEndOfFrame();
@@ -410,7 +410,7 @@ namespace IntegrationTests
 
             yield return new WaitForEndOfFrame();
             
-            LeftClick(3, 7); // Switch 5 East to West
+            LeftClick(3, 7); // Switch 3
             LeftClick(4, 8);
             RightClick(0, 0);
             nodesCount += 3;
@@ -568,8 +568,8 @@ namespace IntegrationTests
         }
         
         /// <summary>
-        /// Clicking the signal tool on a plain main-line cell places a signal. Its facing
-        /// alternates with position: West, East, West.
+        /// Clicking the signal tool on the level's locked signals at (3, 21), (3, 26) and (3, 31)
+        /// leaves them as they are: West, East, West.
         /// </summary>
         [UnityTest]
         public IEnumerator TestLockedSemaphores()
@@ -582,7 +582,6 @@ namespace IntegrationTests
             
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Semaphore);
 
-            // Switch 5 East - West
             LeftClick(3, 21);
             LeftClick(3, 26);
             LeftClick(3, 31);
@@ -666,7 +665,7 @@ namespace IntegrationTests
             nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.ShuntingSemaphore);
             
-            // Create shunting semaphore West, turn All the way to East and back again.
+            // Create a shunting semaphore; it faces East first, a second click turns it West.
             LeftClick(3, 10);
             TestCellContent(3, 10, GridCell.ContentType.ShuntingSemaphoreEast);
             LeftClick(3, 10);
@@ -712,7 +711,7 @@ namespace IntegrationTests
             nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             
-            LeftClick(3, 11); // Switch 3 West - South
+            LeftClick(3, 11); // Switch 6
             LeftClick(2, 10);
             LeftClick(2, 8);
             RightClick(0, 0);
@@ -748,7 +747,7 @@ namespace IntegrationTests
             nodesCount = InitialNodesCount;
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
             
-            LeftClick(3, 11); // Switch 3 West - South
+            LeftClick(3, 11); // Switch 5
             LeftClick(4, 10);
             LeftClick(4, 8);
             RightClick(0, 0);
@@ -782,7 +781,7 @@ namespace IntegrationTests
             nodesCount = InitialNodesCount;
 
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
-            LeftClick(3, 20); // Switch 5 East - West
+            LeftClick(3, 20); // Switch 6
             
             yield return new WaitForEndOfFrame();
             

@@ -558,7 +558,7 @@ namespace IntegrationTests
 
             nodesCount = InitialNodesCount;
 
-            // The branch from (3, 7) to the north row 2 creates a switch at (3, 7). Cutting the
+            // The branch from (3, 7) to the south row 2 creates a switch at (3, 7). Cutting the
             // main line east of it must turn (3, 7) into a plain diagonal (TrackDiagonalWest), so
             // the junction disappears, which removes two nodes.
             GameController.GameGrid.SetTypeToBuild(GameGrid.TypeToBuild.Track);
