@@ -121,7 +121,7 @@ void PressButton(string path)
         try
         {
             if (selectable is Button b) b.onClick.Invoke();
-            else ((Toggle)selectable).isOn = !((Toggle)selectable).isOn;
+            else if (selectable is Toggle toggle) toggle.isOn = !toggle.isOn;
         }
         catch (Exception e)
         {
