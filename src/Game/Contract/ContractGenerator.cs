@@ -103,8 +103,7 @@ namespace Game.Contract
                 default:
                     throw new NotImplementedException("Unknown routing: " + routing);
             }
-            // The origin is a border point only for the
-            // routings that start at a border.
+            // The origin is a border point only for the routings that start at a border.
             Station originStation = RandomStation(routing == TrainRouting.BORDER2BORDER || routing == TrainRouting.BORDER2STATION, TrainType.FREIGHT);
             if (originStation == null)
             {
